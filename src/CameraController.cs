@@ -417,8 +417,8 @@ public class CameraController : LittleMissBehaviour {
             camera.transform.position = Vector3.SmoothDamp(camera.transform.position, defaultPos, ref moveVelocity, blendRate);
 
             float sizeDiff = Mathf.Abs(camera.orthographicSize - defaultSize);
-            float zoomRate = Mathf.Lerp(2f, 1f, sizeDiff/3f);   // 3f might as well be max size difference
-            camera.orthographicSize = Mathf.SmoothDamp(camera.orthographicSize, defaultSize, ref zoomVelocity, zoomRate);
+            float lostZoomRate = Mathf.Lerp(2f, 1f, sizeDiff/3f);   // 3f might as well be max size difference
+            camera.orthographicSize = Mathf.SmoothDamp(camera.orthographicSize, defaultSize, ref zoomVelocity, lostZoomRate);
             return;
         }
 

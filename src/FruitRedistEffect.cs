@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-public class FruitRedistEffect : SelbeTixBehaviour {
+public class FruitRedistEffect : LittleMissBehaviour {
 	public TrailRenderer trailRenderer;
 
 	public FruitRedistEffect() {

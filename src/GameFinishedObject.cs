@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class GameFinishedObject : SelbeTixBehaviour {
+public class GameFinishedObject : LittleMissBehaviour {
 	public bool unfinishedOnlyObject;
 
 	public GameFinishedObject() {

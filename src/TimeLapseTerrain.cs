@@ -7,7 +7,7 @@ using System.Linq;
 /// Morphs the first terrain in cycleTerrain through each later entry in turn, writing into that
 /// first PolyMesh's own points and rebuilding its mesh.
 /// </summary>
-public class TimeLapseTerrain : SelbeTixBehaviour {
+public class TimeLapseTerrain : LittleMissBehaviour {
 	public PolyMesh[] cycleTerrain;
 	public float[] cycleTimes;
 

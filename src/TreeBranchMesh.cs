@@ -1,5 +1,4 @@
 using UnityEngine;
-using GenericExtensions;
 
 /// <summary>
 /// Builds a tapered quad outline for a branch: base width 1 at y=0, top width topWidth at y=1, with

@@ -1,0 +1,9 @@
+/// <summary>
+/// Saved progress of one level.
+/// </summary>
+public enum LEVEL_STATE
+{
+	UNPLAYED,
+	COMPLETED,
+	SKIPPED
+}

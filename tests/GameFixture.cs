@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game through the host as a fresh process would: a new preferences folder, the
+/// game's static flags at their start values, GameState and the main menu.
+/// </summary>
+public static class TestGame
+{
+	public static readonly StringWriter Output = new StringWriter();
+	public static readonly List<string> Log = new List<string>();
+
+	static TestGame()
+	{
+		Debug.WriteToConsole = false;
+		Debug.Logged += line => Log.Add(line);
+	}
+
+	public static Shell Start(string prefsFolder = null)
+	{
+		ResetStatics();
+		Log.Clear();
+		string folder = prefsFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Shell.StartGame(folder);
+		return new Shell(Output);
+	}
+
+	/// <summary>Loads a level scene through GameState and runs its first frames.</summary>
+	public static Shell StartLevel(string level)
+	{
+		Shell shell = Start();
+		GameState.Instance.LoadLevel(Array.IndexOf(Scenes.Levels, level));
+		shell.Frames(2);
+		return shell;
+	}
+
+	static void ResetStatics()
+	{
+		GameState.showTitle = true;
+		GameState.showConstellation = GameState.skipIntroTransition = GameState.isRestart = GameState.allowSkipIntroLevel = false;
+		GameState.firstTimePruned = GameState.firstTimeDragged = false;
+		GameState.DEMO_MODE = GameState.DEBUG_MODE = GameState.debugCollision = GameState.debugScore = false;
+		GameState.flowerSoundVariant = GameState.numTimesUsedManualCam = 0;
+		GameState.replantTutorialPromptLevels.Clear();
+		Zone.numZones = Trigger.numTriggers = Fruit.uniqueIdx = BackgroundStar.numStars = 0;
+		Util.lines.Clear();
+		typeof(ChapterPlanet).GetField("isInitialLoad", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+	}
+
+	/// <summary>Errors the scripts threw, to assert none.</summary>
+	public static string Errors()
+	{
+		return string.Join("\n", Runtime.Errors);
+	}
+}
