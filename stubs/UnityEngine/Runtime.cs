@@ -379,9 +379,9 @@ namespace UnityEngine.StandIn
                 Time.deltaTime = saved;
             }
 
-            if (BeforeUpdate != null) BeforeUpdate();
+            RunHook(BeforeUpdate);
             RunPass(m => m.Update);
-            if (AfterUpdate != null) AfterUpdate();
+            RunHook(AfterUpdate);
             RunCoroutines(0);
             RunPass(m => m.LateUpdate);
 
@@ -392,6 +392,13 @@ namespace UnityEngine.StandIn
 
             RunCoroutines(2);
             EndOfFrame();
+        }
+
+        static void RunHook(Action hook)
+        {
+            if (hook == null) return;
+            try { hook(); }
+            catch (Exception e) { Report(e); }
         }
 
         static void EndOfFrame()

@@ -33,6 +33,7 @@ namespace UnityEngine.StandIn
         static bool IsCustomSerializable(Type t)
         {
             return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsGenericType
+                && !typeof(Object).IsAssignableFrom(t)
                 && t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t);
         }
 
