@@ -156,6 +156,7 @@ public class Prefabs
 		p.growOneShotClips = Build.Clips("grow", 2);
 		p.treeCrackClips = Build.Clips("crack", 2);
 		p.maxExtendedDepth = 12;
+		p.regrow = true;
 		return p;
 	}
 

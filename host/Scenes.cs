@@ -419,7 +419,7 @@ public static class Scenes
 		scene.player = BuildPlayer();
 		scene.zone = BuildZone("Zone", 0f, -3f, 6f);
 		Build.Sprite("Background", null, 0f, 0f, 20f, 20f, new Color(0.85f, 0.85f, 0.85f));
-		scene.levelState = BuildLevelState(name == "Intro" ? 3 : 5);
+		scene.levelState = BuildLevelState(name == "Intro" ? 3 : 10);
 		scene.camera = BuildCamera(0f, CameraController.GetDefaultSize());
 		scene.gui = BuildGameGUI();
 		Build.Button("SkipCutsceneButton", scene.gui.transform, scene.gui.TrySkip, 0f, -500f);

@@ -244,7 +244,7 @@ public class Player : LittleMissBehaviour
 		{
 			foreach (TreeNode n in GameState.Instance.treeNodes)
 			{
-				if (n.CanPlant(pos) && n.AvailableSeeds()) { node = n; break; }
+				if (n.CanPlant(pos)) { node = n; break; }
 			}
 			if (node == null) return false;
 		}

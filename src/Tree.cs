@@ -446,6 +446,22 @@ public class Tree : LittleMissBehaviour
 		if (node != null && mainTree == null) node.RemoveTree(this);
 	}
 
+	/// <summary>
+	/// Once its branches are gone the tree goes back to the pool; a withered tree gives its seed
+	/// back to its zone or tree node.
+	/// </summary>
+	void Recycle()
+	{
+		if (isDecaying && mainTree == null)
+		{
+			TreeNode node = GetTreeNode();
+			if (zone != null) zone.IncrementSeeds();
+			else if (node != null) node.IncrementSeeds();
+		}
+		isDecaying = cancelled = false;
+		this.Recycle<Tree>();
+	}
+
 	void RecycleBranches()
 	{
 		foreach (TreeBranch b in GetTreeBranches())
@@ -473,7 +489,7 @@ public class Tree : LittleMissBehaviour
 		if ((isDecaying && Time.time >= decayEndTime) || cancelled)
 		{
 			RecycleBranches();
-			if (branches.Count == 0) this.Recycle();
+			if (branches.Count == 0) Recycle();
 			return;
 		}
 

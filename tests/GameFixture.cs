@@ -37,8 +37,16 @@ public static class TestGame
 	{
 		Shell shell = Start();
 		GameState.Instance.LoadLevel(Array.IndexOf(Scenes.Levels, level));
-		shell.Frames(2);
+		shell.Wait(1f);
 		return shell;
+	}
+
+	/// <summary>A seed dragged from the ground zone up through its surface.</summary>
+	public static Tree Plant(Shell shell, float x = 0f)
+	{
+		int before = GameState.Instance.trees.Count;
+		shell.Drag(x, -3f, x, -1.5f, 0.5f);
+		return GameState.Instance.trees[GameState.Instance.trees.Count - 1];
 	}
 
 	static void ResetStatics()

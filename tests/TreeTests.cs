@@ -1,0 +1,91 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TreeTests
+{
+	static int Live(Tree tree)
+	{
+		return tree.GetTreeBranches().Count(b => b != null && !b.prunedOff);
+	}
+
+	[Fact]
+	public void ASeedDraggedThroughTheSurfacePlantsAndBelowItCancels()
+	{
+		Shell shell = TestGame.StartLevel("Rocks01");
+		shell.Drag(0f, -3f, 0.3f, -3.2f, 0.3f);
+		shell.Wait(1f);
+		Assert.Empty(GameState.Instance.trees);
+		Assert.False(GameState.Instance.player.plantedTree);
+
+		Tree tree = TestGame.Plant(shell, 1f);
+		Assert.True(tree.IsPlanted());
+		Assert.True(GameState.Instance.player.plantedTree);
+		Assert.Equal(1, LevelState.Instance.numPlantsThisLevel);
+		Assert.InRange(tree.transform.position.x, 0.8f, 1.2f);
+		Assert.InRange(tree.transform.position.y, -2.7f, -2.4f);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void ThePlantedTreeLengthensThickensAndBranches()
+	{
+		Shell shell = TestGame.StartLevel("Rocks01");
+		Tree tree = TestGame.Plant(shell);
+		shell.Wait(1f);
+		float trunkLength = tree.trunkBranch.length, trunkWidth = tree.trunkBranch.width;
+		Assert.True(trunkLength > 0f);
+		shell.Wait(6f);
+		Assert.True(tree.trunkBranch.length > trunkLength);
+		Assert.True(tree.trunkBranch.width > trunkWidth);
+		Assert.True(Live(tree) > 15);
+		Assert.True(tree.GetTreeBranches().Max(b => b.depth) >= 4);
+		Assert.True(tree.GetFullBounds().size.y > 3f);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void ASwipeCutsTheBranchesItCrossesAndTheEnergyRegrowsTheRest()
+	{
+		Shell shell = TestGame.StartLevel("Rocks01");
+		Tree tree = TestGame.Plant(shell);
+		shell.Wait(7f);
+		int before = Live(tree);
+		float y = tree.trunkBranch.GetEndPos().y + 0.3f;
+		shell.Drag(-4f, y, 4f, y, 0.3f);
+		shell.Wait(0.2f);
+		Assert.True(Live(tree) < before);
+		Assert.Equal(1, GameState.Instance.player.GetNumCuts());
+		Assert.True(tree.GetEnergy() > 0f);
+		TreeBranch falling = Object.FindObjectsOfType<TreeBranch>().First(b => b.falling);
+		shell.Wait(5f);
+		Assert.True(falling.recycled);
+		Assert.Contains(tree.GetTreeBranches(), b => b != null && b.depth > 0 && !b.prunedOff);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void TheSmartCameraFramesTheTreeAndTheFingersTakeItOver()
+	{
+		Shell shell = TestGame.StartLevel("Rocks01");
+		LevelState.Instance.goalFruitScore = 100;
+		Vector3 start = Camera.main.transform.position;
+		shell.Drag(0f, 0f, -2f, 0f, 0.3f);
+		Assert.True(Camera.main.transform.position.x > start.x + 0.3f);
+		shell.Wait(6f);
+
+		Tree tree = TestGame.Plant(shell);
+		shell.Wait(6f);
+		Bounds view = new Bounds(Camera.main.transform.position, 2f * Util.Extents(Camera.main));
+		Assert.True(view.Contains(new Vector3(tree.GetFullBounds().max.x, tree.GetFullBounds().max.y, view.center.z)));
+
+		float size = Camera.main.orthographicSize;
+		shell.Pinch(0f, 0f, 3f);
+		Assert.True(Camera.main.orthographicSize < size);
+		shell.Pinch(0f, 0f, 5f);
+		Assert.Equal(CameraController.MIN_SIZE, Camera.main.orthographicSize);
+		shell.Wait(6f);
+		Assert.True(Camera.main.orthographicSize > CameraController.MIN_SIZE + 0.5f);
+		Assert.Equal("", TestGame.Errors());
+	}
+}
