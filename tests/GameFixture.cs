@@ -59,6 +59,10 @@ public static class TestGame
 		GameState.replantTutorialPromptLevels.Clear();
 		Zone.numZones = Trigger.numTriggers = Fruit.uniqueIdx = BackgroundStar.numStars = 0;
 		Util.lines.Clear();
+		Application.OpenedURLs.Clear();
+		UnityEngine.SocialPlatforms.Local.Requests.Clear();
+		AndroidDialog.Shown.Clear();
+		AndroidSocialGate.Shares.Clear();
 		typeof(ChapterPlanet).GetField("isInitialLoad", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 	}
 
