@@ -44,9 +44,8 @@ public static class TestGame
 	/// <summary>A seed dragged from the ground zone up through its surface.</summary>
 	public static Tree Plant(Shell shell, float x = 0f)
 	{
-		int before = GameState.Instance.trees.Count;
 		shell.Drag(x, -3f, x, -1.5f, 0.5f);
-		return GameState.Instance.trees[GameState.Instance.trees.Count - 1];
+		return GameState.Instance.activeTree;
 	}
 
 	static void ResetStatics()

@@ -89,3 +89,45 @@ public class TreeTests
 		Assert.Equal("", TestGame.Errors());
 	}
 }
+
+public class TreeAgainstTreeTests
+{
+	static Zone AddZone(float x, float width, TreeParms parms = null)
+	{
+		Zone zone = null;
+		UnityEngine.StandIn.Runtime.BuildScene(() =>
+		{
+			zone = Scenes.BuildZone("Zone" + x, x, -3f, width);
+			zone.treeParmsOverride = parms;
+		});
+		LevelState.Instance.zones.Add(zone);
+		return zone;
+	}
+
+	[Fact]
+	public void AThickerBranchBreaksAThinnerOneOfAnotherTreeAndAWhiteTreeFadesWhenCut()
+	{
+		Shell shell = TestGame.StartLevel("Rocks01");
+		LevelState.Instance.goalFruitScore = 100;
+		AddZone(4.5f, 2f);
+		Tree left = TestGame.Plant(shell, 1.5f);
+		Tree right = TestGame.Plant(shell, 4.2f);
+		Assert.NotSame(left, right);
+		shell.Wait(12f);
+		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
+		Assert.Contains(Object.FindObjectsOfType<TreeBranch>(), b => b.falling);
+
+		TreeParms white = Scenes.P.Parms("White");
+		white.isWhite = true;
+		AddZone(-6f, 2f, white);
+		Camera.main.transform.position = new Vector3(-6f, 0f, -10f);
+		LevelState.Instance.camController.StopSmartCam();
+		Tree ghost = TestGame.Plant(shell, -6f);
+		Assert.Same(ghost, GameState.Instance.whiteTree);
+		shell.Wait(4f);
+		float y = ghost.trunkBranch.GetEndPos().y - 0.2f;
+		shell.Drag(-8f, y, -4f, y, 0.3f);
+		Assert.True(ghost.isDecaying);
+		Assert.Equal("", TestGame.Errors());
+	}
+}
