@@ -43,6 +43,7 @@ public static class Scenes
 		Application.levels.Insert(0, MainMenu);
 		Runtime.SceneBuilder = Load;
 		Runtime.BuildAssets(() => P = new Prefabs());
+		global::Elements.Register();
 	}
 
 	/// <summary>GameState, made as its scene holds it: data first, then Awake.</summary>
@@ -423,6 +424,7 @@ public static class Scenes
 		scene.camera = BuildCamera(0f, CameraController.GetDefaultSize());
 		scene.gui = BuildGameGUI();
 		Build.Button("SkipCutsceneButton", scene.gui.transform, scene.gui.TrySkip, 0f, -500f);
+		global::Elements.TransitionPiece("Hill", 3.5f, -2f, 1.5f);
 		Action<LevelScene> element;
 		if (Elements.TryGetValue(name, out element)) element(scene);
 	}
