@@ -12,10 +12,255 @@ public static class Elements
 	public static void Register()
 	{
 		Scenes.Elements["Intro"] = Intro;
-		Scenes.Elements["Rocks01"] = s => s.levelState.isTutorialPrune = true;
-		Scenes.Elements["Light01"] = s => s.levelState.allowTutorialZoom = true;
+		Scenes.Elements["Rocks01"] = Rocks01;
+		Scenes.Elements["Light01"] = Light01;
 		Scenes.Elements["Attract00"] = Attract00;
+		Scenes.Elements["Attract21"] = Attract21;
+		Scenes.Elements["Saw01"] = Saw01;
+		Scenes.Elements["Red01"] = Red01;
+		Scenes.Elements["Wind01"] = Wind01;
+		Scenes.Elements["Gates01"] = Gates01;
+		Scenes.Elements["Growth01"] = Growth01;
+		Scenes.Elements["Zones01"] = Zones01;
 		Scenes.Elements["Level51"] = Level51;
+	}
+
+	//--------------------
+	// Pieces
+	//--------------------
+	static SpriteRenderer Piece(string name, float x, float y, float sx, float sy, Color color, Transform parent = null)
+	{
+		return Build.Sprite(name, parent, x, y, sx, sy, color);
+	}
+
+	/// <summary>A round node: sprite, circle collider, sound, the script; a draggable one also
+	/// gets a Draggable and a nub that shows it can be dragged.</summary>
+	static T Node<T>(string name, float x, float y, float size, bool draggable, Color color) where T : DragNode
+	{
+		SpriteRenderer sprite = Piece(name, x, y, size, size, color);
+		GameObject go = sprite.gameObject;
+		go.AddComponent<CircleCollider2D>();
+		go.AddComponent<AudioSource>().clip = Build.Clip(name + "Sound", 2f);
+		T node = go.AddComponent<T>();
+		node.isDraggable = draggable;
+		node.nubs = new[] { Piece("Nub", 0.6f, 0f, 0.2f, 0.2f, Color.white, go.transform) };
+		node.nubDragColor = Color.yellow;
+		if (draggable) go.AddComponent<Draggable>().nodeScript = node;
+		return node;
+	}
+
+	static Obstacle Obstacle(string name, SHAPE shape, float x, float y, float sx, float sy)
+	{
+		GameObject go = Piece(name, x, y, sx, sy, new Color(0.4f, 0.4f, 0.4f)).gameObject;
+		if (shape == SHAPE.CIRCLE) go.AddComponent<CircleCollider2D>();
+		else if (shape == SHAPE.RECT) go.AddComponent<BoxCollider2D>();
+		else go.AddComponent<EdgeCollider2D>();
+		Obstacle o = go.AddComponent<Obstacle>();
+		o.type = shape;
+		return o;
+	}
+
+	static ParticleSystem Effect(string name, Transform parent)
+	{
+		ParticleSystem ps = Build.Particles(name, parent);
+		ps.loop = true;
+		return ps;
+	}
+
+	static T Box<T>(string name, float x, float y, float sx, float sy, Color color) where T : Component
+	{
+		GameObject go = Piece(name, x, y, sx, sy, color).gameObject;
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<AudioSource>();
+		return go.AddComponent<T>();
+	}
+
+	static GrowthNode Growth(string name, float x, float y, bool secret)
+	{
+		GameObject go = Piece(name, x, y, 0.3f, 0.3f, secret ? new Color(0.4f, 0.6f, 1f) : new Color(0.9f, 0.8f, 0.3f)).gameObject;
+		go.AddComponent<CircleCollider2D>();
+		go.AddComponent<AudioSource>().clip = Build.Clip("growthTouch");
+		GrowthNode node = go.AddComponent<GrowthNode>();
+		node.energyReleaseCurve = Build.Const(1f);
+		node.innerSprite = Piece("Inner", 0f, 0f, 0.5f, 0.5f, Color.white, go.transform);
+		node.glowSprite = Piece("Glow", 0f, 0f, 1.5f, 1.5f, new Color(1f, 1f, 1f, 0.3f), go.transform);
+		node.secret = secret;
+		node.secretEffect = Effect("SecretEffect", go.transform);
+		node.secretFoundEffect = Effect("SecretFoundEffect", go.transform);
+		node.secretFoundEffect.gameObject.SetActive(false);
+		node.secretFoundDeathEffect = Effect("SecretFoundDeathEffect", go.transform);
+		return node;
+	}
+
+	/// <summary>A moving piece: a Moveable driven by an iTweenEvent, rewound on a restart.</summary>
+	static Moveable Mover(string name, float x, float y, float dx)
+	{
+		GameObject go = Piece(name, x, y, 0.5f, 0.5f, new Color(0.5f, 0.4f, 0.3f)).gameObject;
+		Moveable m = go.AddComponent<Moveable>();
+		m.rewind = true;
+		m.slowColor = Color.gray;
+		iTweenEvent move = go.AddComponent<iTweenEvent>();
+		move.type = "MoveBy";
+		move.values = new Hashtable { { "x", dx }, { "time", 3f }, { "looptype", "pingPong" }, { "easetype", "linear" } };
+		return m;
+	}
+
+	//--------------------
+	// Levels
+	//--------------------
+	static void Rocks01(LevelScene s)
+	{
+		s.levelState.isTutorialPrune = true;
+		Obstacle("Rock", SHAPE.CIRCLE, 0.4f, 0.6f, 0.8f, 0.8f);
+		Obstacle("Slab", SHAPE.RECT, -2f, 0f, 1f, 2f).breakOnContact = false;
+		Obstacle("Wire", SHAPE.LINE, 2f, 1f, 2f, 1f);
+	}
+
+	static void Light01(LevelScene s)
+	{
+		s.levelState.allowTutorialZoom = true;
+		Build.Obj("Sun", null, -6f, 8f).AddComponent<Sun>();
+		Shadow shadow = Box<Shadow>("Shadow", 1.5f, 0f, 1.5f, 3f, new Color(0f, 0f, 0f, 0.3f));
+		shadow.pivot = Build.Obj("ShadowPivot", null, 1.5f, 1.5f).transform;
+		Box<Smog>("Smog", -2f, 1.5f, 1.5f, 1.5f, new Color(0.3f, 0.3f, 0.2f, 0.3f));
+		GodRay ray = Box<GodRay>("GodRay", 0f, 2f, 1.5f, 4f, new Color(1f, 1f, 0.8f, 0.2f));
+		ray.innerSprite = Piece("Inner", 0f, 0f, 0.5f, 1f, new Color(1f, 1f, 0.8f, 0.3f), ray.transform);
+		ray.fx = Effect("Motes", ray.transform);
+		ray.intro = true;
+		ray.introDelay = 0f;
+		GodrayIntro intro = Build.Obj("GodrayIntro").AddComponent<GodrayIntro>();
+		intro.godRay = ray;
+		intro.focusPoint = Build.Obj("GodrayFocus", null, 0f, 2f).AddComponent<CameraFocusPoint>();
+		intro.focusPoint.gameObject.SetActive(false);
+		Growth("SecretNode", -0.5f, 2.5f, true);
+	}
+
+	static void Attract00(LevelScene s)
+	{
+		Build.Sprite("TapIcon", null, -1.5f, -1f, 0.3f, 0.3f, new Color(1f, 1f, 1f, 0f));
+		AttractNode attract = Node<AttractNode>("AttractNode", -1.5f, 0.5f, 0.3f, true, new Color(0.3f, 0.8f, 0.3f));
+		attract.radiusSprite = Piece("Radius", 0f, 0f, 1f, 1f, new Color(1f, 1f, 1f, 0.1f), attract.transform);
+		attract.glowSprite = Piece("Glow", 0f, 0f, 1.5f, 1.5f, new Color(1f, 1f, 1f, 0.3f), attract.transform);
+		attract.auraSprite = Piece("Aura", 0f, 0f, 2f, 2f, new Color(1f, 1f, 1f, 0.1f), attract.transform);
+		attract.radius = 3f;
+		RockNode rock = Node<RockNode>("RockNode", 0f, 7.5f, 0.8f, true, new Color(0.4f, 0.4f, 0.4f));
+		rock.transform.SetParent(Build.Obj("RockDrop", null, 1.5f, -6f).transform, false);
+		rock.noiseSprite = Piece("Noise", 0f, 0f, 1f, 1f, Color.white, rock.transform);
+		rock.gameObject.AddComponent<Obstacle>().type = SHAPE.CIRCLE;
+		rock.gameObject.AddComponent<RockNodeEntrance>().shadow = Piece("RockShadow", 0f, -1f, 1f, 0.3f, new Color(0f, 0f, 0f, 0.4f), rock.transform);
+	}
+
+	static void Attract21(LevelScene s)
+	{
+		s.levelState.isTutorialPlant = true;
+		s.zone.transform.position = new Vector3(0f, 3f, 0f);
+		s.zone.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
+		s.zone.isGround = false;
+		RootedNode("TreeNode", -1.5f, 0f, P.treeParms).isDraggable = true;
+	}
+
+	/// <summary>A tree node: a circle of soil a tree can grow from, found when a branch reaches it.</summary>
+	static TreeNode RootedNode(string name, float x, float y, TreeParms parms)
+	{
+		TreeNode node = Node<TreeNode>(name, x, y, 1f, false, new Color(0.6f, 0.5f, 0.3f));
+		node.gameObject.AddComponent<Rigidbody2D>();
+		node.gameObject.AddComponent<Draggable>().nodeScript = node;
+		node.radius = 0.8f;
+		node.circleSprite = node.GetComponent<SpriteRenderer>();
+		node.insideCircleSprite = Piece("Inside", 0f, 0f, 0.9f, 0.9f, new Color(0.5f, 0.4f, 0.2f), node.transform);
+		node.juiceBarSprite = Piece("Juice", 0f, 0f, 0.5f, 0.5f, Color.yellow, node.transform);
+		node.noiseSprite = Piece("NodeNoise", 0f, 0f, 1f, 1f, Color.white, node.transform);
+		node.treeParms = parms;
+		node.undiscoveredColor = node.undiscoveredInsideColor = new Color(0.3f, 0.3f, 0.3f, 0.5f);
+		return node;
+	}
+
+	static void Saw01(LevelScene s)
+	{
+		SawBlade saw = Node<SawBlade>("SawBlade", 0.5f, 1.5f, 0.6f, true, new Color(0.7f, 0.7f, 0.7f));
+		saw.blade = saw.GetComponent<SpriteRenderer>();
+		saw.rotator = saw.gameObject.AddComponent<Rotator>();
+		saw.rotator.axis = Vector3.forward;
+		saw.rotator.revolutionTime = 0.5f;
+		saw.cutClips = Build.Clips("sawCut", 2);
+		saw.pullEffect = Effect("Pull", saw.transform);
+		Moveable move = saw.gameObject.AddComponent<Moveable>();
+		move.rewind = true;
+		AttractNode pull = Build.Obj("SawPull", saw.transform).AddComponent<AttractNode>();
+		pull.gameObject.AddComponent<CircleCollider2D>().radius = 3f;
+		pull.isSawBlade = pull.dontScale = true;
+		pull.highlight = false;
+		pull.radius = 2f;
+		saw.attractScript = pull;
+	}
+
+	static void Red01(LevelScene s)
+	{
+		BadNode bad = Box<BadNode>("BadNode", 1.2f, 0.5f, 0.6f, 0.6f, new Color(0.8f, 0f, 0f));
+		bad.spriteOverride = Piece("Red", 0f, 0f, 1f, 1f, new Color(0.8f, 0f, 0f), bad.transform);
+		TreeParms red = P.Parms("Red");
+		red.isRed = true;
+		red.hasFruit = false;
+		TreeNode redHome = RootedNode("RedNode", -3.8f, -1.5f, red);
+		redHome.initialHome = true;
+		redHome.tutorialPlantAngle = -30f;
+	}
+
+	static void Wind01(LevelScene s)
+	{
+		s.levelState.wind = new Vector2(40f, 0f);
+		s.levelState.leaves = Effect("Leaves", null);
+		s.levelState.leaves.gameObject.AddComponent<AudioSource>().clip = Build.Clip("leaves", 10f);
+		s.levelState.leaves.gameObject.SetActive(false);
+		WindVolume volume = Box<WindVolume>("WindVolume", 2f, 0.5f, 2f, 3f, new Color(1f, 1f, 1f, 0.05f));
+		volume.leaves = Effect("VolumeLeaves", volume.transform);
+		volume.leaves.gameObject.AddComponent<AudioSource>();
+		Box<FlowVolume>("FlowVolume", -2f, 1.5f, 1.5f, 2f, new Color(1f, 1f, 1f, 0.05f)).angle = 60f;
+		GrassParms grass = ScriptableObject.CreateInstance<GrassParms>();
+		grass.numSegments = 3;
+		grass.segmentPrefab = P.grassSegment;
+		grass.startScale = 0.3f;
+		Grass tuft = Build.Obj("Grass", null, -1f, -2.5f).AddComponent<Grass>();
+		tuft.parms = grass;
+		tuft.single = true;
+	}
+
+	static void Gates01(LevelScene s)
+	{
+		GameObject gateGo = Build.Obj("Gate", null, 0f, 1.5f);
+		gateGo.AddComponent<AudioSource>().clip = Build.Clip("gate", 3f);
+		Gate gate = gateGo.AddComponent<Gate>();
+		gate.pivot = Build.Obj("GatePivot", gateGo.transform).transform;
+		gate.longPiece = Piece("GateBar", 0f, 0f, 3f, 0.3f, new Color(0.3f, 0.3f, 0.3f), gate.pivot).transform;
+		gate.moveType = MOVE_TYPE.SLIDE_LEFT;
+		gate.openTime = gate.closeTime = 1f;
+		Trigger trigger = Box<Trigger>("Trigger", 0f, 0f, 2f, 0.5f, new Color(0f, 1f, 0f, 0.1f));
+		trigger.onTriggerEnter = Signal(gateGo, "Open");
+		Tripwire wire = Build.Obj("Tripwire", null, 1.5f, 2.5f).AddComponent<Tripwire>();
+		wire.gameObject.AddComponent<AudioSource>();
+		wire.wireSprite = Piece("Wire", 0f, 0f, 2f, 0.05f, Color.white, wire.transform);
+		wire.onColor = Color.green;
+		wire.offColor = Color.red;
+		GameObject line = Build.Obj("LineTrigger", null, 0f, 1.2f);
+		line.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(-2f, 0f), new Vector2(2f, 0f) };
+		line.AddComponent<Trigger>().onTriggerEnter = Signal(wire.gameObject, "On");
+		Mover("Mover", -2.5f, 0.5f, 1f);
+	}
+
+	static void Growth01(LevelScene s)
+	{
+		Growth("GrowthNode", 0f, -1.3f, false).transform.localScale = Vector3.one * 0.8f;
+		Growth("SecretNode", -0.8f, 0.3f, true).transform.localScale = Vector3.one * 0.6f;
+	}
+
+	static void Zones01(LevelScene s)
+	{
+		Zone dormant = Scenes.BuildZone("DormantZone", 2f, 0.2f, 1.2f, false);
+		dormant.isDormant = true;
+		dormant.autoGrow = true;
+		dormant.isCheckpoint = true;
+		dormant.seed.gameObject.SetActive(true);
+		dormant.onWakeUp = new[] { Signal(Build.Obj("WakeFocus", null, 2f, 1f).AddComponent<CameraFocusPoint>().gameObject, "TurnOn") };
 	}
 
 	/// <summary>A scenery piece that grows over the view between levels and shrinks back.</summary>
@@ -38,11 +283,6 @@ public static class Elements
 		intro.horizonSprite.gameObject.SetActive(false);
 		intro.horizonTopSprite = Build.Sprite("HorizonTop", intro.horizonSprite.transform, 0f, 0.5f);
 		s.zone.onPlant = new[] { Signal(intro.gameObject, "ZoomOnPlant") };
-	}
-
-	static void Attract00(LevelScene s)
-	{
-		Build.Sprite("TapIcon", null, -1.5f, -1f, 0.3f, 0.3f, new Color(1f, 1f, 1f, 0f));
 	}
 
 	static void Level51(LevelScene s)

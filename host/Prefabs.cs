@@ -27,6 +27,7 @@ public class Prefabs
 	public BranchParms branchParms;
 	public FruitParms fruitParms;
 	public Mesh branchMesh;
+	public Transform grassSegment;
 
 	public Prefabs()
 	{
@@ -119,6 +120,8 @@ public class Prefabs
 		backgroundStar.color1 = Color.white;
 		backgroundStar.color2 = new Color(0.8f, 0.9f, 1f);
 		trailStar = Build.Obj("TrailStar").AddComponent<SmoothTrail>();
+		grassSegment = Build.Obj("GrassSegment").transform;
+		Build.Sprite("Blade", grassSegment, 0f, 0.5f, 0.1f, 1f, new Color(0.3f, 0.6f, 0.2f)).gameObject.AddComponent<GrassSegment>();
 
 		fruitParms = ScriptableObject.CreateInstance<FruitParms>();
 		fruitParms.fruitPrefab = fruit;

@@ -86,6 +86,7 @@ public class Player : LittleMissBehaviour
 			return;
 		}
 		if (numActiveDragging > 0) return;
+		if (gesture.pickObject != null && gesture.pickObject.GetComponent<Draggable>() != null) return;
 
 		if (gesture.touchCount > 1)
 		{

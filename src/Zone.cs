@@ -270,7 +270,7 @@ public class Zone : LittleMissBehaviour {
         if(autoGrow)
         {
             mySeed = seedPrefab.Spawn(seed.transform.position, seed.transform.rotation);        
-            mySeed.Setup(seed.transform.position, this);
+            mySeed.Setup(seed.transform.position, this, null, true);
             fadeTime = .5f;
         }
 

@@ -12,7 +12,7 @@ public class TreeTests
 	[Fact]
 	public void ASeedDraggedThroughTheSurfacePlantsAndBelowItCancels()
 	{
-		Shell shell = TestGame.StartLevel("Rocks01");
+		Shell shell = TestGame.StartLevel("Level51");
 		shell.Drag(0f, -3f, 0.3f, -3.2f, 0.3f);
 		shell.Wait(1f);
 		Assert.Empty(GameState.Instance.trees);
@@ -30,7 +30,7 @@ public class TreeTests
 	[Fact]
 	public void ThePlantedTreeLengthensThickensAndBranches()
 	{
-		Shell shell = TestGame.StartLevel("Rocks01");
+		Shell shell = TestGame.StartLevel("Level51");
 		Tree tree = TestGame.Plant(shell);
 		shell.Wait(1f);
 		float trunkLength = tree.trunkBranch.length, trunkWidth = tree.trunkBranch.width;
@@ -47,7 +47,7 @@ public class TreeTests
 	[Fact]
 	public void ASwipeCutsTheBranchesItCrossesAndTheEnergyRegrowsTheRest()
 	{
-		Shell shell = TestGame.StartLevel("Rocks01");
+		Shell shell = TestGame.StartLevel("Level51");
 		Tree tree = TestGame.Plant(shell);
 		shell.Wait(7f);
 		int before = Live(tree);
@@ -67,7 +67,7 @@ public class TreeTests
 	[Fact]
 	public void TheSmartCameraFramesTheTreeAndTheFingersTakeItOver()
 	{
-		Shell shell = TestGame.StartLevel("Rocks01");
+		Shell shell = TestGame.StartLevel("Level51");
 		LevelState.Instance.goalFruitScore = 100;
 		Vector3 start = Camera.main.transform.position;
 		shell.Drag(0f, 0f, -2f, 0f, 0.3f);
@@ -107,7 +107,7 @@ public class TreeAgainstTreeTests
 	[Fact]
 	public void AThickerBranchBreaksAThinnerOneOfAnotherTreeAndAWhiteTreeFadesWhenCut()
 	{
-		Shell shell = TestGame.StartLevel("Rocks01");
+		Shell shell = TestGame.StartLevel("Level51");
 		LevelState.Instance.goalFruitScore = 100;
 		AddZone(4.5f, 2f);
 		Tree left = TestGame.Plant(shell, 1.5f);

@@ -326,9 +326,8 @@ public class iTweenEvent : MonoBehaviour
     public string type = "MoveTo";
     public Hashtable values = new Hashtable();
 
-    IEnumerator Start()
+    void Start()
     {
-        yield return null;  // lets the object's other scripts turn autoplay off first
         if (playAutomatically) Play();
     }
 

@@ -36,10 +36,9 @@ namespace UnityEngine
             frameCount++;
         }
 
+        /// <summary>A fresh game: the clock keeps running, as the game's statics expect.</summary>
         internal static void Reset()
         {
-            time = unscaledTime = deltaTime = unscaledDeltaTime = levelLoadTime = 0f;
-            frameCount = 0;
             timeScale = 1f;
             captureFramerate = 0;
         }

@@ -1,0 +1,177 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ElementTests
+{
+	static TreeBranch[] Branches()
+	{
+		return Object.FindObjectsOfType<TreeBranch>();
+	}
+
+	/// <summary>Runs the level until the condition holds or the seconds pass.</summary>
+	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
+	{
+		for (float t = 0f; t < seconds && !condition(); t += 0.1f) shell.Wait(0.1f);
+		return condition();
+	}
+
+	[Fact]
+	public void BranchesBendAwayFromObstaclesAndBreakOnThoseThatBreak()
+	{
+		Shell shell = TestGame.StartLevel("Rocks01");
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 12f, () => Branches().Any(b => b.avoided)));
+		Assert.True(Until(shell, 12f, () => Branches().Any(b => b.hitObstacle)));
+		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void NodesFollowTheFingerAndTheRockDropsIn()
+	{
+		Shell shell = TestGame.StartLevel("Attract00");
+		Transform rock = GameObject.Find("RockNode").transform;
+		Assert.True(rock.position.y > 2f);
+		shell.Wait(7f);
+		Assert.Equal(1.5f, rock.position.y, 1);
+		AttractNode attract = Object.FindObjectOfType<AttractNode>();
+		Assert.False(attract.canDrag);
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 10f, () => attract.canDrag));
+		int cuts = Branches().Count(b => b.falling);
+		shell.Drag(-1.5f, 0.5f, -2.5f, 1.5f, 0.5f);
+		Assert.True(GameState.firstTimeDragged);
+		Assert.Equal(-2.5f, attract.transform.position.x, 1);
+		Assert.Equal(0, GameState.Instance.player.numActiveDragging);
+		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
+		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.attracted)));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void TheSawCutsWhatReachesItAndStopsWhenPausedOrDragged()
+	{
+		Shell shell = TestGame.StartLevel("Saw01");
+		SawBlade saw = Object.FindObjectOfType<SawBlade>();
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 12f, () => Branches().Any(b => b.falling)));
+		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
+		saw.SendMessage("Pause");
+		Assert.False(saw.collider2D.enabled);
+		saw.SendMessage("Unpause");
+		Assert.True(saw.collider2D.enabled);
+		shell.Drag(0.5f, 1.5f, 1f, 1.5f, 0.3f);
+		Assert.True(saw.collider2D.enabled);
+		Assert.Equal(1f, saw.transform.position.x, 1);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void GrowthNodesBoostAndTheSecretNodesBlueFlowersFindTheSecret()
+	{
+		Shell shell = TestGame.StartLevel("Growth01");
+		LevelState.Instance.goalFruitScore = 100;
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.boosted)));
+		Assert.True(Until(shell, 20f, () => GameState.Instance.fruit.Any(f => f.IsBonus())));
+		Assert.True(Until(shell, 20f, () => GameState.Instance.player.secretScore >= 3));
+		shell.Wait(1f);
+		Assert.True(GameState.Instance.HasFoundSecret(12));
+		Assert.True(LevelState.Instance.starsScore.secretStars.All(s => s.secretRevealed));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void RedSpreadsFromTheBadNodeAndTheRedTreeAndACutBelowStopsIt()
+	{
+		Shell shell = TestGame.StartLevel("Red01");
+		Tree red = GameState.Instance.trees.Single();
+		Assert.True(red.parms.isRed);
+		TestGame.Plant(shell);
+		Tree mine = GameState.Instance.activeTree;
+		Assert.True(Until(shell, 15f, () => mine.GetTreeBranches().Any(b => b != null && b.infected && !b.fullyInfected)));
+		Assert.True(Music.Instance.infectStinger.isPlayingInfectLoop);
+		TreeBranch sick = mine.GetTreeBranches().First(b => b != null && b.infected && !b.fullyInfected && b.length > 0.2f);
+		Vector3 at = sick.GetPos(0.3f), along = (sick.GetEndPos() - sick.GetPos(0f)).normalized;
+		Vector3 across = new Vector3(-along.y, along.x, 0f) * 0.4f;
+		shell.Drag(at.x - across.x, at.y - across.y, at.x + across.x, at.y + across.y, 0.1f);
+		if (!sick.parentBranch.infected) Assert.False(sick.infected);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void ShadowsSlowSmogShrivelsAndTheGodRayGivesBonusFlowers()
+	{
+		Shell shell = TestGame.StartLevel("Light01");
+		LevelState.Instance.goalFruitScore = 100;
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.IsInShadow() && !b.IsInSmog() && b.rate < 1f)));
+		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.IsInSmog())));
+		GodRay ray = Object.FindObjectOfType<GodRay>();
+		Assert.True(Until(shell, 20f, () => ray.collider2D.enabled));
+		Assert.True(Until(shell, 20f, () => GameState.Instance.fruit.Any(f => f.IsBonus())));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void WindGustsSwayBranchesAndGrassAndFlowVolumesSteer()
+	{
+		Shell shell = TestGame.StartLevel("Wind01");
+		Assert.True(LevelState.Instance.IsWindVolumes());
+		GrassSegment blade = Object.FindObjectOfType<GrassSegment>();
+		float grassAngle = blade.transform.parent.eulerAngles.z;
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.windVolume != null)));
+		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.flowVolume != null)));
+		Assert.NotEqual(grassAngle, blade.transform.parent.eulerAngles.z);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void ABranchInATriggerOpensTheGateAndTripsTheWire()
+	{
+		Shell shell = TestGame.StartLevel("Gates01");
+		Gate gate = Object.FindObjectOfType<Gate>();
+		Tripwire wire = Object.FindObjectOfType<Tripwire>();
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 8f, () => gate.isOpen));
+		shell.Wait(1.5f);
+		Assert.True(gate.pivot.localPosition.x < -2f);
+		Assert.True(Until(shell, 10f, () => wire.wireSprite.color == wire.onColor));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void PollenWakesADormantZoneThatGrowsItsOwnTree()
+	{
+		Shell shell = TestGame.StartLevel("Zones01");
+		LevelState.Instance.goalFruitScore = 100;
+		Zone dormant = GameObject.Find("DormantZone").GetComponent<Zone>();
+		Assert.True(dormant.isDormant);
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 15f, () => Object.FindObjectsOfType<PollenEffect>().Length > 0));
+		Assert.True(Until(shell, 15f, () => !dormant.isDormant));
+		Assert.True(Until(shell, 10f, () => GameState.Instance.trees.Count == 2));
+		Assert.True(dormant.mySeed.myTree.IsPlanted());
+		Assert.True(GameObject.Find("WakeFocus").GetComponent<CameraFocusPoint>().isActive);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void AMoveablePlaysItsTweenSlowsAndRewindsOnARestart()
+	{
+		Shell shell = TestGame.StartLevel("Gates01");
+		Moveable mover = GameObject.Find("Mover").GetComponent<Moveable>();
+		Vector3 start = new Vector3(-2.5f, 0.5f, 0f);
+		shell.Wait(0.5f);
+		Assert.True(mover.transform.position.x > start.x + 0.2f);
+		mover.Slow(0.1f);
+		Assert.All(mover.GetComponents<iTween>(), t => Assert.Equal(0.1f, t.rate));
+		TestGame.Plant(shell);
+		TestGame.Plant(shell);
+		shell.Wait(0.95f);
+		Assert.Equal(start.x, mover.transform.position.x, 1);
+		Assert.Equal("", TestGame.Errors());
+	}
+}
