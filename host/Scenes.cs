@@ -44,6 +44,7 @@ public static class Scenes
 		Runtime.SceneBuilder = Load;
 		Runtime.BuildAssets(() => P = new Prefabs());
 		global::Elements.Register();
+		Story.Register();
 	}
 
 	/// <summary>GameState, made as its scene holds it: data first, then Awake.</summary>
@@ -199,6 +200,19 @@ public static class Scenes
 		gui.scoreDebugText = Build.Label("ScoreDebugText", c, "", null, 400f);
 		gui.scoreDebugText.gameObject.SetActive(false);
 		gui.screenshotTool = Build.Obj("ScreenshotTool", c).AddComponent<ScreenshotTool>();
+
+		DemoGUI demo = Build.Rect("DemoGUI", c).gameObject.AddComponent<DemoGUI>();
+		demo.demoIntroSplashGroup = Build.Group("DemoIntroSplashGroup", demo.transform, false);
+		demo.demoOutroSplashGroup = Build.Group("DemoOutroSplashGroup", demo.transform, false);
+		Transform outro = demo.demoOutroSplashGroup.transform;
+		demo.demoOutroBadgeGroup = Build.Group("DemoOutroBadgeGroup", outro, false);
+		demo.demoOutroLogoGroup = Build.Group("DemoOutroLogoGroup", outro, true);
+		demo.demoOutroLogoWhiteGroup = Build.Group("DemoOutroLogoWhiteGroup", outro, false);
+		demo.demoOutroRestartGroup = Build.Group("DemoOutroRestartGroup", outro, false);
+		demo.badgeButton = Build.Button("StoreBadgeButton", demo.demoOutroBadgeGroup.transform, demo.Demo_AppStore);
+		Build.Button("DemoRestartButton", demo.demoOutroRestartGroup.transform, demo.Demo_Restart);
+		demo.badge_EN = demo.badge_DE = demo.badge_ES = demo.badge_KR = demo.badge_JP = demo.badge_FR = Named("badge");
+		demo.badge_IT = demo.badge_CN = demo.badge_HK_TW = demo.badge_RU = demo.badge_PTBR = Named("badge");
 		return gui;
 	}
 

@@ -100,7 +100,8 @@ public class Shell
 	public void Key(string name)
 	{
 		KeyCode key;
-		if (!Enum.TryParse(name, true, out key))
+		if (name == "5") name = "Alpha5";
+		if (!Enum.TryParse(name, true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
 		{
 			output.WriteLine("no key " + name);
 			return;

@@ -3,6 +3,10 @@ using UnityEngine;
 public class BuildAllMeshes : LittleMissBehaviour {
     private bool meshesBuilt = false;
 
+    private void Start() {
+        BuildMeshes();
+    }
+
     private void BuildMeshes() {
         meshesBuilt = true;
 

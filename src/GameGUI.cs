@@ -362,7 +362,7 @@ public class GameGUI : LittleMissBehaviour {
 	/// </summary>
 	public void ToggleHUD() {
 		disableHUD = !disableHUD;
-		ToggleHUD(disableHUD);
+		ToggleHUD(!disableHUD);
 	}
 	
 	public void ToggleHUD(bool on) {

@@ -59,7 +59,7 @@ public class PostCiv : LittleMissBehaviour {
 		yield return new WaitForSeconds(2.0f);
 
 		// Zooms back to the size captured in Start, which is 17 on widescreen.
-		LevelState.Instance.camController.ZoomCameraTowardsOverTime(new Vector3(0, 0, -10), 5, defaultCamSize, false);
+		LevelState.Instance.camController.ZoomCameraTowardsOverTime(new Vector3(0, 0, -10), defaultCamSize, 5, false);
 		Music.Instance.PlayEndingMusic();
 		yield return new WaitForSeconds(4);
 	}

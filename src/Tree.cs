@@ -138,6 +138,27 @@ public class Tree : LittleMissBehaviour
 		}
 	}
 
+	/// <summary>
+	/// A tree placed in the scene rather than planted, whose settings say it grows by itself,
+	/// grows where it stands once it starts.
+	/// </summary>
+	void Start()
+	{
+		if (seed != null || mainTree != null || !parms.autoGrow) return;
+		ResetState();
+		if (parms.isWhite) GameState.Instance.whiteTree = this;
+		else GameState.Instance.trees.Add(this);
+		randomSeed = Random.Range(0, 100000);
+		SpawnTrunk();
+		if (parms.rootsParms != null)
+		{
+			roots = player.treePrefab.Spawn();
+			roots.SetupRoots(this);
+		}
+		brokeThroughSurface = true;
+		Planted();
+	}
+
 	void SetupRoots(Tree main)
 	{
 		ResetState();
