@@ -249,7 +249,7 @@ public static class Story
 		c.smogEffect = Effect("SmogEffect");
 		c.backupZone = Scenes.BuildZone("BackupZone", 0f, -3f, 6f, false);
 		c.firstStar = Build.Obj("FirstStar", null, 0f, 8f);
-		GrowthNode star = Piece("Star", c.firstStar.transform, 0f, 0f, 0.6f, 0.6f).gameObject.AddComponent<GrowthNode>();
+		GrowthNode star = Piece("Star", c.firstStar.transform, 0f, 0f, 2f, 2f).gameObject.AddComponent<GrowthNode>();
 		star.gameObject.AddComponent<CircleCollider2D>();
 		star.gameObject.AddComponent<AudioSource>();
 		star.star = true;
@@ -274,6 +274,8 @@ public static class Story
 		b.branchLengths = Build.Curve(0f, 4f, 5f, 2.5f, 12f, 1f);
 		b.maxLength = Build.Curve(0f, 5f, 5f, 3.5f, 12f, 1.5f);
 		b.chanceContinueTrunk = Build.Const(0.6f);
+		b.chanceSkipBranch = Build.Const(0.5f);
+		b.maxMiniBranchesPerBranch = 0;
 		foreach (BranchDepthParms d in b.branchDepths) d.growthTime = 1.5f;
 		TreeParms p = P.Parms("Tall");
 		p.branchParms = b;

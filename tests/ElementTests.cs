@@ -12,7 +12,11 @@ public class ElementTests
 	/// <summary>Runs the level until the condition holds or the seconds pass.</summary>
 	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
 	{
-		for (float t = 0f; t < seconds && !condition(); t += 0.1f) shell.Wait(0.1f);
+		for (float t = 0f; t < seconds; t += 0.1f)
+		{
+			if (condition()) return true;
+			shell.Wait(0.1f);
+		}
 		return condition();
 	}
 

@@ -20,7 +20,8 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Camera c in allCameras) if (c.CompareTag("MainCamera")) return c;
+                foreach (Behaviour b in StandIn.Runtime.Cameras())
+                    if (b.enabled && b.CompareTag("MainCamera") && b.gameObject.activeInHierarchy) return (Camera)b;
                 return null;
             }
         }
@@ -30,10 +31,8 @@ namespace UnityEngine
             get
             {
                 List<Camera> list = new List<Camera>();
-                foreach (GameObject go in StandIn.Runtime.SceneObjects())
-                    if (go.activeInHierarchy)
-                        foreach (Component c in go.components)
-                            if (c is Camera && ((Camera)c).enabled && !c.isDestroyed) list.Add((Camera)c);
+                foreach (Behaviour b in StandIn.Runtime.Cameras())
+                    if (b.enabled && b.gameObject.activeInHierarchy) list.Add((Camera)b);
                 return list.ToArray();
             }
         }

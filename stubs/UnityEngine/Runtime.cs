@@ -98,10 +98,20 @@ namespace UnityEngine.StandIn
 
         static List<T> ToList<T>(this IEnumerable<T> e) { return new List<T>(e); }
 
+        static readonly List<Behaviour> cameras = new List<Behaviour>();
+
+        /// <summary>The scene's cameras, live ones only.</summary>
+        internal static List<Behaviour> Cameras()
+        {
+            cameras.RemoveAll(c => c.isDestroyed);
+            return cameras;
+        }
+
         internal static void ComponentAdded(Component c, bool active)
         {
             Behaviour b = c as Behaviour;
             if (b == null) return;
+            if (b is Camera) cameras.Add(b);
             behaviours.Add(b);
             if (active) Awaken(b);
         }
@@ -447,6 +457,7 @@ namespace UnityEngine.StandIn
             }
             sceneObjects.Clear();
             behaviours.Clear();
+            cameras.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
             pendingLevel = null;

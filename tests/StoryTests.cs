@@ -1,0 +1,146 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class StoryTests
+{
+	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
+	{
+		for (float t = 0f; t < seconds; t += 0.1f)
+		{
+			if (condition()) return true;
+			shell.Wait(0.1f);
+		}
+		return condition();
+	}
+
+	[Fact]
+	public void TheFirstLevelZoomsOnThePlantShowsTheHorizonAndAsksToSignInBeforeTheMenu()
+	{
+		Shell shell = TestGame.StartLevel("Intro");
+		TestGame.Plant(shell);
+		shell.Wait(4f);
+		Assert.True(Camera.main.orthographicSize < 3f);
+		Assert.True(Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
+		shell.Wait(2f);
+		Assert.True(GameObject.Find("Horizon").activeInHierarchy);
+		Assert.Equal(0f, GameState.Instance.trees[0].GetEnergy());
+		Assert.True(Until(shell, 5f, () => shell.Click("WinButton")));
+		Assert.True(Until(shell, 15f, () => GameGUI.Instance.signInScreenGroup.alpha == 1f));
+		Assert.True(shell.Click("NotNowButton"));
+		shell.Wait(2f);
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.Equal(0, PlayerPrefs.GetInt("googlePlay_shouldSignIn", 1));
+		Assert.True(GameState.Instance.IsLevelCompleted(0));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void TheFirstCutscenePlaysItsThreeShotsAndTwoTapsSkipIt()
+	{
+		Shell shell = TestGame.StartLevel("Cutscene10");
+		Cutscene10 cut = Object.FindObjectOfType<Cutscene10>();
+		Assert.True(cut.shots[0].activeSelf);
+		shell.Wait(6f);
+		Assert.True(cut.shots[1].activeSelf);
+		shell.Wait(5.5f);
+		Assert.True(cut.shots[2].activeSelf);
+		Assert.True(LevelState.Instance.isCutscene);
+		Assert.True(Until(shell, 20f, () => !LevelState.Instance.isCutscene));
+
+		shell = TestGame.StartLevel("Cutscene10");
+		cut = Object.FindObjectOfType<Cutscene10>();
+		Assert.True(shell.Click("SkipCutsceneButton"));
+		Assert.True(cut.shots[0].activeSelf);
+		shell.Wait(1f);
+		Assert.True(shell.Click("SkipCutsceneButton"));
+		shell.Wait(0.5f);
+		Assert.True(cut.shots[2].activeSelf);
+		Assert.False(LevelState.Instance.isCutscene);
+		Assert.Equal(9f, Camera.main.orthographicSize, 0);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void TheOtherCutscenesPlayTheirStepsAndHandBackOrMoveOn()
+	{
+		Shell shell = TestGame.StartLevel("Cutscene20");
+		Assert.True(LevelState.Instance.isCutscene);
+		Assert.True(Until(shell, 8f, () => Object.FindObjectOfType<BadNode>() != null));
+		Assert.True(Until(shell, 4f, () => !LevelState.Instance.isCutscene));
+
+		shell = TestGame.StartLevel("UndergroundStart");
+		Assert.True(LevelState.Instance.isCutscene);
+		Assert.True(Until(shell, 12f, () => !LevelState.Instance.isCutscene));
+		Assert.True(Until(shell, 3f, () => GameObject.Find("FallingPetal") == null));
+
+		foreach (string level in new[] { "PreEnd", "RedsEnd" })
+		{
+			shell = TestGame.StartLevel(level);
+			TestGame.Plant(shell);
+			Assert.True(Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
+			Assert.True(Until(shell, 5f, () => shell.Click("WinButton")));
+			Assert.True(Until(shell, 30f, () => Application.loadedLevelName == "MainMenu"));
+		}
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void TheEndingExplodesAtTwoFlowersClimbsToTheStarsRollsTheCreditsAndFinishesTheGame()
+	{
+		Shell shell = TestGame.StartLevel("CivEnding");
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 30f, () => GameState.Instance.player.fruitScore >= 2));
+		Assert.True(Until(shell, 30f, () => Application.loadedLevelName == "Thanks"));
+		Assert.True(GameState.Instance.IsLevelCompleted(17));
+		Assert.True(Until(shell, 30f, () => GameState.Instance.trees.Count == 1));
+		Assert.True(Until(shell, 40f, () => LevelState.Instance.postCivTouchedFirstStar));
+		Assert.True(Until(shell, 40f, () => GameObject.Find("CreditsGroup1") != null));
+		Assert.True(GameState.Instance.HasFinishedGame());
+		Assert.True(shell.Click("SkipCutsceneButton"));
+		shell.Wait(1f);
+		Assert.True(shell.Click("SkipCutsceneButton"));
+		Assert.True(Until(shell, 5f, () => Application.loadedLevelName == "MainMenu"));
+		shell.Wait(2f);
+		Assert.NotNull(GameObject.Find("GameFinishedObject"));
+		Assert.Null(GameObject.Find("UnfinishedOnlyObject"));
+		Assert.True(ChapterPlanet.Instance.gameEnding.activeSelf);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void DemoModeShowsItsSplashesLinksTheStoreAndLoopsToTheFirstLevel()
+	{
+		TestGame.Start();
+		GameState.DEMO_MODE = true;
+		Shell shell = new Shell(TestGame.Output);
+		GameState.Instance.LoadLevel(5);
+		shell.Frames(2);
+		Assert.NotNull(DemoGUI.Instance);
+		Assert.False(GameGUI.Instance.menuButton.gameObject.activeSelf);
+		shell.Wait(6f);
+		TestGame.Plant(shell);
+		Assert.True(Until(shell, 30f, () => DemoGUI.Instance.demoOutroSplashGroup.alpha == 1f));
+		Assert.True(Until(shell, 10f, () => shell.Click("StoreBadgeButton")));
+		Assert.Single(Application.OpenedURLs);
+		Assert.True(Until(shell, 40f, () => Application.loadedLevelName == "Intro"));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void ShakesRollThroughTheSceneryAndTheCamera()
+	{
+		Shell shell = TestGame.StartLevel("PreEnd");
+		Transform building = GameObject.Find("Building0").transform;
+		bool cameraShook = false, buildingShook = false;
+		for (int i = 0; i < 60; i++)
+		{
+			shell.Wait(0.1f);
+			cameraShook |= Mathf.Abs(Mathf.DeltaAngle(0f, Camera.main.transform.eulerAngles.z)) > 0.01f;
+			buildingShook |= Mathf.Abs(Mathf.DeltaAngle(0f, building.eulerAngles.z)) > 0.01f;
+		}
+		Assert.True(cameraShook);
+		Assert.True(buildingShook);
+		Assert.Equal("", TestGame.Errors());
+	}
+}
