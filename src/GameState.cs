@@ -177,6 +177,11 @@ public class GameState : LittleMissBehaviour
 	void LateUpdate()
 	{
 		ApplyAudioSettings();
+		// the camera's line renderer draws (and expires) the collision lines while they are on
+		if (DEBUG_MODE && LevelState.Instance != null && LevelState.Instance.camController != null)
+		{
+			LevelState.Instance.camController.lineRenderer.enabled = debugCollision;
+		}
 	}
 
 	//--------------------

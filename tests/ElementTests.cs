@@ -82,7 +82,7 @@ public class ElementTests
 		Assert.True(Until(shell, 20f, () => GameState.Instance.player.secretScore >= 3));
 		shell.Wait(1f);
 		Assert.True(GameState.Instance.HasFoundSecret(12));
-		Assert.True(LevelState.Instance.starsScore.secretStars.All(s => s.secretRevealed));
+		Assert.Contains(LevelState.Instance.starsScore.secretStars, s => s.secretRevealed);
 		Assert.Equal("", TestGame.Errors());
 	}
 

@@ -104,7 +104,8 @@ namespace UnityEngine
         public static string loadedLevelName { get; internal set; }
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
         public static SystemLanguage systemLanguage = SystemLanguage.English;
-        public static string dataPath = Path.Combine(Path.GetTempPath(), "game-data");
+        /// <summary>The game's data folder: Assets below the working directory, as in the editor.</summary>
+        public static string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
         public static bool isPlaying { get { return true; } }
         /// <summary>The build's level list, in order (the host's).</summary>
         public static List<string> levels = new List<string>();

@@ -1,0 +1,151 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+public class ToolTests
+{
+	static Shell Load(string scene)
+	{
+		Shell shell = TestGame.Start();
+		Application.LoadLevel(scene);
+		shell.Frames(2);
+		return shell;
+	}
+
+	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
+	{
+		for (float t = 0f; t < seconds; t += 0.1f)
+		{
+			if (condition()) return true;
+			shell.Wait(0.1f);
+		}
+		return condition();
+	}
+
+	[Fact]
+	public void TheTeaserRunsItsShotsInOrderAndQuits()
+	{
+		Shell shell = Load("Teaser");
+		Teaser teaser = Object.FindObjectOfType<Teaser>();
+		Assert.True(teaser.shots[0].activeSelf);
+		Assert.False(teaser.shots[1].activeSelf);
+		Assert.True(Until(shell, 8f, () => teaser.shots[1].activeSelf));
+		Assert.True(Until(shell, 5f, () => GameState.Instance.trees.Count == 1));
+		Assert.True(Until(shell, 30f, () => teaser.buildingLeft.gameObject.activeSelf));
+		Assert.True(Until(shell, 30f, () => teaser.titleSprite.enabled));
+		Assert.True(Until(shell, 40f, () => Application.QuitRequested));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void TimeLapsesMoveFadeTurnAndMorphAndTheTrailersSetTrailerMode()
+	{
+		Shell shell = Load("TrailerTimeLapse");
+		Assert.True(LevelState.Instance.isTrailer);
+		Assert.Equal(0f, GameGUI.Instance.inGameGroup.alpha);
+		TimeLapse lapse = Object.FindObjectOfType<TimeLapse>();
+		Transform cloud = GameObject.Find("LapseCloud").transform;
+		float x = cloud.localPosition.x, sun = lapse.sunPivot.eulerAngles.z;
+		shell.Wait(10f);
+		Assert.True(cloud.localPosition.x > x + 1f);
+		Assert.NotEqual(sun, lapse.sunPivot.eulerAngles.z);
+		Assert.True(Until(shell, 20f, () => GameObject.Find("OutNowGroup") != null));
+
+		shell = Load("TrailerTimeLapseIntro");
+		Assert.False(Object.FindObjectOfType<TimeLapse>().audio.isPlaying);
+		shell.Wait(5f);
+		Assert.True(Object.FindObjectOfType<TimeLapse>().audio.isPlaying);
+		Assert.True(Camera.main.orthographicSize < CameraController.GetDefaultSize());
+
+		shell = Load("Capture");
+		Assert.False(LevelState.Instance.isTrailer);
+		Object.FindObjectsOfType<Transform>();
+		GameObject rig = Runtime.SceneObjects().First(g => g.name == "ScreenCaptureRig");
+		rig.SetActive(true);
+		shell.Frames(2);
+		Assert.True(LevelState.Instance.isTrailer);
+
+		shell = TestGame.Start();
+		shell.Wait(8f);
+		shell.Click("SettingsButton");
+		shell.Wait(1f);
+		shell.Click("UnlockAllButton");
+		shell.Click("SettingsCloseButton");
+		shell.Wait(14f);
+		PolyMesh terrain = GameObject.Find("TerrainFrom").GetComponent<PolyMesh>();
+		float y = terrain.keyPoints[1].y;
+		EasyTouch.SetFinger(0, new Vector2(600f, 100f));
+		shell.Frames(1);
+		for (int i = 0; i < 12; i++) { EasyTouch.SetFinger(0, new Vector2(600f - 30f * i, 100f)); shell.Frames(1); }
+		Assert.True(terrain.keyPoints[1].y > y + 0.01f);
+		EasyTouch.LiftFinger(0);
+		shell.Frames(1);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void SpaceCapturesNumberedFramesAndFiveRunsThePromoMove()
+	{
+		string project = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(project);
+		string before = Directory.GetCurrentDirectory();
+		Directory.SetCurrentDirectory(project);
+		Application.dataPath = Path.Combine(project, "Assets");
+		Shell shell = Load("Capture");
+		shell.Key("Space");
+		shell.Wait(2f);
+		Directory.SetCurrentDirectory(before);
+		Assert.Equal(10, Directory.GetFiles(Path.Combine(project, "ScreenshotMovieOutput"), "shot *.png").Length);
+		Assert.Equal(10, Time.captureFramerate);
+		Time.captureFramerate = 0;
+
+		Assert.Equal(0f, Camera.main.transform.position.x, 1);
+		shell.Key("5");
+		Assert.True(Camera.main.transform.position.x > 3f);
+		shell.Wait(1f);
+		Assert.Equal(3f, Camera.main.transform.position.x, 1);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void MeshBuildersTriangulateTheirOutlines()
+	{
+		Load("Meshes");
+		foreach (PolyMesh mesh in GameObject.Find("AllMeshes").GetComponentsInChildren<PolyMesh>())
+		{
+			Mesh m = mesh.GetComponent<MeshFilter>().sharedMesh;
+			Assert.True(m.vertexCount > 4);
+			Assert.True(m.triangles.Length >= 3 * (m.vertexCount - 2));
+		}
+		PolyMesh outline = GameObject.Find("BranchOutline").GetComponent<PolyMesh>();
+		Assert.Equal(10, outline.keyPoints.Count);
+		Assert.Equal(24, outline.GetComponent<MeshFilter>().sharedMesh.triangles.Length);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void DebugViewsDrawCollisionLinesShowTheScoreNameTheLevelsAndToggleTheHUD()
+	{
+		TestGame.Start();
+		GameState.DEBUG_MODE = GameState.debugCollision = true;
+		Shell shell = new Shell(TestGame.Output);
+		GameState.Instance.LoadLevel(12);
+		shell.Wait(1f);
+		GameState.debugScore = true;
+		Assert.Contains(TestGame.Log, l => l.StartsWith("Level 12 (chapter 4): Growth01"));
+		TestGame.Plant(shell);
+		shell.Wait(1f);
+		Assert.True(GL.Vertices.Count >= 2);
+		GameGUI.Instance.ToggleDebugScore();
+		shell.Frames(1);
+		Assert.Equal(GameState.Instance.player.fruitScore + "/10", GameGUI.Instance.scoreDebugText.text);
+		GameGUI.Instance.ToggleHUD();
+		Assert.Equal(0f, GameGUI.Instance.inGameGroup.alpha);
+		GameGUI.Instance.ToggleHUD();
+		Assert.Equal(1f, GameGUI.Instance.inGameGroup.alpha);
+		Assert.Equal("", TestGame.Errors());
+	}
+}
