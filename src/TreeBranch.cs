@@ -4493,6 +4493,11 @@ public class TreeBranch : LittleMissBehaviour {
 
 	private void RecycleMe_Internal() {
 		containerTransform.parent = null;
+		// The parent forgets this branch, so a later recycle or cut of the parent cannot reach it
+		// once the pool has handed it to another branch or tree.
+		if (parentBranch != null) {
+			parentBranch.RemoveChild(this);
+		}
 		parentBranch = null;
 
 		for (int i = myFruit.Count - 1; i >= 0; i--) {

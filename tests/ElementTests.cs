@@ -94,9 +94,10 @@ public class ElementTests
 		Assert.True(red.parms.isRed);
 		TestGame.Plant(shell);
 		Tree mine = GameState.Instance.activeTree;
-		Assert.True(Until(shell, 15f, () => mine.GetTreeBranches().Any(b => b != null && b.infected && !b.fullyInfected)));
+		System.Func<TreeBranch, bool> sickAndLong = b => b != null && b.infected && !b.fullyInfected && b.length > 0.2f;
+		Assert.True(Until(shell, 15f, () => mine.GetTreeBranches().Any(sickAndLong)));
 		Assert.True(Music.Instance.infectStinger.isPlayingInfectLoop);
-		TreeBranch sick = mine.GetTreeBranches().First(b => b != null && b.infected && !b.fullyInfected && b.length > 0.2f);
+		TreeBranch sick = mine.GetTreeBranches().First(sickAndLong);
 		Vector3 at = sick.GetPos(0.3f), along = (sick.GetEndPos() - sick.GetPos(0f)).normalized;
 		Vector3 across = new Vector3(-along.y, along.x, 0f) * 0.4f;
 		shell.Drag(at.x - across.x, at.y - across.y, at.x + across.x, at.y + across.y, 0.1f);

@@ -96,6 +96,32 @@ public class GameStateTests
 	}
 
 	[Fact]
+	public void TheLastLevelOfAChapterReturnsToThePlanetWhichTurnsToTheNextChapter()
+	{
+		Shell shell = TestGame.StartLevel("Light01");
+		GameState gs = GameState.Instance;
+		Assert.True(gs.ShouldDirectBackToMain());
+		for (int i = 0; i < 5; i++) gs.saveData.levelStates[i] = LEVEL_STATE.COMPLETED;
+		gs.NextLevel(false, false, false);
+		shell.Frames(2);
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.Equal(1, gs.chapterIndex);
+		Assert.Equal(0, gs.lastChapterIndex);
+		Assert.Equal(5, gs.levelIndex);
+		Assert.True(ChapterPlanet.Instance.transitioningToNewChapter);
+		shell.Wait(17f);
+		Assert.Equal(1, ChapterPlanet.Instance.GetCurrChapterIndex());
+		Assert.InRange(ChapterPlanet.Instance.transform.eulerAngles.z, 70f, 74f);
+
+		gs.LoadLevel(6);
+		shell.Frames(2);
+		Assert.False(gs.ShouldDirectBackToMain());
+		gs.NextLevel(false, false, false);
+		shell.Frames(2);
+		Assert.Equal("Attract21", Application.loadedLevelName);
+	}
+
+	[Fact]
 	public void ASecretIsRecordedAndSavedOnce()
 	{
 		TestGame.StartLevel("Light01");

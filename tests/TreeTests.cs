@@ -57,9 +57,11 @@ public class TreeTests
 		Assert.True(Live(tree) < before);
 		Assert.Equal(1, GameState.Instance.player.GetNumCuts());
 		Assert.True(tree.GetEnergy() > 0f);
-		TreeBranch falling = Object.FindObjectsOfType<TreeBranch>().First(b => b.falling);
-		shell.Wait(5f);
+		TreeBranch falling = Object.FindObjectsOfType<TreeBranch>().First(b => b.falling && b.parentBranch == null);
+		// the piece goes back to the pool when its fall ends, and the pool may soon hand it out again
+		for (int frame = 0; frame < 150 && !falling.recycled; frame++) shell.Frames(1);
 		Assert.True(falling.recycled);
+		shell.Wait(0.5f);
 		Assert.Contains(tree.GetTreeBranches(), b => b != null && b.depth > 0 && !b.prunedOff);
 		Assert.Equal("", TestGame.Errors());
 	}
@@ -120,12 +122,10 @@ public class TreeAgainstTreeTests
 		TreeParms white = Scenes.P.Parms("White");
 		white.isWhite = true;
 		AddZone(-6f, 2f, white);
-		Camera.main.transform.position = new Vector3(-6f, 0f, -10f);
-		LevelState.Instance.camController.StopSmartCam();
 		Tree ghost = TestGame.Plant(shell, -6f);
 		Assert.Same(ghost, GameState.Instance.whiteTree);
-		shell.Wait(4f);
-		float y = ghost.trunkBranch.GetEndPos().y - 0.2f;
+		shell.Wait(6f);
+		float y = ghost.trunkBranch.GetMidPos().y;
 		shell.Drag(-8f, y, -4f, y, 0.3f);
 		Assert.True(ghost.isDecaying);
 		Assert.Equal("", TestGame.Errors());

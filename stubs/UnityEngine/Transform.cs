@@ -75,6 +75,11 @@ namespace UnityEngine
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == m_Parent) return;
+            if (newParent != null && newParent.IsChildOf(this))
+            {
+                Debug.LogError("Can't parent " + name + " under its own child " + newParent.name + ".");
+                return;
+            }
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             bool wasActive = gameObject.activeInHierarchy;
@@ -157,6 +162,12 @@ namespace UnityEngine
             rotation = q * rotation;
         }
         public void Rotate(float x, float y, float z) { localRotation = m_LocalRotation * Quaternion.Euler(x, y, z); }
+
+        public bool IsChildOf(Transform ancestor)
+        {
+            for (Transform t = this; t != null; t = t.m_Parent) if (t == ancestor) return true;
+            return false;
+        }
 
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int i) { return children[i]; }
