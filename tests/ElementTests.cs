@@ -9,24 +9,13 @@ public class ElementTests
 		return Object.FindObjectsOfType<TreeBranch>();
 	}
 
-	/// <summary>Runs the level until the condition holds or the seconds pass.</summary>
-	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
-	{
-		for (float t = 0f; t < seconds; t += 0.1f)
-		{
-			if (condition()) return true;
-			shell.Wait(0.1f);
-		}
-		return condition();
-	}
-
 	[Fact]
 	public void BranchesBendAwayFromObstaclesAndBreakOnThoseThatBreak()
 	{
 		Shell shell = TestGame.StartLevel("Rocks01");
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 12f, () => Branches().Any(b => b.avoided)));
-		Assert.True(Until(shell, 12f, () => Branches().Any(b => b.hitObstacle)));
+		Assert.True(TestGame.Until(shell, 12f, () => Branches().Any(b => b.avoided)));
+		Assert.True(TestGame.Until(shell, 12f, () => Branches().Any(b => b.hitObstacle)));
 		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
 		Assert.Equal("", TestGame.Errors());
 	}
@@ -42,14 +31,14 @@ public class ElementTests
 		AttractNode attract = Object.FindObjectOfType<AttractNode>();
 		Assert.False(attract.canDrag);
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 10f, () => attract.canDrag));
+		Assert.True(TestGame.Until(shell, 10f, () => attract.canDrag));
 		int cuts = Branches().Count(b => b.falling);
 		shell.Drag(-1.5f, 0.5f, -2.5f, 1.5f, 0.5f);
 		Assert.True(GameState.firstTimeDragged);
 		Assert.Equal(-2.5f, attract.transform.position.x, 1);
 		Assert.Equal(0, GameState.Instance.player.numActiveDragging);
 		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
-		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.attracted)));
+		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.attracted)));
 		Assert.Equal("", TestGame.Errors());
 	}
 
@@ -59,7 +48,7 @@ public class ElementTests
 		Shell shell = TestGame.StartLevel("Saw01");
 		SawBlade saw = Object.FindObjectOfType<SawBlade>();
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 12f, () => Branches().Any(b => b.falling)));
+		Assert.True(TestGame.Until(shell, 12f, () => Branches().Any(b => b.falling)));
 		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
 		saw.SendMessage("Pause");
 		Assert.False(saw.collider2D.enabled);
@@ -77,9 +66,9 @@ public class ElementTests
 		Shell shell = TestGame.StartLevel("Growth01");
 		LevelState.Instance.goalFruitScore = 100;
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.boosted)));
-		Assert.True(Until(shell, 20f, () => GameState.Instance.fruit.Any(f => f.IsBonus())));
-		Assert.True(Until(shell, 20f, () => GameState.Instance.player.secretScore >= 3));
+		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.boosted)));
+		Assert.True(TestGame.Until(shell, 20f, () => GameState.Instance.fruit.Any(f => f.IsBonus())));
+		Assert.True(TestGame.Until(shell, 20f, () => GameState.Instance.player.secretScore >= 3));
 		shell.Wait(1f);
 		Assert.True(GameState.Instance.HasFoundSecret(12));
 		Assert.Contains(LevelState.Instance.starsScore.secretStars, s => s.secretRevealed);
@@ -95,7 +84,7 @@ public class ElementTests
 		TestGame.Plant(shell);
 		Tree mine = GameState.Instance.activeTree;
 		System.Func<TreeBranch, bool> sickAndLong = b => b != null && b.infected && !b.fullyInfected && b.length > 0.2f;
-		Assert.True(Until(shell, 15f, () => mine.GetTreeBranches().Any(sickAndLong)));
+		Assert.True(TestGame.Until(shell, 15f, () => mine.GetTreeBranches().Any(sickAndLong)));
 		Assert.True(Music.Instance.infectStinger.isPlayingInfectLoop);
 		TreeBranch sick = mine.GetTreeBranches().First(sickAndLong);
 		Vector3 at = sick.GetPos(0.3f), along = (sick.GetEndPos() - sick.GetPos(0f)).normalized;
@@ -111,11 +100,11 @@ public class ElementTests
 		Shell shell = TestGame.StartLevel("Light01");
 		LevelState.Instance.goalFruitScore = 100;
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.IsInShadow() && !b.IsInSmog() && b.rate < 1f)));
-		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.IsInSmog())));
+		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.IsInShadow() && !b.IsInSmog() && b.rate < 1f)));
+		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.IsInSmog())));
 		GodRay ray = Object.FindObjectOfType<GodRay>();
-		Assert.True(Until(shell, 20f, () => ray.collider2D.enabled));
-		Assert.True(Until(shell, 20f, () => GameState.Instance.fruit.Any(f => f.IsBonus())));
+		Assert.True(TestGame.Until(shell, 20f, () => ray.collider2D.enabled));
+		Assert.True(TestGame.Until(shell, 20f, () => GameState.Instance.fruit.Any(f => f.IsBonus())));
 		Assert.Equal("", TestGame.Errors());
 	}
 
@@ -127,8 +116,8 @@ public class ElementTests
 		GrassSegment blade = Object.FindObjectOfType<GrassSegment>();
 		float grassAngle = blade.transform.parent.eulerAngles.z;
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.windVolume != null)));
-		Assert.True(Until(shell, 10f, () => Branches().Any(b => b.flowVolume != null)));
+		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.windVolume != null)));
+		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.flowVolume != null)));
 		Assert.NotEqual(grassAngle, blade.transform.parent.eulerAngles.z);
 		Assert.Equal("", TestGame.Errors());
 	}
@@ -140,10 +129,10 @@ public class ElementTests
 		Gate gate = Object.FindObjectOfType<Gate>();
 		Tripwire wire = Object.FindObjectOfType<Tripwire>();
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 8f, () => gate.isOpen));
+		Assert.True(TestGame.Until(shell, 8f, () => gate.isOpen));
 		shell.Wait(1.5f);
 		Assert.True(gate.pivot.localPosition.x < -2f);
-		Assert.True(Until(shell, 10f, () => wire.wireSprite.color == wire.onColor));
+		Assert.True(TestGame.Until(shell, 10f, () => wire.wireSprite.color == wire.onColor));
 		Assert.Equal("", TestGame.Errors());
 	}
 
@@ -155,9 +144,9 @@ public class ElementTests
 		Zone dormant = GameObject.Find("DormantZone").GetComponent<Zone>();
 		Assert.True(dormant.isDormant);
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 15f, () => Object.FindObjectsOfType<PollenEffect>().Length > 0));
-		Assert.True(Until(shell, 15f, () => !dormant.isDormant));
-		Assert.True(Until(shell, 10f, () => GameState.Instance.trees.Count == 2));
+		Assert.True(TestGame.Until(shell, 15f, () => Object.FindObjectsOfType<PollenEffect>().Length > 0));
+		Assert.True(TestGame.Until(shell, 15f, () => !dormant.isDormant));
+		Assert.True(TestGame.Until(shell, 10f, () => GameState.Instance.trees.Count == 2));
 		Assert.True(dormant.mySeed.myTree.IsPlanted());
 		Assert.True(GameObject.Find("WakeFocus").GetComponent<CameraFocusPoint>().isActive);
 		Assert.Equal("", TestGame.Errors());

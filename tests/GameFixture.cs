@@ -48,6 +48,17 @@ public static class TestGame
 		return GameState.Instance.activeTree;
 	}
 
+	/// <summary>Runs the game until the condition holds or the seconds pass.</summary>
+	public static bool Until(Shell shell, float seconds, Func<bool> condition)
+	{
+		for (float t = 0f; t < seconds; t += 0.1f)
+		{
+			if (condition()) return true;
+			shell.Wait(0.1f);
+		}
+		return condition();
+	}
+
 	static void ResetStatics()
 	{
 		GameState.showTitle = true;

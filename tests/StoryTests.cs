@@ -4,16 +4,6 @@ using Xunit;
 
 public class StoryTests
 {
-	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
-	{
-		for (float t = 0f; t < seconds; t += 0.1f)
-		{
-			if (condition()) return true;
-			shell.Wait(0.1f);
-		}
-		return condition();
-	}
-
 	[Fact]
 	public void TheFirstLevelZoomsOnThePlantShowsTheHorizonAndAsksToSignInBeforeTheMenu()
 	{
@@ -21,12 +11,12 @@ public class StoryTests
 		TestGame.Plant(shell);
 		shell.Wait(4f);
 		Assert.True(Camera.main.orthographicSize < 3f);
-		Assert.True(Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
+		Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
 		shell.Wait(2f);
 		Assert.True(GameObject.Find("Horizon").activeInHierarchy);
 		Assert.Equal(0f, GameState.Instance.trees[0].GetEnergy());
-		Assert.True(Until(shell, 5f, () => shell.Click("WinButton")));
-		Assert.True(Until(shell, 15f, () => GameGUI.Instance.signInScreenGroup.alpha == 1f));
+		Assert.True(TestGame.Until(shell, 5f, () => shell.Click("WinButton")));
+		Assert.True(TestGame.Until(shell, 15f, () => GameGUI.Instance.signInScreenGroup.alpha == 1f));
 		Assert.True(shell.Click("NotNowButton"));
 		shell.Wait(2f);
 		Assert.Equal("MainMenu", Application.loadedLevelName);
@@ -46,7 +36,7 @@ public class StoryTests
 		shell.Wait(5.5f);
 		Assert.True(cut.shots[2].activeSelf);
 		Assert.True(LevelState.Instance.isCutscene);
-		Assert.True(Until(shell, 20f, () => !LevelState.Instance.isCutscene));
+		Assert.True(TestGame.Until(shell, 20f, () => !LevelState.Instance.isCutscene));
 
 		shell = TestGame.StartLevel("Cutscene10");
 		cut = Object.FindObjectOfType<Cutscene10>();
@@ -66,21 +56,21 @@ public class StoryTests
 	{
 		Shell shell = TestGame.StartLevel("Cutscene20");
 		Assert.True(LevelState.Instance.isCutscene);
-		Assert.True(Until(shell, 8f, () => Object.FindObjectOfType<BadNode>() != null));
-		Assert.True(Until(shell, 4f, () => !LevelState.Instance.isCutscene));
+		Assert.True(TestGame.Until(shell, 8f, () => Object.FindObjectOfType<BadNode>() != null));
+		Assert.True(TestGame.Until(shell, 4f, () => !LevelState.Instance.isCutscene));
 
 		shell = TestGame.StartLevel("UndergroundStart");
 		Assert.True(LevelState.Instance.isCutscene);
-		Assert.True(Until(shell, 12f, () => !LevelState.Instance.isCutscene));
-		Assert.True(Until(shell, 3f, () => GameObject.Find("FallingPetal") == null));
+		Assert.True(TestGame.Until(shell, 12f, () => !LevelState.Instance.isCutscene));
+		Assert.True(TestGame.Until(shell, 3f, () => GameObject.Find("FallingPetal") == null));
 
 		foreach (string level in new[] { "PreEnd", "RedsEnd" })
 		{
 			shell = TestGame.StartLevel(level);
 			TestGame.Plant(shell);
-			Assert.True(Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
-			Assert.True(Until(shell, 5f, () => shell.Click("WinButton")));
-			Assert.True(Until(shell, 30f, () => Application.loadedLevelName == "MainMenu"));
+			Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
+			Assert.True(TestGame.Until(shell, 5f, () => shell.Click("WinButton")));
+			Assert.True(TestGame.Until(shell, 30f, () => Application.loadedLevelName == "MainMenu"));
 		}
 		Assert.Equal("", TestGame.Errors());
 	}
@@ -90,17 +80,17 @@ public class StoryTests
 	{
 		Shell shell = TestGame.StartLevel("CivEnding");
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 30f, () => GameState.Instance.player.fruitScore >= 2));
-		Assert.True(Until(shell, 30f, () => Application.loadedLevelName == "Thanks"));
+		Assert.True(TestGame.Until(shell, 30f, () => GameState.Instance.player.fruitScore >= 2));
+		Assert.True(TestGame.Until(shell, 30f, () => Application.loadedLevelName == "Thanks"));
 		Assert.True(GameState.Instance.IsLevelCompleted(17));
-		Assert.True(Until(shell, 30f, () => GameState.Instance.trees.Count == 1));
-		Assert.True(Until(shell, 40f, () => LevelState.Instance.postCivTouchedFirstStar));
-		Assert.True(Until(shell, 40f, () => GameObject.Find("CreditsGroup1") != null));
+		Assert.True(TestGame.Until(shell, 30f, () => GameState.Instance.trees.Count == 1));
+		Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.postCivTouchedFirstStar));
+		Assert.True(TestGame.Until(shell, 40f, () => GameObject.Find("CreditsGroup1") != null));
 		Assert.True(GameState.Instance.HasFinishedGame());
 		Assert.True(shell.Click("SkipCutsceneButton"));
 		shell.Wait(1f);
 		Assert.True(shell.Click("SkipCutsceneButton"));
-		Assert.True(Until(shell, 5f, () => Application.loadedLevelName == "MainMenu"));
+		Assert.True(TestGame.Until(shell, 5f, () => Application.loadedLevelName == "MainMenu"));
 		shell.Wait(2f);
 		Assert.NotNull(GameObject.Find("GameFinishedObject"));
 		Assert.Null(GameObject.Find("UnfinishedOnlyObject"));
@@ -120,10 +110,10 @@ public class StoryTests
 		Assert.False(GameGUI.Instance.menuButton.gameObject.activeSelf);
 		shell.Wait(6f);
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 30f, () => DemoGUI.Instance.demoOutroSplashGroup.alpha == 1f));
-		Assert.True(Until(shell, 10f, () => shell.Click("StoreBadgeButton")));
+		Assert.True(TestGame.Until(shell, 30f, () => DemoGUI.Instance.demoOutroSplashGroup.alpha == 1f));
+		Assert.True(TestGame.Until(shell, 10f, () => shell.Click("StoreBadgeButton")));
 		Assert.Single(Application.OpenedURLs);
-		Assert.True(Until(shell, 40f, () => Application.loadedLevelName == "Intro"));
+		Assert.True(TestGame.Until(shell, 40f, () => Application.loadedLevelName == "Intro"));
 		Assert.Equal("", TestGame.Errors());
 	}
 

@@ -15,16 +15,6 @@ public class ToolTests
 		return shell;
 	}
 
-	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
-	{
-		for (float t = 0f; t < seconds; t += 0.1f)
-		{
-			if (condition()) return true;
-			shell.Wait(0.1f);
-		}
-		return condition();
-	}
-
 	[Fact]
 	public void TheTeaserRunsItsShotsInOrderAndQuits()
 	{
@@ -32,11 +22,11 @@ public class ToolTests
 		Teaser teaser = Object.FindObjectOfType<Teaser>();
 		Assert.True(teaser.shots[0].activeSelf);
 		Assert.False(teaser.shots[1].activeSelf);
-		Assert.True(Until(shell, 8f, () => teaser.shots[1].activeSelf));
-		Assert.True(Until(shell, 5f, () => GameState.Instance.trees.Count == 1));
-		Assert.True(Until(shell, 30f, () => teaser.buildingLeft.gameObject.activeSelf));
-		Assert.True(Until(shell, 30f, () => teaser.titleSprite.enabled));
-		Assert.True(Until(shell, 40f, () => Application.QuitRequested));
+		Assert.True(TestGame.Until(shell, 8f, () => teaser.shots[1].activeSelf));
+		Assert.True(TestGame.Until(shell, 5f, () => GameState.Instance.trees.Count == 1));
+		Assert.True(TestGame.Until(shell, 30f, () => teaser.buildingLeft.gameObject.activeSelf));
+		Assert.True(TestGame.Until(shell, 30f, () => teaser.titleSprite.enabled));
+		Assert.True(TestGame.Until(shell, 40f, () => Application.QuitRequested));
 		Assert.Equal("", TestGame.Errors());
 	}
 
@@ -52,7 +42,7 @@ public class ToolTests
 		shell.Wait(10f);
 		Assert.True(cloud.localPosition.x > x + 1f);
 		Assert.NotEqual(sun, lapse.sunPivot.eulerAngles.z);
-		Assert.True(Until(shell, 20f, () => GameObject.Find("OutNowGroup") != null));
+		Assert.True(TestGame.Until(shell, 20f, () => GameObject.Find("OutNowGroup") != null));
 
 		shell = Load("TrailerTimeLapseIntro");
 		Assert.False(Object.FindObjectOfType<TimeLapse>().audio.isPlaying);

@@ -5,16 +5,6 @@ using Xunit;
 
 public class VisualTests
 {
-	static bool Until(Shell shell, float seconds, System.Func<bool> condition)
-	{
-		for (float t = 0f; t < seconds; t += 0.1f)
-		{
-			if (condition()) return true;
-			shell.Wait(0.1f);
-		}
-		return condition();
-	}
-
 	[Fact]
 	public void SmallVisualsFollowTheCameraTheTreeAndTheirOwnClocks()
 	{
@@ -56,7 +46,7 @@ public class VisualTests
 		Assert.True(focus.focusRatio > 0.5f);
 		Assert.True(spark == null);
 		TestGame.Plant(shell);
-		Assert.True(Until(shell, 10f, () => sign.color.a == 1f));
+		Assert.True(TestGame.Until(shell, 10f, () => sign.color.a == 1f));
 		Assert.Equal("", TestGame.Errors());
 	}
 
@@ -79,7 +69,7 @@ public class VisualTests
 		Assert.Equal(0.5f, Camera.main.transform.position.y, 1);
 		LevelState.Instance.goalFruitScore = 1;
 		TestGame.Plant(shell, 2f);
-		Assert.True(Until(shell, 30f, () => LevelState.Instance.HasWonLevel()));
+		Assert.True(TestGame.Until(shell, 30f, () => LevelState.Instance.HasWonLevel()));
 		shell.Wait(7f);
 		Assert.Equal(6f, Camera.main.transform.position.y, 0);
 		Assert.Equal(7f, Camera.main.orthographicSize, 0);
