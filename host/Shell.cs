@@ -29,7 +29,6 @@ public class Shell
 	public static GameState StartGame(string prefsFolder)
 	{
 		Runtime.Reset();
-		Time.timeScale = 1f;
 		Application.QuitRequested = false;
 		PlayerPrefs.Folder = prefsFolder;
 		Scenes.Install();

@@ -187,15 +187,20 @@ public class Player : LittleMissBehaviour
 		return GameState.Instance.whiteTree != null && GameState.Instance.whiteTree.branches.Count > 0;
 	}
 
-	//--------------------
-	// Camera
-	//--------------------
-	void StartPinch(Gesture gesture)
+	void ReleaseSwipes()
 	{
 		foreach (PlayerSwipe swipe in swipes)
 		{
 			if (!swipe.IsFree()) swipe.Release();
 		}
+	}
+
+	//--------------------
+	// Camera
+	//--------------------
+	void StartPinch(Gesture gesture)
+	{
+		ReleaseSwipes();
 		List<int> ids = new List<int>(fingers.Keys);
 		foreach (int id in ids)
 		{
@@ -346,10 +351,7 @@ public class Player : LittleMissBehaviour
 	/// </summary>
 	public void MagicRestart()
 	{
-		foreach (PlayerSwipe swipe in swipes)
-		{
-			if (!swipe.IsFree()) swipe.Release();
-		}
+		ReleaseSwipes();
 		List<int> ids = new List<int>(fingers.Keys);
 		foreach (int id in ids)
 		{

@@ -120,15 +120,7 @@ public class Tree : LittleMissBehaviour
 			: LevelState.Instance.randomSeedOverride >= 0 ? LevelState.Instance.randomSeedOverride
 			: Random.Range(0, 100000);
 
-		if (parms.isWhite) GameState.Instance.whiteTree = this;
-		else GameState.Instance.trees.Add(this);
-
-		SpawnTrunk();
-		if (parms.rootsParms != null)
-		{
-			roots = player.treePrefab.Spawn();
-			roots.SetupRoots(this);
-		}
+		SpawnTrunkAndRoots();
 
 		if (autoGrow)
 		{
@@ -146,17 +138,26 @@ public class Tree : LittleMissBehaviour
 	{
 		if (seed != null || mainTree != null || !parms.autoGrow) return;
 		ResetState();
+		randomSeed = Random.Range(0, 100000);
+		SpawnTrunkAndRoots();
+		brokeThroughSurface = true;
+		Planted();
+	}
+
+	/// <summary>
+	/// Registers the tree (as the white tree when its settings say so) and spawns its trunk, and
+	/// its roots when its settings have them.
+	/// </summary>
+	void SpawnTrunkAndRoots()
+	{
 		if (parms.isWhite) GameState.Instance.whiteTree = this;
 		else GameState.Instance.trees.Add(this);
-		randomSeed = Random.Range(0, 100000);
 		SpawnTrunk();
 		if (parms.rootsParms != null)
 		{
 			roots = player.treePrefab.Spawn();
 			roots.SetupRoots(this);
 		}
-		brokeThroughSurface = true;
-		Planted();
 	}
 
 	void SetupRoots(Tree main)

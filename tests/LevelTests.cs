@@ -36,8 +36,7 @@ public class LevelTests
 		Shell shell = TestGame.StartLevel("Rocks01");
 		TestGame.Plant(shell);
 		float musicVolume = Music.Instance.audio.volume;
-		for (int i = 0; i < 40 && !LevelState.Instance.HasWonLevel(); i++) shell.Wait(1f);
-		Assert.True(LevelState.Instance.HasWonLevel());
+		Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
 		Player player = GameState.Instance.player;
 		Assert.True(player.fruitScore >= 10);
 		Assert.Equal(10, LevelState.Instance.starsScore.stars.Count(s => s.filled));
@@ -58,8 +57,7 @@ public class LevelTests
 		Shell shell = TestGame.StartLevel("Rocks01");
 		LevelState.Instance.goalFruitScore = 100;
 		TestGame.Plant(shell);
-		for (int i = 0; i < 40 && !LevelState.Instance.lostLevel; i++) shell.Wait(1f);
-		Assert.True(LevelState.Instance.lostLevel);
+		Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.lostLevel));
 		Assert.False(GameState.Instance.player.plantedTree);
 		shell.Wait(5f);
 		Assert.True(GameObject.Find("Hand") != null);
@@ -127,7 +125,7 @@ public class LevelTests
 		Shell shell = TestGame.StartLevel("Rocks01");
 		LevelState.Instance.goalFruitScore = 100;
 		TestGame.Plant(shell);
-		for (int i = 0; i < 30 && GameState.Instance.fruit.Count < 3; i++) shell.Wait(1f);
+		TestGame.Until(shell, 30f, () => GameState.Instance.fruit.Count >= 3);
 		Fruit flower = GameState.Instance.fruit.First(f => f.transform.position.y > -1f);
 		TreeBranch branch = flower.transform.parent.GetComponentInChildren<TreeBranch>();
 		Vector3 mid = branch.GetMidPos();
@@ -188,7 +186,7 @@ public class TutorialTests
 		shell = TestGame.StartLevel("Light01");
 		LevelState.Instance.goalFruitScore = 100;
 		TestGame.Plant(shell);
-		for (int i = 0; i < 40 && GameGUI.Instance.pinchZoomGroup.alpha == 0f; i++) shell.Wait(1f);
+		TestGame.Until(shell, 40f, () => GameGUI.Instance.pinchZoomGroup.alpha != 0f);
 		Assert.True(GameGUI.Instance.pinchZoomGroup.gameObject.activeSelf);
 		shell.Pinch(0f, 0f, 1.5f);
 		shell.Wait(5f);
@@ -202,7 +200,7 @@ public class TutorialTests
 			shell.Wait(2.5f);
 		}
 		Assert.True(LevelState.Instance.isTutorialTreenglish);
-		for (int i = 0; i < 40 && !LevelState.Instance.treenglishTutorialEffect.gameObject.activeSelf; i++) shell.Wait(1f);
+		TestGame.Until(shell, 40f, () => LevelState.Instance.treenglishTutorialEffect.gameObject.activeSelf);
 		Assert.True(LevelState.Instance.treenglishTutorialGestureIcon.enabled);
 		shell.Drag(0f, -3f, 1.5f, -1f, 0.5f);
 		Assert.False(LevelState.Instance.treenglishTutorialEffect.gameObject.activeSelf);

@@ -45,7 +45,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) Played.Add(c); }
         public void Stop() { playEnd = -1f; paused = false; }
         public void Pause() { paused = true; }
-        public void UnPause() { paused = false; }
 
         public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume) { }
     }

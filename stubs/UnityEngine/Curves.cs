@@ -39,10 +39,6 @@ namespace UnityEngine
             float s = (v1 - v0) / (t1 - t0);
             return new AnimationCurve(new Keyframe(t0, v0, 0f, s), new Keyframe(t1, v1, s, 0f));
         }
-        public static AnimationCurve Constant(float t0, float t1, float v)
-        {
-            return new AnimationCurve(new Keyframe(t0, v), new Keyframe(t1, v));
-        }
 
         public float Evaluate(float t)
         {

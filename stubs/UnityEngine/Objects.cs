@@ -23,7 +23,6 @@ namespace UnityEngine
         [NonSerialized] public HideFlags hideFlags;
 
         public virtual string name { get { return m_Name; } set { m_Name = value; } }
-        public int GetInstanceID() { return instanceId; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.isDestroyed; }
         public static bool operator ==(Object a, Object b)
@@ -45,7 +44,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (!ReferenceEquals(obj, null)) Runtime.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!ReferenceEquals(obj, null)) Runtime.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj is Component ? ((Component)obj).gameObject : obj as GameObject;

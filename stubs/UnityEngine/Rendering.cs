@@ -163,8 +163,6 @@ namespace UnityEngine
         }
 
         public void MarkDynamic() { dynamicMarks++; }
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
         public void Clear()
         {
             m_Vertices = new Vector3[0]; m_Colors32 = new Color32[0]; m_UV = new Vector2[0]; m_Triangles = new int[0];
@@ -249,7 +247,6 @@ namespace UnityEngine
 
         public void ReadPixels(Rect source, int destX, int destY) { pixelReads++; }
         public void Apply() { applies++; }
-        public byte[] EncodeToPNG() { return (byte[])BlankPng.Clone(); }
     }
 
     /// <summary>Immediate-mode lines: records the segments of the last drawing pass.</summary>

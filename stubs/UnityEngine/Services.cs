@@ -80,7 +80,6 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
-        public static bool GetKey(KeyCode key) { return down.Contains(key); }
     }
 
     public static class Screen
@@ -189,8 +188,6 @@ namespace UnityEngine
         static void Set(string key, string v) { Values[key] = v; Save(); }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetString(string key, string v) { Set(key, v); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string def) { string v; return Values.TryGetValue(key, out v) ? v : def; }
@@ -200,12 +197,6 @@ namespace UnityEngine
         {
             string v; int r;
             return Values.TryGetValue(key, out v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out r) ? r : def;
-        }
-        public static void SetFloat(string key, float v) { Set(key, v.ToString("R", CultureInfo.InvariantCulture)); }
-        public static float GetFloat(string key, float def = 0f)
-        {
-            string v; float r;
-            return Values.TryGetValue(key, out v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out r) ? r : def;
         }
     }
 
@@ -248,7 +239,6 @@ namespace UnityEngine
         public static void Log(object message) { Write("", message); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
-        public static void LogException(Exception e) { Runtime.Report(e); }
         public static void Break() { Write("", "[Debug.Break]"); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }

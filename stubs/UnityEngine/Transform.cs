@@ -139,9 +139,7 @@ namespace UnityEngine
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p) { Clean(); return Apply(p); }
-        public Vector3 TransformVector(Vector3 v) { Clean(); return Linear(v); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -161,7 +159,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z) { localRotation = m_LocalRotation * Quaternion.Euler(x, y, z); }
 
         public bool IsChildOf(Transform ancestor)
         {
