@@ -49,9 +49,9 @@ public static class Elements
 		return node;
 	}
 
-	static Obstacle Obstacle(string name, SHAPE shape, float x, float y, float sx, float sy)
+	static Obstacle Obstacle(string name, SHAPE shape, float x, float y, float sx, float sy, Transform parent = null)
 	{
-		GameObject go = Piece(name, x, y, sx, sy, new Color(0.4f, 0.4f, 0.4f)).gameObject;
+		GameObject go = Piece(name, x, y, sx, sy, new Color(0.4f, 0.4f, 0.4f), parent).gameObject;
 		if (shape == SHAPE.CIRCLE) go.AddComponent<CircleCollider2D>();
 		else if (shape == SHAPE.RECT) go.AddComponent<BoxCollider2D>();
 		else go.AddComponent<EdgeCollider2D>();
@@ -95,7 +95,12 @@ public static class Elements
 	/// <summary>A moving piece: a Moveable driven by an iTweenEvent, rewound on a restart.</summary>
 	static Moveable Mover(string name, float x, float y, float dx)
 	{
-		GameObject go = Piece(name, x, y, 0.5f, 0.5f, new Color(0.5f, 0.4f, 0.3f)).gameObject;
+		return Moving(Piece(name, x, y, 0.5f, 0.5f, new Color(0.5f, 0.4f, 0.3f)).gameObject, dx);
+	}
+
+	/// <summary>Makes an object move to and fro by dx as a Moveable.</summary>
+	static Moveable Moving(GameObject go, float dx)
+	{
 		Moveable m = go.AddComponent<Moveable>();
 		m.rewind = true;
 		m.slowColor = Color.gray;
@@ -135,13 +140,20 @@ public static class Elements
 		Growth("SecretNode", -0.5f, 2.5f, true);
 	}
 
-	static void Attract00(LevelScene s)
+	/// <summary>An attract node with its radius, glow and aura sprites.</summary>
+	static AttractNode Attract(string name, float x, float y, float size, bool draggable)
 	{
-		Build.Sprite("TapIcon", null, -1.5f, -1f, 0.3f, 0.3f, new Color(1f, 1f, 1f, 0f));
-		AttractNode attract = Node<AttractNode>("AttractNode", -1.5f, 0.5f, 0.3f, true, new Color(0.3f, 0.8f, 0.3f));
+		AttractNode attract = Node<AttractNode>(name, x, y, size, draggable, new Color(0.3f, 0.8f, 0.3f));
 		attract.radiusSprite = Piece("Radius", 0f, 0f, 1f, 1f, new Color(1f, 1f, 1f, 0.1f), attract.transform);
 		attract.glowSprite = Piece("Glow", 0f, 0f, 1.5f, 1.5f, new Color(1f, 1f, 1f, 0.3f), attract.transform);
 		attract.auraSprite = Piece("Aura", 0f, 0f, 2f, 2f, new Color(1f, 1f, 1f, 0.1f), attract.transform);
+		return attract;
+	}
+
+	static void Attract00(LevelScene s)
+	{
+		Build.Sprite("TapIcon", null, -1.5f, -1f, 0.3f, 0.3f, new Color(1f, 1f, 1f, 0f));
+		AttractNode attract = Attract("AttractNode", -1.5f, 0.5f, 0.3f, true);
 		attract.radius = 3f;
 		RockNode rock = Node<RockNode>("RockNode", 0f, 7.5f, 0.8f, true, new Color(0.4f, 0.4f, 0.4f));
 		rock.transform.SetParent(Build.Obj("RockDrop", null, 1.5f, -6f).transform, false);
@@ -156,15 +168,15 @@ public static class Elements
 		s.zone.transform.position = new Vector3(0f, 3f, 0f);
 		s.zone.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
 		s.zone.isGround = false;
-		RootedNode("TreeNode", -1.5f, 0f, P.treeParms).isDraggable = true;
+		RootedNode("TreeNode", -1.5f, 0f, P.treeParms, true);
+		RootedNode("FixedTreeNode", 1.5f, 0f, P.treeParms, false);
 	}
 
 	/// <summary>A tree node: a circle of soil a tree can grow from, found when a branch reaches it.</summary>
-	static TreeNode RootedNode(string name, float x, float y, TreeParms parms)
+	static TreeNode RootedNode(string name, float x, float y, TreeParms parms, bool draggable)
 	{
-		TreeNode node = Node<TreeNode>(name, x, y, 1f, false, new Color(0.6f, 0.5f, 0.3f));
+		TreeNode node = Node<TreeNode>(name, x, y, 1f, draggable, new Color(0.6f, 0.5f, 0.3f));
 		node.gameObject.AddComponent<Rigidbody2D>();
-		node.gameObject.AddComponent<Draggable>().nodeScript = node;
 		node.radius = 0.8f;
 		node.circleSprite = node.GetComponent<SpriteRenderer>();
 		node.insideCircleSprite = Piece("Inside", 0f, 0f, 0.9f, 0.9f, new Color(0.5f, 0.4f, 0.2f), node.transform);
@@ -178,20 +190,22 @@ public static class Elements
 	static void Saw01(LevelScene s)
 	{
 		SawBlade saw = Node<SawBlade>("SawBlade", 0.5f, 1.5f, 0.6f, true, new Color(0.7f, 0.7f, 0.7f));
-		saw.blade = saw.GetComponent<SpriteRenderer>();
-		saw.rotator = saw.gameObject.AddComponent<Rotator>();
+		saw.blade = Piece("Blade", 0f, 0f, 1f, 1f, new Color(0.8f, 0.8f, 0.8f), saw.transform);
+		saw.rotator = saw.blade.gameObject.AddComponent<Rotator>();
 		saw.rotator.axis = Vector3.forward;
 		saw.rotator.revolutionTime = 0.5f;
 		saw.cutClips = Build.Clips("sawCut", 2);
 		saw.pullEffect = Effect("Pull", saw.transform);
-		Moveable move = saw.gameObject.AddComponent<Moveable>();
-		move.rewind = true;
-		AttractNode pull = Build.Obj("SawPull", saw.transform).AddComponent<AttractNode>();
-		pull.gameObject.AddComponent<CircleCollider2D>().radius = 3f;
+		Moving(saw.gameObject, 1f);
+		AttractNode pull = Attract("SawPull", 0f, 0f, 1f, false);
+		pull.transform.SetParent(saw.transform, false);
 		pull.isSawBlade = pull.dontScale = true;
 		pull.highlight = false;
 		pull.radius = 2f;
 		saw.attractScript = pull;
+		Trigger sawSwitch = Box<Trigger>("SawSwitch", -2.5f, 1f, 1f, 1f, new Color(1f, 0.5f, 0f, 0.2f));
+		sawSwitch.onTriggerEnter = Signal(saw.gameObject, "Pause");
+		sawSwitch.onTriggerExit = Signal(saw.gameObject, "Unpause");
 	}
 
 	static void Red01(LevelScene s)
@@ -201,7 +215,7 @@ public static class Elements
 		TreeParms red = P.Parms("Red");
 		red.isRed = true;
 		red.hasFruit = false;
-		TreeNode redHome = RootedNode("RedNode", -3.8f, -1.5f, red);
+		TreeNode redHome = RootedNode("RedNode", -3.8f, -1.5f, red, false);
 		redHome.initialHome = true;
 		redHome.tutorialPlantAngle = -30f;
 	}
@@ -231,7 +245,9 @@ public static class Elements
 		gateGo.AddComponent<AudioSource>().clip = Build.Clip("gate", 3f);
 		Gate gate = gateGo.AddComponent<Gate>();
 		gate.pivot = Build.Obj("GatePivot", gateGo.transform).transform;
-		gate.longPiece = Piece("GateBar", 0f, 0f, 3f, 0.3f, new Color(0.3f, 0.3f, 0.3f), gate.pivot).transform;
+		Obstacle bar = Obstacle("GateBar", SHAPE.RECT, 0f, 0f, 6f, 0.3f, gate.pivot);
+		bar.isDynamic = true;
+		gate.longPiece = bar.transform;
 		gate.moveType = MOVE_TYPE.SLIDE_LEFT;
 		gate.openTime = gate.closeTime = 1f;
 		Trigger trigger = Box<Trigger>("Trigger", 0f, 0f, 2f, 0.5f, new Color(0f, 1f, 0f, 0.1f));
@@ -261,6 +277,11 @@ public static class Elements
 		dormant.isCheckpoint = true;
 		dormant.seed.gameObject.SetActive(true);
 		dormant.onWakeUp = new[] { Signal(Build.Obj("WakeFocus", null, 2f, 1f).AddComponent<CameraFocusPoint>().gameObject, "TurnOn") };
+		// a neighbour to grow against, and a white tree's zone
+		Scenes.BuildZone("RightZone", 4.5f, -3f, 2f);
+		TreeParms white = P.Parms("White");
+		white.isWhite = true;
+		Scenes.BuildZone("WhiteZone", -6f, -3f, 2f).treeParmsOverride = white;
 	}
 
 	/// <summary>A scenery piece that grows over the view between levels and shrinks back.</summary>

@@ -174,7 +174,7 @@ public static class Scenes
 		gui.camMenuScreenshotResumeButton = Build.Button("CamMenuScreenshotResumeButton", cam, gui.CamMenu_Resume, -100f, -450f);
 		gui.camMenuPinchZoomText = Build.Label("CamMenuPinchZoomText", cam, "", "pinchZoom", -350f);
 
-		gui.winGroup = Build.Group("WinGroup", c, false);
+		gui.winGroup = Build.Group("WinGroup", hud, false);
 		gui.winButton = Build.Button("WinButton", gui.winGroup.transform, gui.FinishWinLevel, 0f, -300f);
 		gui.winVignetteImage = Build.Image("WinVignette", gui.winGroup.transform);
 		gui.winImage = Build.Image("WinImage", gui.winGroup.transform);

@@ -25,15 +25,24 @@ public class Shell
 		this.output = output;
 	}
 
-	/// <summary>A fresh game: GameState from its scene data, then the main menu.</summary>
-	public static GameState StartGame(string prefsFolder)
+	/// <summary>A fresh game: GameState from its scene data, then the main menu, or the named
+	/// scene: a level through GameState as the planet would load it, or a tool scene.</summary>
+	public static GameState StartGame(string prefsFolder, string scene = null)
 	{
 		Runtime.Reset();
 		Application.QuitRequested = false;
 		PlayerPrefs.Folder = prefsFolder;
 		Scenes.Install();
+		int level = Array.IndexOf(Scenes.Levels, scene);
+		if (scene != null && level < 0 && !Scenes.Elements.ContainsKey(scene)) throw new ArgumentException("no scene " + scene);
 		GameState gs = Scenes.CreateGameState();
-		Runtime.LoadNow(Scenes.MainMenu);
+		if (scene == null) Runtime.LoadNow(Scenes.MainMenu);
+		else
+		{
+			if (level >= 0) gs.LoadLevel(level);
+			else Application.LoadLevel(scene);
+			Runtime.Frame(FrameTime);
+		}
 		return gs;
 	}
 
@@ -64,14 +73,15 @@ public class Shell
 		Frames(1);
 	}
 
-	/// <summary>One finger from (x1, y1) to (x2, y2) in world units over the given seconds.</summary>
+	/// <summary>One finger from (x1, y1) to (x2, y2), world units where the drag starts, over the given seconds.</summary>
 	public void Drag(float x1, float y1, float x2, float y2, float seconds)
 	{
 		int steps = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
+		// the finger moves across the screen, so a drag that pans the camera stays the drag it was
+		Vector2 from = Screenward(x1, y1), to = Screenward(x2, y2);
 		for (int i = 0; i <= steps; i++)
 		{
-			float t = (float)i / steps;
-			EasyTouch.SetFinger(0, Screenward(x1 + (x2 - x1) * t, y1 + (y2 - y1) * t));
+			EasyTouch.SetFinger(0, Vector2.Lerp(from, to, (float)i / steps));
 			Frames(1);
 		}
 		EasyTouch.LiftFinger(0);
@@ -209,14 +219,19 @@ public class Shell
 			s.AppendFormat(Inv, "level {0} \"{1}\": flowers {2}/{3} secret {4} cuts {5}{6}{7}{8}{9}\n", gs.levelIndex, gs.GetLevelText(gs.levelIndex),
 				pl.fruitScore, ls.goalFruitScore, pl.secretScore, pl.GetNumCuts(), ls.HasWonLevel() ? " WON" : "", ls.lostLevel ? " LOST" : "",
 				ls.IsFinishingLevel() ? " finishing" : "", Time.timeScale == 0f ? " PAUSED" : "");
-			for (int i = 0; i < gs.trees.Count; i++)
+			foreach (DragNode n in UnityEngine.Object.FindObjectsOfType<DragNode>())
+				s.AppendFormat(Inv, "node {0} at {1}{2}{3}\n", n.name, V(n.transform.position), n is TreeNode && ((TreeNode)n).discovered ? " discovered" : "",
+					n.collider2D.enabled ? "" : " off");
+			List<Tree> trees = new List<Tree>(gs.trees);
+			if (gs.whiteTree != null) trees.Add(gs.whiteTree);
+			for (int i = 0; i < trees.Count; i++)
 			{
-				Tree tree = gs.trees[i];
+				Tree tree = trees[i];
 				TreeBranch[] branches = tree.GetTreeBranches();
 				int depth = 0;
 				foreach (TreeBranch b in branches) if (b != null) depth = Mathf.Max(depth, b.depth);
 				Bounds bounds = tree.GetFullBounds();
-				s.AppendFormat(Inv, "tree {0} at {1}: {2}{3}{4}, {5} branches, depth {6}, energy {7:0.00}, bounds {8}-{9}\n", i, V(tree.transform.position),
+				s.AppendFormat(Inv, "{0}tree {1} at {2}: {3}{4}{5}, {6} branches, depth {7}, energy {8:0.00}, bounds {9}-{10}\n", tree.parms.isWhite ? "white " : "", i, V(tree.transform.position),
 					tree.IsPlanted() ? "planted" : "placing", tree.currentlyGrowing ? " growing" : "", tree.isDecaying ? " decaying" : (tree.finishedGrowing ? " done" : ""),
 					branches.Count(b => b != null), depth, tree.GetEnergy(), V(bounds.min), V(bounds.max));
 			}

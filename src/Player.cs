@@ -4,9 +4,10 @@ using System.Collections.Generic;
 /// <summary>
 /// The player's hands in a level. Touches come from EasyTouch, as for Draggable and ChapterPlanet:
 /// a touch in a plantable zone or tree node drags a new seed up through the surface to plant it;
-/// any other one-finger touch moves a swipe that prunes what it crosses (or, while there is no
-/// branch to cut, pans the camera); two fingers pan and zoom the camera and a double tap gives the
-/// camera back to the smart camera. Also keeps the level's flower scores, cuts and sounds.
+/// any other one-finger touch moves a swipe that prunes what it crosses (or, in camera mode or
+/// while there is no branch to cut, pans the camera); two fingers pan and zoom the camera and a
+/// double tap gives the camera back to the smart camera. Also keeps the level's flower scores,
+/// cuts and sounds.
 /// </summary>
 public class Player : LittleMissBehaviour
 {
@@ -93,8 +94,9 @@ public class Player : LittleMissBehaviour
 			StartPinch(gesture);
 			return;
 		}
-		if (TryStartSeed(gesture.fingerIndex, pos)) return;
-		if (!HasBranchesToCut())
+		bool cameraMode = GameGUI.Instance.cameraMode;
+		if (!cameraMode && TryStartSeed(gesture.fingerIndex, pos)) return;
+		if (cameraMode || !HasBranchesToCut())
 		{
 			if (Cam.CanPanZoom()) Cam.StartPanning(gesture.position);
 			fingers[gesture.fingerIndex] = Mode.Pan;

@@ -450,13 +450,15 @@ public class Tree : LittleMissBehaviour
 
 	/// <summary>
 	/// The whole tree withers over time: its branches, its seed and its roots; then the tree
-	/// recycles its branches and itself.
+	/// recycles its branches and itself. Its flowers leave the score: the ones cashed in for a win
+	/// blow away instead of being lost, so the tree takes them off itself.
 	/// </summary>
 	public void Decay(float time)
 	{
 		if (isDecaying) return;
 		isDecaying = true;
 		decayEndTime = Time.time + time;
+		player.UpdateFruitScore(-fruitCashedIn);
 		foreach (TreeBranch b in GetTreeBranches())
 		{
 			if (b == null) break;

@@ -44,6 +44,7 @@ public class TreeNode : DragNode {
 
 	void Awake() {
 		startPos = transform.position;
+		player = GameState.Instance.player;
 		defaultColor = circleSprite.color;
 		defaultInsideColor = insideCircleSprite.color;
 		SetRadius();

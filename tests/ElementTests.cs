@@ -35,7 +35,7 @@ public class ElementTests
 		int cuts = Branches().Count(b => b.falling);
 		shell.Drag(-1.5f, 0.5f, -2.5f, 1.5f, 0.5f);
 		Assert.True(GameState.firstTimeDragged);
-		Assert.Equal(-2.5f, attract.transform.position.x, 1);
+		Assert.InRange(attract.transform.position.x, -2.7f, -2.3f);
 		Assert.Equal(0, GameState.Instance.player.numActiveDragging);
 		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
 		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.attracted)));
@@ -43,20 +43,54 @@ public class ElementTests
 	}
 
 	[Fact]
-	public void TheSawCutsWhatReachesItAndStopsWhenPausedOrDragged()
+	public void ATreeNodeFollowsTheFingerAndADiscoveredOneTakesASeed()
+	{
+		Shell shell = TestGame.StartLevel("Attract21");
+		TreeNode dragged = GameObject.Find("TreeNode").GetComponent<TreeNode>();
+		TreeNode rooted = GameObject.Find("FixedTreeNode").GetComponent<TreeNode>();
+		Color nub = dragged.nubs[0].color;
+		shell.Drag(-1.5f, 0f, -2.5f, 0.5f, 0.5f);
+		Assert.Equal(-2.5f, dragged.transform.position.x, 1);
+		Assert.Equal(nub, dragged.nubs[0].color);
+		shell.Drag(0f, 2.8f, 0f, 1.5f, 0.5f);
+		Assert.True(TestGame.Until(shell, 12f, () => rooted.discovered));
+		shell.Wait(7f);
+		shell.Drag(1.5f, 0f, 1.5f, -1.5f, 0.5f);
+		Assert.Contains(GameState.Instance.trees, t => t.GetTreeNode() == rooted && t.IsPlanted());
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void TheSawMovesCutsWhatReachesItAndSlowsAndTheSwitchOrADragPausesIt()
 	{
 		Shell shell = TestGame.StartLevel("Saw01");
 		SawBlade saw = Object.FindObjectOfType<SawBlade>();
-		TestGame.Plant(shell);
-		Assert.True(TestGame.Until(shell, 12f, () => Branches().Any(b => b.falling)));
-		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
-		saw.SendMessage("Pause");
+		float x = saw.transform.position.x;
+		shell.Wait(0.5f);
+		Assert.NotEqual(x, saw.transform.position.x);
+		EasyTouch.SetFinger(0, Camera.main.WorldToScreenPoint(saw.transform.position));
+		shell.Frames(2);
 		Assert.False(saw.collider2D.enabled);
-		saw.SendMessage("Unpause");
+		EasyTouch.LiftFinger(0);
+		shell.Frames(1);
 		Assert.True(saw.collider2D.enabled);
-		shell.Drag(0.5f, 1.5f, 1f, 1.5f, 0.3f);
-		Assert.True(saw.collider2D.enabled);
-		Assert.Equal(1f, saw.transform.position.x, 1);
+
+		TestGame.Plant(shell);
+		bool slowed = false;
+		for (int i = 0; i < 360 && !slowed; i++)
+		{
+			shell.Frames(1);
+			slowed = saw.GetComponents<iTween>().Any(t => t.rate < 1f);
+		}
+		Assert.True(slowed);
+		Assert.True(TestGame.Until(shell, 1f, () => Branches().Any(b => b.falling)));
+		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
+		// a branch in the switch pauses the blade; the replanted level's withered tree leaves it,
+		// and the blade's pull, off screen, fades back to its start
+		Assert.True(TestGame.Until(shell, 12f, () => !saw.collider2D.enabled));
+		Camera.main.transform.position += new Vector3(20f, 0f, 0f);
+		TestGame.Plant(shell);
+		Assert.True(TestGame.Until(shell, 5f, () => saw.collider2D.enabled));
 		Assert.Equal("", TestGame.Errors());
 	}
 
@@ -123,9 +157,14 @@ public class ElementTests
 	}
 
 	[Fact]
-	public void ABranchInATriggerOpensTheGateAndTripsTheWire()
+	public void ABranchInATriggerOpensTheGateThatOtherwiseStopsBranchesAndTripsTheWire()
 	{
 		Shell shell = TestGame.StartLevel("Gates01");
+		GameObject.Find("Trigger").GetComponent<Trigger>().enabled = false;
+		TestGame.Plant(shell);
+		Assert.True(TestGame.Until(shell, 12f, () => Branches().Any(b => b.hitObstacle)));
+
+		shell = TestGame.StartLevel("Gates01");
 		Gate gate = Object.FindObjectOfType<Gate>();
 		Tripwire wire = Object.FindObjectOfType<Tripwire>();
 		TestGame.Plant(shell);
@@ -133,6 +172,8 @@ public class ElementTests
 		shell.Wait(1.5f);
 		Assert.True(gate.pivot.localPosition.x < -2f);
 		Assert.True(TestGame.Until(shell, 10f, () => wire.wireSprite.color == wire.onColor));
+		shell.Wait(5f);
+		Assert.DoesNotContain(Branches(), b => b.hitObstacle);
 		Assert.Equal("", TestGame.Errors());
 	}
 

@@ -97,18 +97,28 @@ public class LevelTests
 	public void CameraModeAfterAWinPausesLetsTheCameraMoveAndSharesAScreenshot()
 	{
 		Shell shell = TestGame.StartLevel("Rocks01");
-		LevelState.Instance.goalFruitScore = 1;
 		TestGame.Plant(shell);
-		for (int i = 0; i < 30 && !LevelState.Instance.HasWonLevel(); i++) shell.Wait(1f);
-		shell.Wait(2f);
+		Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
+		// the outro's camera allows only zooming for its first four seconds
+		shell.Wait(5f);
 		Assert.True(shell.Click("CameraButton"));
 		shell.Wait(1f);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(GameGUI.Instance.cameraMode);
 		Assert.Equal(0f, GameGUI.Instance.inGameGroup.alpha);
+		Assert.False(shell.Click("WinButton"));
 		float size = Camera.main.orthographicSize;
 		shell.Pinch(0f, 0f, 2f);
 		Assert.True(Camera.main.orthographicSize < size);
+		// one finger pans by the drag, and a drag from the ground plants nothing
+		float x = Camera.main.transform.position.x;
+		shell.Drag(0f, 0f, -1f, 0f, 0.5f);
+		Assert.InRange(Camera.main.transform.position.x - x, 0.5f, 2.5f);
+		float y = Camera.main.transform.position.y;
+		shell.Drag(0f, -3f, 0f, -2f, 0.5f);
+		Assert.InRange(Camera.main.transform.position.y - y, -2.5f, -0.5f);
+		Assert.Single(GameState.Instance.trees);
+		Assert.True(LevelState.Instance.HasWonLevel());
 		Assert.True(shell.Click("CamMenuCameraButton"));
 		shell.Wait(1f);
 		Assert.Single(AndroidSocialGate.Shares);
@@ -116,6 +126,23 @@ public class LevelTests
 		shell.Wait(1f);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.False(GameGUI.Instance.cameraMode);
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
+	public void AReplantAfterAWinCountsOnlyTheNewTreesFlowersAndWinsAgain()
+	{
+		Shell shell = TestGame.StartLevel("Rocks01");
+		LevelState.Instance.goalFruitScore = 3;
+		TestGame.Plant(shell);
+		Assert.True(TestGame.Until(shell, 30f, () => LevelState.Instance.HasWonLevel()));
+		shell.Wait(5f);
+		TestGame.Plant(shell);
+		Assert.False(LevelState.Instance.HasWonLevel());
+		Assert.True(GameState.Instance.player.fruitScore < 3);
+		Assert.True(TestGame.Until(shell, 30f, () => LevelState.Instance.HasWonLevel()));
+		Assert.True(TestGame.Until(shell, 5f, () => shell.Click("WinButton")));
+		Assert.True(TestGame.Until(shell, 10f, () => Application.loadedLevelName == "Attract00"));
 		Assert.Equal("", TestGame.Errors());
 	}
 

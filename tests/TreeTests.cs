@@ -94,24 +94,11 @@ public class TreeTests
 
 public class TreeAgainstTreeTests
 {
-	static Zone AddZone(float x, float width, TreeParms parms = null)
-	{
-		Zone zone = null;
-		UnityEngine.StandIn.Runtime.BuildScene(() =>
-		{
-			zone = Scenes.BuildZone("Zone" + x, x, -3f, width);
-			zone.treeParmsOverride = parms;
-		});
-		LevelState.Instance.zones.Add(zone);
-		return zone;
-	}
-
 	[Fact]
 	public void AThickerBranchBreaksAThinnerOneOfAnotherTreeAndAWhiteTreeFadesWhenCut()
 	{
-		Shell shell = TestGame.StartLevel("Level51");
+		Shell shell = TestGame.StartLevel("Zones01");
 		LevelState.Instance.goalFruitScore = 100;
-		AddZone(4.5f, 2f);
 		Tree left = TestGame.Plant(shell, 1.5f);
 		Tree right = TestGame.Plant(shell, 4.2f);
 		Assert.NotSame(left, right);
@@ -119,9 +106,6 @@ public class TreeAgainstTreeTests
 		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
 		Assert.Contains(Object.FindObjectsOfType<TreeBranch>(), b => b.falling);
 
-		TreeParms white = Scenes.P.Parms("White");
-		white.isWhite = true;
-		AddZone(-6f, 2f, white);
 		Tree ghost = TestGame.Plant(shell, -6f);
 		Assert.Same(ghost, GameState.Instance.whiteTree);
 		shell.Wait(6f);
