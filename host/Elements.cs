@@ -170,6 +170,10 @@ public static class Elements
 		s.zone.isGround = false;
 		RootedNode("TreeNode", -1.5f, 0f, P.treeParms, true);
 		RootedNode("FixedTreeNode", 1.5f, 0f, P.treeParms, false);
+		// the camera comes down from above the ceiling, frames it, and pulls back out on a win
+		Build.Obj("CameraStart", null, 0f, 5f).AddComponent<CameraStart>().transform.localScale = Vector3.one * 2.7f;
+		Build.Obj("CameraOrigin", null, 0f, 1f).AddComponent<CameraOriginOverride>();
+		Build.Obj("CameraEnd", null, 0f, 4f).AddComponent<CameraEnd>().transform.localScale = Vector3.one * 5.4f;
 	}
 
 	/// <summary>A tree node: a circle of soil a tree can grow from, found when a branch reaches it.</summary>
@@ -276,7 +280,9 @@ public static class Elements
 		dormant.autoGrow = true;
 		dormant.isCheckpoint = true;
 		dormant.seed.gameObject.SetActive(true);
-		dormant.onWakeUp = new[] { Signal(Build.Obj("WakeFocus", null, 2f, 1f).AddComponent<CameraFocusPoint>().gameObject, "TurnOn") };
+		CameraFocusPoint focus = Build.Obj("WakeFocus", null, 2f, 1f).AddComponent<CameraFocusPoint>();
+		focus.isActive = false;
+		dormant.onWakeUp = new[] { Signal(focus.gameObject, "TurnOn") };
 		// a neighbour to grow against, and a white tree's zone
 		Scenes.BuildZone("RightZone", 4.5f, -3f, 2f);
 		TreeParms white = P.Parms("White");
@@ -319,5 +325,14 @@ public static class Elements
 		swing.type = "MoveBy";
 		swing.values = new Hashtable { { "x", 1f }, { "time", 1f }, { "looptype", "pingPong" }, { "easetype", "easeInOutSine" } };
 		s.levelState.treenglishTutorialGestureIcon = icon;
+		Build.Sprite("Vignette", null, 0f, 0f, 1f, 1f, new Color(0f, 0f, 0f, 0.2f)).gameObject.AddComponent<ScaleWithCamera>();
+		SpriteRenderer sign = Build.Sprite("Sign", null, 0f, 1f, 0.5f, 0.5f);
+		DistanceAlpha fade = sign.gameObject.AddComponent<DistanceAlpha>();
+		fade.sprites = new[] { sign };
+		fade.distFullTransparent = 4f;
+		fade.distFullOpaque = 1f;
+		GUIText caption = Build.Obj("Caption").AddComponent<GUIText>();
+		caption.text = "<b>Drift</b>";
+		caption.gameObject.AddComponent<TextShadow>();
 	}
 }

@@ -166,9 +166,7 @@ public class Prefabs
 	static BranchParms Branching()
 	{
 		BranchParms b = ScriptableObject.CreateInstance<BranchParms>();
-		float[] growth = { 2.5f, 2f, 1.8f, 1.5f, 1.2f, 1f };
-		b.branchDepths = new BranchDepthParms[growth.Length];
-		for (int i = 0; i < growth.Length; i++) b.branchDepths[i] = new BranchDepthParms { growthTime = growth[i], thickenTime = 2f * growth[i] };
+		b.branchDepths = Depths(2.5f, 2f, 1.8f, 1.5f, 1.2f, 1f);
 		b.branchLengths = Build.Curve(0f, 1.2f, 5f, 0.35f, 12f, 0.2f);
 		b.branchWidths = Build.Curve(0f, 0.18f, 5f, 0.04f, 12f, 0.02f);
 		b.maxLength = Build.Curve(0f, 2f, 5f, 0.6f, 12f, 0.3f);
@@ -203,6 +201,14 @@ public class Prefabs
 		b.branchBreakClips = Build.Clips("break", 2);
 		b.pollenClips = Build.Clips("pollen", 2);
 		return b;
+	}
+
+	/// <summary>Per-depth settings from each depth's growth time; thickening takes twice as long.</summary>
+	public static BranchDepthParms[] Depths(params float[] growth)
+	{
+		BranchDepthParms[] depths = new BranchDepthParms[growth.Length];
+		for (int i = 0; i < growth.Length; i++) depths[i] = new BranchDepthParms { growthTime = growth[i], thickenTime = 2f * growth[i] };
+		return depths;
 	}
 
 	static Mesh BranchMesh()

@@ -13,16 +13,17 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string prefs = Path.Combine(Path.GetTempPath(), "game-host-prefs"), scene = null;
+		bool demo = false, debug = false;
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--prefs" && i + 1 < args.Length) prefs = args[++i];
 			else if (args[i] == "--scene" && i + 1 < args.Length) scene = args[++i];
-			else if (args[i] == "--demo") GameState.DEMO_MODE = true;
-			else if (args[i] == "--debug") GameState.DEBUG_MODE = GameState.debugCollision = GameState.debugScore = true;
+			else if (args[i] == "--demo") demo = true;
+			else if (args[i] == "--debug") debug = true;
 		}
 
 		Shell shell = new Shell(Console.Out);
-		try { Shell.StartGame(prefs, scene); }
+		try { Shell.StartGame(prefs, scene, demo, debug); }
 		catch (ArgumentException e)
 		{
 			Console.Error.WriteLine(e.Message);

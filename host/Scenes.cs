@@ -438,6 +438,7 @@ public static class Scenes
 		scene.camera = BuildCamera(0f, CameraController.GetDefaultSize());
 		scene.gui = BuildGameGUI();
 		Build.Button("SkipCutsceneButton", scene.gui.transform, scene.gui.TrySkip, 0f, -500f);
+		if (GameState.DEBUG_MODE) Build.Button("DebugScoreButton", scene.gui.transform, scene.gui.ToggleDebugScore, -300f, -500f);
 		global::Elements.TransitionPiece("Hill", 3.5f, -2f, 1.5f);
 		Action<LevelScene> element;
 		if (Elements.TryGetValue(name, out element)) element(scene);

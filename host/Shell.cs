@@ -25,10 +25,13 @@ public class Shell
 		this.output = output;
 	}
 
-	/// <summary>A fresh game: GameState from its scene data, then the main menu, or the named
-	/// scene: a level through GameState as the planet would load it, or a tool scene.</summary>
-	public static GameState StartGame(string prefsFolder, string scene = null)
+	/// <summary>A fresh game: the demo and debug switches as the build sets them, GameState from its
+	/// scene data, then the main menu, or the named scene: a level through GameState as the planet
+	/// would load it, or a tool scene.</summary>
+	public static GameState StartGame(string prefsFolder, string scene = null, bool demo = false, bool debug = false)
 	{
+		GameState.DEMO_MODE = demo;
+		GameState.DEBUG_MODE = GameState.debugCollision = GameState.debugScore = debug;
 		Runtime.Reset();
 		Application.QuitRequested = false;
 		PlayerPrefs.Folder = prefsFolder;
@@ -212,6 +215,7 @@ public class Shell
 		if (Music.Instance != null)
 			s.AppendFormat(Inv, "music: {0} volume {1:0.00}{2}\n", Music.Instance.audio.clip != null ? Music.Instance.audio.clip.name : "none",
 				Music.Instance.audio.volume, Music.Instance.audio.mute ? " muted" : "");
+		if (GameState.DEBUG_MODE) s.AppendFormat("debug lines: {0}\n", GL.Vertices.Count / 2);
 		LevelState ls = LevelState.Instance;
 		if (ls != null && gs.IsPlayingLevel() && gs.player != null)
 		{

@@ -154,6 +154,7 @@ public static class Story
 
 	static void UndergroundStart(LevelScene s)
 	{
+		s.levelState.isCutscene = true;
 		Cutscene_UndergroundStart c = Build.Obj("UndergroundCutscene").AddComponent<Cutscene_UndergroundStart>();
 		c.fallingPetal = Piece("FallingPetal", null, 0f, 3f, 0.1f, 0.1f).gameObject;
 	}
@@ -204,6 +205,11 @@ public static class Story
 	{
 		s.levelState.customLevelOutro = true;
 		s.levelState.goalFruitScore = 100;
+		// the tree grows on through the explosion, until losing is turned off
+		TreeParms deep = P.Parms("CivTree");
+		deep.branchParms = Object.Instantiate(P.branchParms);
+		deep.branchParms.branchDepths = Prefabs.Depths(2.5f, 2f, 1.8f, 1.5f, 1.2f, 1f, 1.5f, 2f, 2.5f, 3f);
+		s.levelState.treeParmsOverride = deep;
 		GameObject go = Build.Obj("CivEnd");
 		go.AddComponent<AudioSource>().clip = Build.Clip("civEndMusic", 60f);
 		CivEnd c = go.AddComponent<CivEnd>();
@@ -312,8 +318,11 @@ public static class Story
 		t.badIntroSound = Inactive(Build.Obj("TeaserBadSound")).AddComponent<BadIntroSound>();
 		t.badIntroSound.gameObject.AddComponent<AudioSource>();
 		t.timeLapse = Lapse("TeaserTimeLapse", 18f);
+		// the cards are on and see-through: the teaser fades only their alpha
 		t.websiteGroup = Group(s, "WebsiteGroup");
+		t.websiteGroup.gameObject.SetActive(true);
 		t.comingSoonGroup = Group(s, "ComingSoonGroup");
+		t.comingSoonGroup.gameObject.SetActive(true);
 		t.shadowPivot = Build.Obj("ShadowPivot").transform;
 		t.shadowPivotFinal = Build.Obj("ShadowPivotFinal").transform;
 		t.shadowPivotFinal.eulerAngles = new Vector3(0f, 0f, 40f);
@@ -362,7 +371,9 @@ public static class Story
 		PromoGIF promo = Build.Obj("PromoGIF").AddComponent<PromoGIF>();
 		promo.shadowLeftSprite = Piece("ShadowLeft", null, -5f, 0f);
 		promo.shadowSprite = Piece("ShadowRight", null, 5f, 0f);
-		Build.Obj("ScreenCaptureRig").AddComponent<ScreenCaptureRig>();
+		GameObject rig = Build.Obj("ScreenCaptureRig");
+		rig.AddComponent<ScreenCaptureRig>();
+		Build.Button("CaptureRigButton", s.gui.transform, () => rig.SetActive(true), 0f, -400f);
 	}
 
 	static void Meshes(LevelScene s)

@@ -211,7 +211,7 @@ public class GameGUI : LittleMissBehaviour {
 			}
 		}
 
-		if(GameState.DEBUG_MODE && GameState.debugScore) {
+		if(GameState.DEBUG_MODE && GameState.debugScore && GameState.Instance.IsPlayingLevel()) {
 			scoreDebugText.text = GameState.Instance.player.fruitScore + "/" + LevelState.Instance.goalFruitScore;
 		}
 	}

@@ -183,13 +183,16 @@ public class ElementTests
 		Shell shell = TestGame.StartLevel("Zones01");
 		LevelState.Instance.goalFruitScore = 100;
 		Zone dormant = GameObject.Find("DormantZone").GetComponent<Zone>();
+		CameraFocusPoint focus = GameObject.Find("WakeFocus").GetComponent<CameraFocusPoint>();
 		Assert.True(dormant.isDormant);
+		Assert.False(focus.isActive);
 		TestGame.Plant(shell);
 		Assert.True(TestGame.Until(shell, 15f, () => Object.FindObjectsOfType<PollenEffect>().Length > 0));
 		Assert.True(TestGame.Until(shell, 15f, () => !dormant.isDormant));
 		Assert.True(TestGame.Until(shell, 10f, () => GameState.Instance.trees.Count == 2));
 		Assert.True(dormant.mySeed.myTree.IsPlanted());
-		Assert.True(GameObject.Find("WakeFocus").GetComponent<CameraFocusPoint>().isActive);
+		Assert.True(focus.isActive);
+		Assert.True(TestGame.Until(shell, 3f, () => focus.focusRatio > 0.5f));
 		Assert.Equal("", TestGame.Errors());
 	}
 

@@ -23,20 +23,20 @@ public static class TestGame
 		Debug.Logged += line => Log.Add(line);
 	}
 
-	public static Shell Start(string prefsFolder = null)
+	/// <summary>The start's own way in: the main menu, or the scene and switches its options name.</summary>
+	public static Shell Start(string prefsFolder = null, string scene = null, bool demo = false, bool debug = false)
 	{
 		ResetStatics();
 		Log.Clear();
 		string folder = prefsFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-		Shell.StartGame(folder);
+		Shell.StartGame(folder, scene, demo, debug);
 		return new Shell(Output);
 	}
 
-	/// <summary>Loads a level scene through GameState and runs its first frames.</summary>
+	/// <summary>Starts at a level scene, as --scene does, and runs its first second.</summary>
 	public static Shell StartLevel(string level)
 	{
-		Shell shell = Start();
-		GameState.Instance.LoadLevel(Array.IndexOf(Scenes.Levels, level));
+		Shell shell = Start(null, level);
 		shell.Wait(1f);
 		return shell;
 	}
@@ -64,7 +64,6 @@ public static class TestGame
 		GameState.showTitle = true;
 		GameState.showConstellation = GameState.skipIntroTransition = GameState.isRestart = GameState.allowSkipIntroLevel = false;
 		GameState.firstTimePruned = GameState.firstTimeDragged = false;
-		GameState.DEMO_MODE = GameState.DEBUG_MODE = GameState.debugCollision = GameState.debugScore = false;
 		GameState.flowerSoundVariant = GameState.numTimesUsedManualCam = 0;
 		GameState.replantTutorialPromptLevels.Clear();
 		Zone.numZones = Trigger.numTriggers = Fruit.uniqueIdx = BackgroundStar.numStars = 0;

@@ -63,6 +63,8 @@ public class StoryTests
 		Assert.True(LevelState.Instance.isCutscene);
 		Assert.True(TestGame.Until(shell, 12f, () => !LevelState.Instance.isCutscene));
 		Assert.True(TestGame.Until(shell, 3f, () => GameObject.Find("FallingPetal") == null));
+		Assert.True(TestGame.Until(shell, 3f, () => GameGUI.Instance.inGameGroup.alpha == 1f));
+		Assert.True(shell.Click("MenuButton"));
 
 		foreach (string level in new[] { "PreEnd", "RedsEnd" })
 		{
@@ -81,7 +83,13 @@ public class StoryTests
 		Shell shell = TestGame.StartLevel("CivEnding");
 		TestGame.Plant(shell);
 		Assert.True(TestGame.Until(shell, 30f, () => GameState.Instance.player.fruitScore >= 2));
-		Assert.True(TestGame.Until(shell, 30f, () => Application.loadedLevelName == "Thanks"));
+		bool lost = false;
+		Assert.True(TestGame.Until(shell, 30f, () =>
+		{
+			lost |= LevelState.Instance.lostLevel;
+			return Application.loadedLevelName == "Thanks";
+		}));
+		Assert.False(lost);
 		Assert.True(GameState.Instance.IsLevelCompleted(17));
 		Assert.True(TestGame.Until(shell, 30f, () => GameState.Instance.trees.Count == 1));
 		Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.postCivTouchedFirstStar));
@@ -101,11 +109,8 @@ public class StoryTests
 	[Fact]
 	public void DemoModeShowsItsSplashesLinksTheStoreAndLoopsToTheFirstLevel()
 	{
-		TestGame.Start();
-		GameState.DEMO_MODE = true;
-		Shell shell = new Shell(TestGame.Output);
-		GameState.Instance.LoadLevel(5);
-		shell.Frames(2);
+		Shell shell = TestGame.Start(null, "Cutscene20", true);
+		shell.Frames(1);
 		Assert.NotNull(DemoGUI.Instance);
 		Assert.False(GameGUI.Instance.menuButton.gameObject.activeSelf);
 		shell.Wait(6f);

@@ -9,8 +9,7 @@ public class ToolTests
 {
 	static Shell Load(string scene)
 	{
-		Shell shell = TestGame.Start();
-		Application.LoadLevel(scene);
+		Shell shell = TestGame.Start(null, scene);
 		shell.Frames(2);
 		return shell;
 	}
@@ -26,6 +25,8 @@ public class ToolTests
 		Assert.True(TestGame.Until(shell, 5f, () => GameState.Instance.trees.Count == 1));
 		Assert.True(TestGame.Until(shell, 30f, () => teaser.buildingLeft.gameObject.activeSelf));
 		Assert.True(TestGame.Until(shell, 30f, () => teaser.titleSprite.enabled));
+		Assert.True(TestGame.Until(shell, 30f, () => teaser.comingSoonGroup.gameObject.activeInHierarchy && teaser.comingSoonGroup.alpha > 0.5f));
+		Assert.True(TestGame.Until(shell, 30f, () => teaser.websiteGroup.gameObject.activeInHierarchy && teaser.websiteGroup.alpha > 0.5f));
 		Assert.True(TestGame.Until(shell, 40f, () => Application.QuitRequested));
 		Assert.Equal("", TestGame.Errors());
 	}
@@ -52,9 +53,7 @@ public class ToolTests
 
 		shell = Load("Capture");
 		Assert.False(LevelState.Instance.isTrailer);
-		Object.FindObjectsOfType<Transform>();
-		GameObject rig = Runtime.SceneObjects().First(g => g.name == "ScreenCaptureRig");
-		rig.SetActive(true);
+		Assert.True(shell.Click("CaptureRigButton"));
 		shell.Frames(2);
 		Assert.True(LevelState.Instance.isTrailer);
 
@@ -119,18 +118,16 @@ public class ToolTests
 	[Fact]
 	public void DebugViewsDrawCollisionLinesShowTheScoreNameTheLevelsAndToggleTheHUD()
 	{
-		TestGame.Start();
-		GameState.DEBUG_MODE = GameState.debugCollision = true;
-		Shell shell = new Shell(TestGame.Output);
-		GameState.Instance.LoadLevel(12);
+		Shell shell = TestGame.Start(null, null, false, true);
+		shell.Wait(2f);
+		Assert.Equal("", TestGame.Errors());
+		shell = TestGame.Start(null, "Growth01", false, true);
 		shell.Wait(1f);
-		GameState.debugScore = true;
 		Assert.Contains(TestGame.Log, l => l.StartsWith("Level 12 (chapter 4): Growth01"));
 		TestGame.Plant(shell);
 		shell.Wait(1f);
 		Assert.True(GL.Vertices.Count >= 2);
-		GameGUI.Instance.ToggleDebugScore();
-		shell.Frames(1);
+		Assert.True(shell.Click("DebugScoreButton"));
 		Assert.Equal(GameState.Instance.player.fruitScore + "/10", GameGUI.Instance.scoreDebugText.text);
 		GameGUI.Instance.ToggleHUD();
 		Assert.Equal(0f, GameGUI.Instance.inGameGroup.alpha);
