@@ -18,11 +18,6 @@ public static class Build
 		return go;
 	}
 
-	public static T Add<T>(GameObject go) where T : Component
-	{
-		return go.AddComponent<T>();
-	}
-
 	public static SpriteRenderer Sprite(string name, Transform parent, float x = 0f, float y = 0f, float sx = 1f, float sy = 1f, Color? color = null)
 	{
 		GameObject go = Obj(name, parent, x, y);

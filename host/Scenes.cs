@@ -79,7 +79,7 @@ public static class Scenes
 	//--------------------
 	// Shared pieces
 	//--------------------
-	static Music BuildMusic()
+	static void BuildMusic()
 	{
 		GameObject go = Build.Obj("Music");
 		go.AddComponent<AudioSource>();
@@ -90,7 +90,6 @@ public static class Scenes
 		GameObject stinger = Build.Obj("InfectStinger", go.transform);
 		stinger.AddComponent<AudioSource>().clip = Build.Clip("infectLoop", 4f);
 		music.infectStinger = stinger.AddComponent<InfectStinger>();
-		return music;
 	}
 
 	static LevelState BuildLevelState(int goal)
@@ -112,7 +111,6 @@ public static class Scenes
 		ls.fruitSecretClips = Build.Clips("flowerSecret", 1);
 		ls.fruitBlowClip = Build.Clip("blow");
 		ls.noiseWinColor = ls.noiseWinColorPhone = new Color(1f, 1f, 1f, 0.3f);
-		ls.tutorialPlantDelay = 6.5f;
 		return ls;
 	}
 
@@ -430,12 +428,12 @@ public static class Scenes
 	static void BuildLevel(string name)
 	{
 		LevelScene scene = new LevelScene();
-		scene.music = BuildMusic();
-		scene.player = BuildPlayer();
+		BuildMusic();
+		BuildPlayer();
 		scene.zone = BuildZone("Zone", 0f, -3f, 6f);
 		Build.Sprite("Background", null, 0f, 0f, 20f, 20f, new Color(0.85f, 0.85f, 0.85f));
 		scene.levelState = BuildLevelState(name == "Intro" ? 3 : 10);
-		scene.camera = BuildCamera(0f, CameraController.GetDefaultSize());
+		BuildCamera(0f, CameraController.GetDefaultSize());
 		scene.gui = BuildGameGUI();
 		Build.Button("SkipCutsceneButton", scene.gui.transform, scene.gui.TrySkip, 0f, -500f);
 		if (GameState.DEBUG_MODE) Build.Button("DebugScoreButton", scene.gui.transform, scene.gui.ToggleDebugScore, -300f, -500f);
@@ -444,7 +442,7 @@ public static class Scenes
 		if (Elements.TryGetValue(name, out element)) element(scene);
 	}
 
-	static Player BuildPlayer()
+	static void BuildPlayer()
 	{
 		GameObject go = Build.Obj("Player");
 		go.AddComponent<AudioSource>();
@@ -464,7 +462,6 @@ public static class Scenes
 			swipe.swipeRockClip = Build.Clip("swipeRock");
 			player.swipes[i] = swipe;
 		}
-		return player;
 	}
 
 	/// <summary>A zone of soil: its collider is the planting area, its top edge the surface.</summary>
@@ -492,8 +489,6 @@ public static class Scenes
 /// <summary>The objects of a level scene that element builders add to.</summary>
 public class LevelScene
 {
-	public Music music;
-	public Player player;
 	public Zone zone;
 	public LevelState levelState;
 	public Camera camera;

@@ -124,6 +124,8 @@ public class GameState : LittleMissBehaviour
 
 		retries = new int[levels.Length];
 		LoadSave();
+		// a player who signed in stays signed in from one start to the next
+		if (PlayerPrefs.GetInt(SIGN_IN_PREF, 0) == 1) GooglePlay_SignIn(false);
 
 		StringManager.OnLoadStrings += OnStringsLoaded;
 		StringManager.LoadStrings(Application.systemLanguage);
@@ -684,12 +686,12 @@ public class GameState : LittleMissBehaviour
 	}
 
 	/// <summary>
-	/// fromSettings: the settings button asked; otherwise the prompt at the end of the first
-	/// level.
+	/// fromSettings: the settings button asked; otherwise the game did, at the start or at the
+	/// prompt at the end of the first level.
 	/// </summary>
 	public void GooglePlay_SignIn(bool fromSettings)
 	{
-		Debug.Log("Google Play sign-in from " + (fromSettings ? "settings" : "the first level"));
+		Debug.Log("Google Play sign-in from " + (fromSettings ? "settings" : "the game"));
 		Social.localUser.Authenticate(success =>
 		{
 			signedIn = success;

@@ -29,7 +29,7 @@ public class Player : LittleMissBehaviour
 	[HideInInspector] public int fruitScore;
 	[HideInInspector] public int secretScore;
 
-	enum Mode { None, Seed, Swipe, Pan, Pinch }
+	enum Mode { Seed, Swipe, Pan, Pinch }
 
 	Dictionary<int, Mode> fingers = new Dictionary<int, Mode>();
 	Dictionary<int, Vector2> pinchFingers = new Dictionary<int, Vector2>();

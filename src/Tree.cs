@@ -15,9 +15,10 @@ public class Tree : LittleMissBehaviour
 	const int MAX_BRANCHES = 400;
 
 	/// <summary>
-	/// Mesh copies made by the branches, destroyed with the trees when the scene goes.
+	/// Mesh copies made by the branches of every tree, destroyed when the last tree goes.
 	/// </summary>
 	public static List<Mesh> meshesToCleanup = new List<Mesh>();
+	static int numTrees;
 
 	/// <summary>
 	/// Settings used when neither the zone, the tree node nor the level overrides them.
@@ -74,6 +75,7 @@ public class Tree : LittleMissBehaviour
 	void Awake()
 	{
 		defaultParms = parms;
+		numTrees++;
 	}
 
 	void ResetState()
@@ -538,6 +540,7 @@ public class Tree : LittleMissBehaviour
 
 	void OnDestroy()
 	{
+		if (--numTrees > 0) return;
 		foreach (Mesh mesh in meshesToCleanup) Destroy(mesh);
 		meshesToCleanup.Clear();
 	}

@@ -32,7 +32,6 @@ public class ElementTests
 		Assert.False(attract.canDrag);
 		TestGame.Plant(shell);
 		Assert.True(TestGame.Until(shell, 10f, () => attract.canDrag));
-		int cuts = Branches().Count(b => b.falling);
 		shell.Drag(-1.5f, 0.5f, -2.5f, 1.5f, 0.5f);
 		Assert.True(GameState.firstTimeDragged);
 		Assert.InRange(attract.transform.position.x, -2.7f, -2.3f);
@@ -117,14 +116,16 @@ public class ElementTests
 		Assert.True(red.parms.isRed);
 		TestGame.Plant(shell);
 		Tree mine = GameState.Instance.activeTree;
-		System.Func<TreeBranch, bool> sickAndLong = b => b != null && b.infected && !b.fullyInfected && b.length > 0.2f;
+		// a branch the red reached whose parent is still healthy: a cut below the red
+		System.Func<TreeBranch, bool> sickAndLong = b => b != null && b.infected && !b.fullyInfected && b.length > 0.2f
+			&& b.parentBranch != null && !b.parentBranch.infected;
 		Assert.True(TestGame.Until(shell, 15f, () => mine.GetTreeBranches().Any(sickAndLong)));
 		Assert.True(Music.Instance.infectStinger.isPlayingInfectLoop);
 		TreeBranch sick = mine.GetTreeBranches().First(sickAndLong);
 		Vector3 at = sick.GetPos(0.3f), along = (sick.GetEndPos() - sick.GetPos(0f)).normalized;
 		Vector3 across = new Vector3(-along.y, along.x, 0f) * 0.4f;
 		shell.Drag(at.x - across.x, at.y - across.y, at.x + across.x, at.y + across.y, 0.1f);
-		if (!sick.parentBranch.infected) Assert.False(sick.infected);
+		Assert.False(sick.infected);
 		Assert.Equal("", TestGame.Errors());
 	}
 
@@ -205,6 +206,7 @@ public class ElementTests
 		shell.Wait(0.5f);
 		Assert.True(mover.transform.position.x > start.x + 0.2f);
 		mover.Slow(0.1f);
+		Assert.NotEmpty(mover.GetComponents<iTween>());
 		Assert.All(mover.GetComponents<iTween>(), t => Assert.Equal(0.1f, t.rate));
 		TestGame.Plant(shell);
 		TestGame.Plant(shell);

@@ -28,6 +28,8 @@ public static class TestGame
 	{
 		ResetStatics();
 		Log.Clear();
+		// the generator seeds itself from the clock; a fixed seed makes a failure repeatable
+		UnityEngine.Random.seed = 1;
 		string folder = prefsFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Shell.StartGame(folder, scene, demo, debug);
 		return new Shell(Output);
@@ -68,10 +70,6 @@ public static class TestGame
 		GameState.replantTutorialPromptLevels.Clear();
 		Zone.numZones = Trigger.numTriggers = Fruit.uniqueIdx = BackgroundStar.numStars = 0;
 		Util.lines.Clear();
-		Application.OpenedURLs.Clear();
-		UnityEngine.SocialPlatforms.Local.Requests.Clear();
-		AndroidDialog.Shown.Clear();
-		AndroidSocialGate.Shares.Clear();
 		typeof(ChapterPlanet).GetField("isInitialLoad", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 	}
 

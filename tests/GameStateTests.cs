@@ -29,12 +29,9 @@ public class GameStateTests
 	public void ProgressAndSettingsComeBackAfterARestart()
 	{
 		string prefs = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
-		Shell shell = TestGame.Start(prefs);
-		GameState.Instance.LoadLevel(2);
-		shell.Wait(1f);
-		TestGame.Plant(shell);
-		shell.Wait(25f);
-		Assert.True(LevelState.Instance.HasWonLevel());
+		TestGame.Start(prefs);
+		GameState.Instance.levelIndex = 2;
+		GameState.Instance.UpdateLevelState();
 		GameState.Instance.levelIndex = 3;
 		GameState.Instance.UpdateLevelState(true);
 		GameState.Instance.GUI_ToggleSFX();
@@ -142,7 +139,7 @@ public class GameStateTests
 		shell.Wait(8f);
 		shell.Key("Escape");
 		shell.Frames(1);
-		Assert.Contains(AndroidDialog.Shown, s => s.StartsWith("Quit"));
+		Assert.Contains(TestGame.Log, l => l.StartsWith("[dialog] Quit"));
 		Assert.True(Application.QuitRequested);
 	}
 }

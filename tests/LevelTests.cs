@@ -121,7 +121,7 @@ public class LevelTests
 		Assert.True(LevelState.Instance.HasWonLevel());
 		Assert.True(shell.Click("CamMenuCameraButton"));
 		shell.Wait(1f);
-		Assert.Single(AndroidSocialGate.Shares);
+		Assert.Single(TestGame.Log, l => l.StartsWith("[share]") && l.EndsWith("(image)"));
 		Assert.True(shell.Click("CamMenuResumeButton"));
 		shell.Wait(1f);
 		Assert.Equal(1f, Time.timeScale);

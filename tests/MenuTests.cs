@@ -1,14 +1,13 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Xunit;
 
 public class MenuTests
 {
-	static Shell ReadyMenu()
+	static Shell ReadyMenu(string prefs = null)
 	{
-		Shell shell = TestGame.Start();
+		Shell shell = TestGame.Start(prefs);
 		shell.Wait(13f);
 		return shell;
 	}
@@ -86,7 +85,7 @@ public class MenuTests
 		Assert.True(MainGUI.Instance.creditsGroup.gameObject.activeSelf);
 		Assert.True(shell.Click("TwitterButton2"));
 		Assert.True(shell.Click("StudioButton"));
-		Assert.Equal(new[] { "twitter:///user?screen_name=dev_beta", "http://www.studio.example" }, Application.OpenedURLs);
+		Assert.Equal(new[] { "[url] twitter:///user?screen_name=dev_beta", "[url] http://www.studio.example" }, TestGame.Log.Where(l => l.StartsWith("[url]")));
 		Assert.True(shell.Click("CreditsCloseButton"));
 		shell.Wait(1f);
 		Assert.False(MainGUI.Instance.creditsGroup.gameObject.activeSelf);
@@ -109,18 +108,22 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void SigningInAndOutChangesTheButtonAndTheAchievementsShow()
+	public void SigningInAndOutChangesTheButtonLastsToTheNextStartAndTheAchievementsShow()
 	{
-		Shell shell = ReadyMenu();
+		string prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
+		Shell shell = ReadyMenu(prefs);
 		shell.Click("SettingsButton");
 		shell.Wait(1f);
 		Assert.Equal("Sign in", GameObject.Find("GooglePlayButton").GetComponent<Text>().text);
 		Assert.Null(Shell.FindButton("AchievementsButton"));
 		Assert.True(shell.Click("GooglePlayButton"));
-		shell.Wait(0.5f);
+
+		shell = ReadyMenu(prefs);
+		shell.Click("SettingsButton");
+		shell.Wait(1f);
 		Assert.Equal("Sign out", GameObject.Find("GooglePlayButton").GetComponent<Text>().text);
 		Assert.True(shell.Click("AchievementsButton"));
-		Assert.Equal("show achievements", Local.Requests.Last());
+		Assert.Equal("[social] show achievements", TestGame.Log.Last());
 		Assert.True(shell.Click("GooglePlayButton"));
 		shell.Wait(0.5f);
 		Assert.Equal("Sign in", GameObject.Find("GooglePlayButton").GetComponent<Text>().text);

@@ -117,7 +117,7 @@ public class StoryTests
 		TestGame.Plant(shell);
 		Assert.True(TestGame.Until(shell, 30f, () => DemoGUI.Instance.demoOutroSplashGroup.alpha == 1f));
 		Assert.True(TestGame.Until(shell, 10f, () => shell.Click("StoreBadgeButton")));
-		Assert.Single(Application.OpenedURLs);
+		Assert.Single(TestGame.Log, l => l.StartsWith("[url]"));
 		Assert.True(TestGame.Until(shell, 40f, () => Application.loadedLevelName == "Intro"));
 		Assert.Equal("", TestGame.Errors());
 	}

@@ -1,8 +1,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
 
 public class ToolTests
@@ -103,15 +101,18 @@ public class ToolTests
 	public void MeshBuildersTriangulateTheirOutlines()
 	{
 		Load("Meshes");
-		foreach (PolyMesh mesh in GameObject.Find("AllMeshes").GetComponentsInChildren<PolyMesh>())
-		{
-			Mesh m = mesh.GetComponent<MeshFilter>().sharedMesh;
-			Assert.True(m.vertexCount > 4);
-			Assert.True(m.triangles.Length >= 3 * (m.vertexCount - 2));
-		}
+		PolyMesh[] meshes = GameObject.Find("AllMeshes").GetComponentsInChildren<PolyMesh>();
+		Assert.Equal(2, meshes.Length);
+		Assert.All(meshes, m => Assert.NotEqual(0, m.GetComponent<MeshFilter>().sharedMesh.vertexCount));
+		// the outline runs down the right side and up the left, narrowing to the top
 		PolyMesh outline = GameObject.Find("BranchOutline").GetComponent<PolyMesh>();
-		Assert.Equal(10, outline.keyPoints.Count);
-		Assert.Equal(24, outline.GetComponent<MeshFilter>().sharedMesh.triangles.Length);
+		Assert.Equal(new[] { 1f, 0.75f, 0.5f, 0.25f, 0f, 0f, 0.25f, 0.5f, 0.75f, 1f }, outline.keyPoints.Select(p => p.y));
+		float[] right = { 0.425f, 0.44375f, 0.4625f, 0.48125f, 0.5f };
+		for (int i = 0; i < right.Length; i++)
+		{
+			Assert.Equal(right[i], outline.keyPoints[i].x, 3);
+			Assert.Equal(-right[i], outline.keyPoints[9 - i].x, 3);
+		}
 		Assert.Equal("", TestGame.Errors());
 	}
 

@@ -67,6 +67,24 @@ public class TreeTests
 	}
 
 	[Fact]
+	public void ATreeThatGoesLeavesTheOtherTreesBranchMeshes()
+	{
+		Shell shell = TestGame.StartLevel("Level51");
+		Tree tree = TestGame.Plant(shell);
+		shell.Wait(3f);
+		Tree other = null;
+		UnityEngine.StandIn.Runtime.BuildScene(() =>
+		{
+			other = Build.Obj("OtherTree").AddComponent<Tree>();
+			other.parms = Scenes.P.treeParms;
+		});
+		Object.Destroy(other.gameObject);
+		shell.Frames(2);
+		Assert.All(tree.GetTreeBranches(), b => Assert.True(b.GetComponent<MeshFilter>().sharedMesh != null));
+		Assert.Equal("", TestGame.Errors());
+	}
+
+	[Fact]
 	public void TheSmartCameraFramesTheTreeAndTheFingersTakeItOver()
 	{
 		Shell shell = TestGame.StartLevel("Level51");

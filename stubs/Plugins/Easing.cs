@@ -12,16 +12,12 @@ namespace UnityEngine.StandIn
                 case "easeInQuad": return t * t;
                 case "easeOutQuad": return t * (2f - t);
                 case "easeInOutQuad": return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
-                case "easeInCubic": return t * t * t;
                 case "easeOutCubic": { float u = 1f - t; return 1f - u * u * u; }
                 case "easeInOutCubic": return t < 0.5f ? 4f * t * t * t : 1f - 4f * (1f - t) * (1f - t) * (1f - t);
-                case "easeInQuint": return t * t * t * t * t;
-                case "easeOutQuint": { float u = 1f - t; return 1f - u * u * u * u * u; }
                 case "easeInOutQuint": return t < 0.5f ? 16f * t * t * t * t * t : 1f - 16f * (float)Math.Pow(1f - t, 5);
                 case "easeInSine": return 1f - (float)Math.Cos(t * Math.PI / 2);
                 case "easeOutSine": return (float)Math.Sin(t * Math.PI / 2);
                 case "easeInOutSine": return 0.5f - 0.5f * (float)Math.Cos(t * Math.PI);
-                case "easeInExpo": return t <= 0f ? 0f : (float)Math.Pow(2, 10 * (t - 1));
                 case "easeOutExpo": return t >= 1f ? 1f : 1f - (float)Math.Pow(2, -10 * t);
                 case "easeInOutExpo":
                     if (t <= 0f || t >= 1f) return t;

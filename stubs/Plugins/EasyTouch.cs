@@ -12,7 +12,6 @@ public class Gesture
     public int fingerIndex;
     public int touchCount;
     public Vector2 position;
-    public Vector2 startPosition;
     public Vector2 deltaPosition;
     public GameObject pickObject;
 
@@ -36,7 +35,7 @@ public static class EasyTouch
 
     class Finger
     {
-        public Vector2 position, lastPosition, startPosition;
+        public Vector2 position, lastPosition;
         public GameObject pick;
         public bool started, lifted, restart;
     }
@@ -100,16 +99,13 @@ public static class EasyTouch
             {
                 f.started = true;
                 f.restart = false;
-                f.startPosition = f.position;
                 f.pick = PickAt(f.position);
                 g.deltaPosition = Vector2.zero;
-                g.startPosition = f.startPosition;
                 g.pickObject = f.pick;
                 if (On_TouchStart != null) On_TouchStart(g);
             }
             else
             {
-                g.startPosition = f.startPosition;
                 g.pickObject = f.pick;
                 if (f.lifted) { if (On_TouchUp != null) On_TouchUp(g); }
                 else if (On_TouchDown != null) On_TouchDown(g);

@@ -10,8 +10,7 @@ using UnityEngine.UI;
 
 public enum LeanTweenType
 {
-    notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic,
-    easeInQuint, easeOutQuint, easeInOutQuint, easeInSine, easeOutSine, easeInOutSine, easeInExpo, easeOutExpo, easeInOutExpo
+    linear, easeOutQuad, easeInQuad, easeInOutQuad, easeOutCubic, easeInOutCubic, easeInSine, easeOutSine, easeInOutSine
 }
 
 public class LTBezierPath

@@ -20,11 +20,9 @@ namespace PigeonCoopToolkit.Effects.Trails
     {
         public PCTrailRendererData TrailData = new PCTrailRendererData();
         public bool Emit = true;
-        [NonSerialized] public int clears;
 
         public void ClearSystem(bool emitState)
         {
-            clears++;
             Emit = emitState;
         }
     }

@@ -11,12 +11,8 @@ using UnityEngine.StandIn;
 
 public class iTween : MonoBehaviour
 {
-    public enum EaseType
-    {
-        easeInQuad, easeOutQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic, easeInQuint, easeOutQuint,
-        easeInOutQuint, easeInSine, easeOutSine, easeInOutSine, easeInExpo, easeOutExpo, easeInOutExpo, linear
-    }
-    public enum LoopType { none, loop, pingPong }
+    public enum EaseType { easeInQuad, easeOutQuad, easeInOutQuad, easeInOutQuint, easeInSine, easeOutSine, easeInOutSine, easeInOutExpo, linear }
+    public enum LoopType { none, pingPong }
 
     /// <summary>Speed factor of this tween (1 = normal).</summary>
     public float rate = 1f;

@@ -1,8 +1,6 @@
-// Stand-in for Unity's audio: plain holders. An AudioSource records what it was asked to play
-// and counts as playing until its clip's length has passed (forever when looping); AudioClips are
-// blank placeholders of a given length.
+// Stand-in for Unity's audio: plain holders. An AudioSource counts as playing until its clip's
+// length has passed (forever when looping); AudioClips are blank placeholders of a given length.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -23,11 +21,8 @@ namespace UnityEngine
         public float pitch = 1f;
         public bool loop;
         public bool mute;
-        public bool playOnAwake;
         [NonSerialized] float playEnd = -1f;
         [NonSerialized] bool paused;
-        /// <summary>Every clip started on this source, one-shots included.</summary>
-        [NonSerialized] public readonly List<AudioClip> Played = new List<AudioClip>();
 
         public bool isPlaying
         {
@@ -39,10 +34,8 @@ namespace UnityEngine
             paused = false;
             if (clip == null) return;
             playEnd = Time.unscaledTime + clip.length / Math.Max(Math.Abs(pitch), 0.01f);
-            Played.Add(clip);
         }
-        public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
-        public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) Played.Add(c); }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { playEnd = -1f; paused = false; }
         public void Pause() { paused = true; }
 

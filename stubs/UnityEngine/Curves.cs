@@ -1,5 +1,5 @@
 // Stand-in for Unity's AnimationCurve (Hermite keys, clamped outside the keys), Keyframe and
-// Gradient (linear colour and alpha keys).
+// Gradient (its colour and alpha keys).
 using System;
 
 namespace UnityEngine
@@ -32,14 +32,6 @@ namespace UnityEngine
                 Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
             }
         }
-        public int length { get { return m_Keys.Length; } }
-
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
-        {
-            float s = (v1 - v0) / (t1 - t0);
-            return new AnimationCurve(new Keyframe(t0, v0, 0f, s), new Keyframe(t1, v1, s, 0f));
-        }
-
         public float Evaluate(float t)
         {
             if (m_Keys.Length == 0) return 0f;
@@ -85,23 +77,6 @@ namespace UnityEngine
         {
             colorKeys = colors;
             alphaKeys = alphas;
-        }
-
-        public Color Evaluate(float t)
-        {
-            Color c = Sample(m_Colors.Length, i => m_Colors[i].time, i => m_Colors[i].color, t);
-            Color a = Sample(m_Alphas.Length, i => m_Alphas[i].time, i => new Color(0, 0, 0, m_Alphas[i].alpha), t);
-            c.a = a.a;
-            return c;
-        }
-
-        static Color Sample(int n, Func<int, float> time, Func<int, Color> val, float t)
-        {
-            if (n == 0) return Color.white;
-            if (t <= time(0)) return val(0);
-            for (int i = 1; i < n; i++)
-                if (t <= time(i)) return Color.Lerp(val(i - 1), val(i), Mathf.InverseLerp(time(i - 1), time(i), t));
-            return val(n - 1);
         }
     }
 }

@@ -50,7 +50,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
         }
 
-        public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return Cloner.Instantiate(original, position, rotation);
@@ -85,7 +84,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
         public GameObject(string name, params Type[] componentTypes)
         {
@@ -133,14 +131,12 @@ namespace UnityEngine
             if (InScene && was != activeInHierarchy) Runtime.ActivationChanged(this, !was);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 if (type == typeof(RectTransform) && !(m_Transform is RectTransform)) ReplaceTransform(new RectTransform());
@@ -197,9 +193,7 @@ namespace UnityEngine
             foreach (Transform child in m_Transform.children) child.gameObject.CollectInChildren(list, includeInactive);
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
@@ -225,19 +219,13 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_GO; } }
         public Transform transform { get { return m_GO.transform; } }
         public override string name { get { return m_GO.name; } set { m_GO.name = value; } }
-        public string tag { get { return m_GO.tag; } set { m_GO.tag = value; } }
         public bool CompareTag(string t) { return m_GO.tag == t; }
 
         public T GetComponent<T>() { return m_GO.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GO.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GO.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_GO.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return m_GO.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GO.GetComponentsInChildren<T>(includeInactive); }
-        public void SendMessage(string methodName) { m_GO.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_GO.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GO.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { m_GO.SendMessage(methodName, options); }
     }
 
     public class Behaviour : Component
@@ -278,13 +266,7 @@ namespace UnityEngine
             }
             return Runtime.StartCoroutine(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = Runtime.FindMethod(GetType(), methodName);
-            return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(IEnumerator routine) { Runtime.StopCoroutines(this, c => c.root == routine); }
-        public void StopCoroutine(Coroutine routine) { Runtime.StopCoroutines(this, c => c == routine); }
         public void StopAllCoroutines() { Runtime.StopCoroutines(this, c => true); }
     }
 
@@ -334,8 +316,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal Type m_Type0, m_Type1;
+        internal Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type a, Type b) { m_Type0 = a; m_Type1 = b; }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public Vector2 offset;
-        public bool isTrigger;
 
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         public virtual bool OverlapPoint(Vector2 point) { return false; }
@@ -83,8 +82,5 @@ namespace UnityEngine
         }
     }
 
-    public class Rigidbody2D : Component
-    {
-        public bool isKinematic;
-    }
+    public class Rigidbody2D : Component { }
 }

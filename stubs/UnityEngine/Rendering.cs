@@ -1,8 +1,8 @@
 // Stand-in for Unity's camera and rendering types. The orthographic Camera converts between
 // screen, viewport and world space for real; Renderer bounds follow the transform and isVisible
 // tests them against the main camera's view; Mesh and MeshFilter hold real vertex data. Sprites,
-// materials, shaders, textures, GL, texts, line/trail renderers and particles are plain holders
-// that record what they were asked. Art is a blank placeholder.
+// materials, shaders, textures, texts, line/trail renderers and particles are plain holders; GL
+// keeps the last pass's lines. Art is a blank placeholder.
 using System;
 using System.Collections.Generic;
 
@@ -74,7 +74,7 @@ namespace UnityEngine
         public bool enabled = true;
         public string sortingLayerName = "Default";
         public int sortingOrder;
-        public Material material, sharedMaterial;
+        public Material material;
 
         internal virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
 
@@ -107,7 +107,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
 
         internal override Bounds LocalBounds { get { return sprite != null ? sprite.bounds : base.LocalBounds; } }
     }
@@ -128,9 +127,7 @@ namespace UnityEngine
     {
         Vector3[] m_Vertices = new Vector3[0];
         Color32[] m_Colors32 = new Color32[0];
-        Vector2[] m_UV = new Vector2[0];
         int[] m_Triangles = new int[0];
-        [NonSerialized] public int dynamicMarks;
 
         public Vector3[] vertices
         {
@@ -147,7 +144,6 @@ namespace UnityEngine
             get { return Array.ConvertAll(m_Colors32, c => (Color)c); }
             set { m_Colors32 = Array.ConvertAll(value, c => (Color32)c); }
         }
-        public Vector2[] uv { get { return (Vector2[])m_UV.Clone(); } set { m_UV = (Vector2[])value.Clone(); } }
         public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = (int[])value.Clone(); } }
         public int vertexCount { get { return m_Vertices.Length; } }
 
@@ -162,17 +158,16 @@ namespace UnityEngine
             }
         }
 
-        public void MarkDynamic() { dynamicMarks++; }
+        public void MarkDynamic() { }
         public void Clear()
         {
-            m_Vertices = new Vector3[0]; m_Colors32 = new Color32[0]; m_UV = new Vector2[0]; m_Triangles = new int[0];
+            m_Vertices = new Vector3[0]; m_Colors32 = new Color32[0]; m_Triangles = new int[0];
         }
 
         internal void CopyArrays()
         {
             m_Vertices = (Vector3[])m_Vertices.Clone();
             m_Colors32 = (Color32[])m_Colors32.Clone();
-            m_UV = (Vector2[])m_UV.Clone();
             m_Triangles = (int[])m_Triangles.Clone();
         }
     }
@@ -199,32 +194,23 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
         public Bounds bounds { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
             Vector3 size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0);
             Vector3 center = new Vector3((0.5f - pivot.x) * size.x, (0.5f - pivot.y) * size.y, 0);
-            return new Sprite { texture = texture, rect = rect, bounds = new Bounds(center, size), name = texture != null ? texture.name : "" };
+            return new Sprite { bounds = new Bounds(center, size), name = texture != null ? texture.name : "" };
         }
     }
 
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
-    }
+    public class Shader : Object { }
 
     public class Material : Object
     {
         public Shader shader;
-        public Color color = Color.white;
-        public int passesSet;
-
         public Material(string contents) { shader = new Shader { name = contents }; }
-        public Material(Shader shader) { this.shader = shader; }
-        public void SetPass(int pass) { passesSet++; }
+        public void SetPass(int pass) { }
     }
 
     public enum TextureFormat { ARGB32 = 5, RGB24 = 3 }
@@ -240,13 +226,11 @@ namespace UnityEngine
         public static readonly byte[] BlankPng = Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
-        public int pixelReads, applies;
-
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
 
-        public void ReadPixels(Rect source, int destX, int destY) { pixelReads++; }
-        public void Apply() { applies++; }
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        public void Apply() { }
     }
 
     /// <summary>Immediate-mode lines: records the segments of the last drawing pass.</summary>
@@ -277,12 +261,9 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        public Vector3[] positions = new Vector3[0];
-        public Color startColor, endColor;
-
-        public void SetVertexCount(int count) { Array.Resize(ref positions, count); }
-        public void SetPosition(int index, Vector3 p) { positions[index] = p; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+        public void SetVertexCount(int count) { }
+        public void SetPosition(int index, Vector3 p) { }
+        public void SetColors(Color start, Color end) { }
     }
 
     public class TrailRenderer : Renderer
@@ -307,12 +288,10 @@ namespace UnityEngine
         public float startSize = 1f;
         [NonSerialized] bool playing;
         [NonSerialized] float playStart;
-        [NonSerialized] public int plays;
 
         public bool isPlaying { get { return playing && (loop || Time.time < playStart + duration + startLifetime); } }
-        public int particleCount { get { return 0; } }
 
-        public void Play() { playing = true; playStart = Time.time; plays++; }
+        public void Play() { playing = true; playStart = Time.time; }
         public void Stop() { playing = false; }
         public void Clear() { }
         /// <summary>The stand-in simulates no particles.</summary>

@@ -1,8 +1,8 @@
 // Stand-in for Unity's engine services: Time (driven by the host's frames), Input (keys the host
 // presses, held for one frame), Screen (size the host sets), Application (level loading through
-// the host, platform, language; OpenURL, Quit and screenshots recorded for the host), PlayerPrefs
-// (kept in a file), Resources (text files beside the build), Debug (to the console) and
-// QualitySettings.
+// the host, platform, language; OpenURL logged, Quit recorded for the host, blank screenshots),
+// PlayerPrefs (kept in a file), Resources (text files beside the build), Debug (to the console)
+// and QualitySettings.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -79,7 +79,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
     }
 
     public static class Screen
@@ -88,14 +87,12 @@ namespace UnityEngine
         public static int height = 1024;
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, Android = 11, WP8Player = 26, MetroPlayerARM = 20, LinuxPlayer = 13 }
+    public enum RuntimePlatform { Android, WP8Player, MetroPlayerARM, LinuxPlayer }
 
     public enum SystemLanguage
     {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+        Belarusian, Chinese, ChineseSimplified, ChineseTraditional, English, French, German, Italian, Japanese, Korean,
+        Portuguese, Russian, Spanish
     }
 
     public static class Application
@@ -108,18 +105,14 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         /// <summary>The build's level list, in order (the host's).</summary>
         public static List<string> levels = new List<string>();
-        /// <summary>What the game asked of the outside world, for the host to report.</summary>
-        public static readonly List<string> OpenedURLs = new List<string>();
+        /// <summary>The game asked to quit, for the host to stop.</summary>
         public static bool QuitRequested;
-        public static readonly List<string> Screenshots = new List<string>();
 
         internal static int LevelIndex(string name) { return levels.IndexOf(name); }
 
-        public static int loadedLevel { get { return LevelIndex(loadedLevelName); } }
         public static void LoadLevel(string name) { Runtime.RequestLevel(name); }
-        public static void LoadLevel(int index) { Runtime.RequestLevel(levels[index]); }
 
-        public static void OpenURL(string url) { OpenedURLs.Add(url); Debug.Log("[url] " + url); }
+        public static void OpenURL(string url) { Debug.Log("[url] " + url); }
         public static void Quit() { QuitRequested = true; Debug.Log("[quit]"); }
 
         /// <summary>Writes a blank placeholder image (the capture stand-in renders nothing).</summary>
@@ -127,7 +120,6 @@ namespace UnityEngine
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
             File.WriteAllBytes(filename, Texture2D.BlankPng);
-            Screenshots.Add(filename);
         }
     }
 
@@ -192,7 +184,6 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string def) { string v; return Values.TryGetValue(key, out v) ? v : def; }
         public static void SetInt(string key, int v) { Set(key, v.ToString(CultureInfo.InvariantCulture)); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int def)
         {
             string v; int r;
@@ -211,7 +202,6 @@ namespace UnityEngine
         /// <summary>Host: the Resources folder (copied beside the build by default).</summary>
         public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type type)
         {
             string dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? "");

@@ -1,8 +1,7 @@
 // Stand-in for Unity's Social API (the platform's sign-in and achievements service) and for the
-// empty UnityEngine.Analytics namespace the game imports. A service: it records each request and
+// empty UnityEngine.Analytics namespace the game imports. A service: it logs each request and
 // answers it at once, the sign-in with success.
 using System;
-using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -27,23 +26,21 @@ namespace UnityEngine.SocialPlatforms
             public bool authenticated { get; set; }
             public void Authenticate(Action<bool> callback)
             {
-                Requests.Add("authenticate");
+                Debug.Log("[social] authenticate");
                 authenticated = true;
                 if (callback != null) callback(true);
             }
         }
 
         readonly User user = new User();
-        /// <summary>Every request made of the service, in order.</summary>
-        public static readonly List<string> Requests = new List<string>();
 
         public ILocalUser localUser { get { return user; } }
         public void ReportProgress(string id, double progress, Action<bool> callback)
         {
-            Requests.Add("progress " + id + " " + progress);
+            Debug.Log("[social] progress " + id + " " + progress);
             if (callback != null) callback(true);
         }
-        public void ShowAchievementsUI() { Requests.Add("show achievements"); }
+        public void ShowAchievementsUI() { Debug.Log("[social] show achievements"); }
     }
 }
 

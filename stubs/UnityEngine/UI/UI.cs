@@ -25,13 +25,9 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 
-    public sealed class Canvas : Behaviour
-    {
-        public int sortingOrder;
-    }
+    public sealed class Canvas : Behaviour { }
 }
 
 namespace UnityEngine.UI
@@ -50,7 +46,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public struct ColorBlock
