@@ -491,6 +491,5 @@ public class LevelScene
 {
 	public Zone zone;
 	public LevelState levelState;
-	public Camera camera;
 	public GameGUI gui;
 }

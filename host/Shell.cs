@@ -76,7 +76,8 @@ public class Shell
 		Frames(1);
 	}
 
-	/// <summary>One finger from (x1, y1) to (x2, y2), world units where the drag starts, over the given seconds.</summary>
+	/// <summary>One finger from (x1, y1) to (x2, y2) over the given seconds, in world units as the
+	/// drag starts.</summary>
 	public void Drag(float x1, float y1, float x2, float y2, float seconds)
 	{
 		int steps = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
