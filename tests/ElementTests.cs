@@ -90,6 +90,16 @@ public class ElementTests
 		Camera.main.transform.position += new Vector3(20f, 0f, 0f);
 		TestGame.Plant(shell);
 		Assert.True(TestGame.Until(shell, 5f, () => saw.collider2D.enabled));
+		// a drag carries the blade with the finger, where it goes on moving; a replant brings it back
+		shell.Wait(1f);
+		Vector3 at = saw.transform.position;
+		shell.Drag(at.x, at.y, at.x, 4.5f, 0.5f);
+		x = saw.transform.position.x;
+		shell.Wait(0.5f);
+		Assert.InRange(saw.transform.position.y, 4.3f, 4.7f);
+		Assert.NotEqual(x, saw.transform.position.x);
+		TestGame.Plant(shell);
+		Assert.True(TestGame.Until(shell, 3f, () => saw.transform.position.y == 1.5f));
 		Assert.Equal("", TestGame.Errors());
 	}
 

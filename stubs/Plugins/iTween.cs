@@ -1,8 +1,8 @@
 // Stand-in for the iTween plugin (with the project's added per-tween `rate`), iTweenEvent and
 // iTweenPath. Each tween is an iTween component on its target that advances every Update by
-// Time.deltaTime * rate: moves (to a position or along a path), scales, rotations, colour-froms,
-// audio volume and pitch, value tweens reported to an onupdate method by SendMessage, rotation
-// shakes and the camera fade. Written from the game's calls.
+// Time.deltaTime * rate: moves (to a position, by an amount or along a path), scales, rotations,
+// colour-froms, audio volume and pitch, value tweens reported to an onupdate method by
+// SendMessage, rotation shakes and the camera fade. Written from the game's calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ public class iTween : MonoBehaviour
     string ease = "easeOutExpo";
     LoopType loop;
     bool isLocal, captured, reverse;
-    Vector3 from3, to3;
+    Vector3 from3, to3, last3;
     Vector3[] path;
     Color fromC, toC;
     float fromVol, toVol, fromPitch, toPitch;
@@ -99,7 +99,7 @@ public class iTween : MonoBehaviour
         switch (type)
         {
             case "move":
-                from3 = CurrentPosition;
+                from3 = last3 = CurrentPosition;
                 if (args.Contains("path"))
                 {
                     object p = args["path"];
@@ -194,6 +194,8 @@ public class iTween : MonoBehaviour
         {
             case "move":
                 Vector3 p = path != null ? PathPoint(e) : LerpUnclamped(from3, to3, e);
+                // a move-by adds each frame's change, so other movement (a drag) adds to it
+                if (method == "by") { Vector3 step = p - last3; last3 = p; p = CurrentPosition + step; }
                 if (isLocal) transform.localPosition = p; else transform.position = p;
                 break;
             case "scale":
