@@ -56,9 +56,9 @@ public class AttractNode : DragNode {
 		if (!isSawBlade) {
 			defaultVolume = audio.volume;
 			audio.volume = 0f;
-			// Reseeding from the level override makes the pitch jitter, a range of ±2.5%, repeat
-			// from run to run.
-			Random.seed = LevelState.Instance.randomSeedOverride;
+			// Reseeding from the level override and the node's place in the list makes the pitch
+			// jitter, a range of ±2.5%, repeat from run to run while differing between nodes.
+			Random.seed = LevelState.Instance.randomSeedOverride + GameState.Instance.attractNodes.Count;
 			audio.pitch = Random.Range(0.975f, 1.025f);
 			audio.Play();
 		}
@@ -198,6 +198,7 @@ public class AttractNode : DragNode {
 		float defaultGlowAlpha = glowSprite.color.a;
 		float defaultAuraAlpha = auraSprite.color.a;
 		float defaultNubAlpha = nubs[0].color.a;
+		float helperAlpha = helperSprite != null ? helperSprite.color.a : 0f;
 
 		if (glowSprite.isVisible) {
 			float fadeOutTime = 1f;
@@ -231,6 +232,9 @@ public class AttractNode : DragNode {
 		GameState.Instance.ColorTo(gameObject, spriteRenderer.color.SetAlpha(defaultSpriteAlpha), fadeInTime);
 		GameState.Instance.ColorTo(glowSprite.gameObject, glowSprite.color.SetAlpha(defaultGlowAlpha), fadeInTime);
 		GameState.Instance.ColorTo(auraSprite.gameObject, auraSprite.color.SetAlpha(defaultAuraAlpha), fadeInTime);
+		if (helperSprite != null) {
+			GameState.Instance.ColorTo(helperSprite.gameObject, helperSprite.color.SetAlpha(helperAlpha), fadeInTime);
+		}
 		foreach (SpriteRenderer nub in nubs) {
 			GameState.Instance.ColorTo(nub.gameObject, nub.color.SetAlpha(defaultNubAlpha), fadeInTime);
 		}

@@ -57,8 +57,8 @@ public class DemoGUI : LittleMissBehaviour {
 	void SetBadge(){
 		Sprite badge = badge_EN;
 
-		// Uses the operating system's language, not a language chosen in game.
-		SystemLanguage language = Application.systemLanguage;
+		// Uses the language the strings were loaded in, so a language chosen in game shows too.
+		SystemLanguage language = StringManager.CurrentLanguage;
 		switch(language){
 		case SystemLanguage.English: 			badge = badge_EN;break;
 		case SystemLanguage.German:				badge = badge_DE;break;

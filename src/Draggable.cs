@@ -33,6 +33,12 @@ public class Draggable : LittleMissBehaviour {
     /// effect, so the double call is harmless.
     /// </summary>
     void OnDisable() {
+        // Turned off mid-drag, the node never sees its touch-up, so it lets go here.
+        if (isDragging) {
+            GameState.Instance.player.numActiveDragging--;
+            isDragging = false;
+            fingerIndex = -1;
+        }
         Unsubscribe();
     }
 
@@ -60,8 +66,8 @@ public class Draggable : LittleMissBehaviour {
 
         if (!isDragging) {
             if (gesture.pickObject == gameObject || activeObject == gameObject) {
-                // Every increment here is matched by the decrement in On_TouchUp while isDragging
-                // is set.
+                // Every increment here is matched by the decrement in On_TouchUp, or in OnDisable,
+                // while isDragging is set.
                 GameState.Instance.player.numActiveDragging++;
                 gesture.pickObject = activeObject = gameObject;
                 isDragging = true;
@@ -127,6 +133,11 @@ public class Draggable : LittleMissBehaviour {
     }
     
     private void On_TouchUp (Gesture gesture) {
+        // Only the finger that started the drag ends it.
+        if (fingerIndex != -1 && gesture.fingerIndex != fingerIndex) {
+            return;
+        }
+
         if (isDragging) {
             GameState.Instance.player.numActiveDragging--;
             isDragging = false;

@@ -44,7 +44,9 @@ public class EndCredits : LittleMissBehaviour {
     private void Update() {
         if (GameGUI.Instance.ShouldSkipCutscene()) {
             GameGUI.Instance.ClearSkipCutscene();
-            // The skip flag is cleared at once so a single request starts only one Skip coroutine.
+            // The skip flag is cleared at once so a single request starts only one Skip coroutine,
+            // and the main sequence and any earlier skip stop, so only this one loads the menu.
+            StopAllCoroutines();
             StartCoroutine(Skip());
         }
     }

@@ -58,6 +58,7 @@ public class Fruit : LittleMissBehaviour
 	private Color defaultColor;
 	private Color defaultPetalColor;
 	private Color defaultFilamentColor;
+	private int defaultPetalOrder, defaultStamenOrder, defaultFilamentOrder;
 	
 	[HideInInspector]
 	public float distOnBranch; // the distance at which the fruit will reach on its branch, for positioning it.
@@ -83,6 +84,7 @@ public class Fruit : LittleMissBehaviour
 	{
 		defaultSprite = stamenBase.sprite;
 		defaultColor = stamenBase.color;
+		defaultStamenOrder = stamenBase.sortingOrder;
 		
 		defaultScale = currScale = transform.localScale.x;
 		defaultStamenScale = stamenBase.transform.localScale.x;
@@ -91,6 +93,7 @@ public class Fruit : LittleMissBehaviour
 		{
 			defaultPetalScale = petals [0].transform.localScale.x;
 			defaultPetalColor = petals [0].color;
+			defaultPetalOrder = petals [0].sortingOrder;
 		}
 		
 		defaultPetalPositions = new List<Vector3>(petals.Length);
@@ -105,7 +108,10 @@ public class Fruit : LittleMissBehaviour
 		prevPetalsColors = new Color [petals.Length];
 		
 		if (stamenFilaments.Length > 0)
+		{
 			defaultFilamentColor = stamenFilaments [0].color;
+			defaultFilamentOrder = stamenFilaments [0].sortingOrder;
+		}
 	}
 	
 	private void OnDestroy ()
@@ -122,12 +128,14 @@ public class Fruit : LittleMissBehaviour
 		
 		stamenBase.sprite = defaultSprite;
 		stamenBase.color = defaultColor;
+		stamenBase.sortingOrder = defaultStamenOrder;
 		stamenBase.transform.localScale = Vector3.one * defaultStamenScale;
 		for (int i = 0; i < petals.Length; ++i)
 		{
 			petals [i].gameObject.SetActive(true);
 			petals [i].transform.localScale = Vector3.one * defaultPetalScale;
 			petals [i].color = defaultPetalColor;
+			petals [i].sortingOrder = defaultPetalOrder;
 			petals [i].transform.localPosition = defaultPetalPositions [i];
 			petals [i].transform.localEulerAngles = defaultPetalAngles [i];
 		}
@@ -136,11 +144,12 @@ public class Fruit : LittleMissBehaviour
 		{
 			stamenFilaments [i].gameObject.SetActive(true);
 			stamenFilaments [i].color = defaultFilamentColor;
+			stamenFilaments [i].sortingOrder = defaultFilamentOrder;
 		}
 		
 		transform.localScale = Vector3.one * defaultScale;
 		
-		hasSetLostColor = false;
+		hasSetLostColor = hasDoneRedistEffect = false;
 		
 		isRed = false;
 		
@@ -224,8 +233,8 @@ public class Fruit : LittleMissBehaviour
 		GameState.Instance.fruit.Add(this);
 
 		
-		// myStar stays null when there is no stars score, yet the secret branch below and
-		// BlowPetal dereference it, so both rely on starsScore being set.
+		// myStar stays null when there is no stars score, yet the secret branch below dereferences
+		// it, so it relies on starsScore being set.
 		if (LevelState.Instance.starsScore != null)
 			myStar = LevelState.Instance.starsScore.GetStar(id, bonusFromSecret);
 			
@@ -362,7 +371,8 @@ public class Fruit : LittleMissBehaviour
 	
 	private void PlaySound ()
 	{
-		Random.seed = Time.frameCount;
+		// The flower's id keeps flowers spawned on the same frame from sharing a sequence.
+		Random.seed = Time.frameCount + id;
 		
 		float baseFrequency = 0.5f; // fixed point for all pitch computations
 		
@@ -740,7 +750,8 @@ public class Fruit : LittleMissBehaviour
 		Vector3 targetPos = default(Vector3);
 		
 	
-		targetPos = myStar.transform.position;
+		// With no stars score the petals fly to where the score would sit.
+		targetPos = myStar != null ? myStar.transform.position : Vector3.up * 8.5f;
 		
 		float dist = Vector2.Distance(targetPos, petal.transform.position);
 		
@@ -792,7 +803,8 @@ public class Fruit : LittleMissBehaviour
 		// either way the star is fed when the fade begins, not on arrival.
 		GameState.Instance.ColorTo(petal.gameObject, petal.color.SetAlpha(0), 0.25f * time);
 		
-		myStar.FeedPetal();
+		if (myStar != null)
+			myStar.FeedPetal();
 	}
 	
 	private IEnumerator RotatePetalAround (SpriteRenderer petal, float time, float speed)

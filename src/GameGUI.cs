@@ -686,7 +686,7 @@ public class GameGUI : LittleMissBehaviour {
 	}
 	
 	/// <summary>
-	/// Unlike Menu_Internal, starsScore is not null-checked here before toggling markers.
+	/// As in Menu_Internal, the markers are toggled only when the level has a stars score.
 	/// </summary>
 	public void Menu_Resume() {
 		isInMenu = false;
@@ -695,7 +695,7 @@ public class GameGUI : LittleMissBehaviour {
 		PlayCancelSound();
 		FadeGroupIn(inGameGroup, UI_FADE_TIME);
 		FadeGroupOut(menuGroup, UI_FADE_TIME);
-		if(!LevelState.Instance.HasWonLevel())
+		if(!LevelState.Instance.HasWonLevel() && LevelState.Instance.starsScore != null)
 			LevelState.Instance.starsScore.ToggleMarkers(true, 0.5f);
 		
 	}
@@ -1456,11 +1456,9 @@ public class GameGUI : LittleMissBehaviour {
 		float startAlpha = group.alpha;
 		
 		float t = 0;
-		// Lerp uses raw elapsed seconds as its factor, so the target is reached after 1 second
-		// whatever the time argument; a longer time only holds the final alpha longer before the
-		// exact assignment below.
+		// Lerp runs over the given time; the exact assignment below lands the final alpha.
 		while(t <= time) {
-			group.alpha = Mathf.Lerp(startAlpha, alpha, t);
+			group.alpha = Mathf.Lerp(startAlpha, alpha, t / time);
 			yield return null;
 			t += Time.unscaledDeltaTime;
 		}

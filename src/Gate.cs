@@ -32,6 +32,7 @@ public class Gate : LittleMissBehaviour
 	private bool rewind = false;
 	private float defaultVolume;
 	private IEnumerator soundRoutine;
+	private IEnumerator toggleRoutine;
 
     // --------------------------------------------------
     void Awake()
@@ -52,7 +53,10 @@ public class Gate : LittleMissBehaviour
             pivot.Translate(moveDist, 0, 0);
 
 		if (toggleOnPlant)
-			StartCoroutine(WaitToToggle());
+		{
+			toggleRoutine = WaitToToggle();
+			StartCoroutine(toggleRoutine);
+		}
     }
 
     // --------------------------------------------------
@@ -171,9 +175,14 @@ public class Gate : LittleMissBehaviour
         }
 
 		// Re-arms the plant trigger after the rewind, because the earlier wait may already have
-		// fired.
+		// fired. A wait still polling is stopped first, so only one toggles.
 		if (toggleOnPlant)
-			StartCoroutine(WaitToToggle());
+		{
+			if (toggleRoutine != null)
+				StopCoroutine(toggleRoutine);
+			toggleRoutine = WaitToToggle();
+			StartCoroutine(toggleRoutine);
+		}
     }
 
     // --------------------------------------------------
@@ -191,6 +200,8 @@ public class Gate : LittleMissBehaviour
     // --------------------------------------------------
     IEnumerator PlaySound_Internal(float time)
     {
+        // A fade from the last move may still be running; it is stopped so it can't mute this one.
+        iTween.Stop(gameObject);
         audio.Stop();
         audio.volume = defaultVolume;
         audio.Play();

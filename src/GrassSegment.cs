@@ -18,6 +18,7 @@ public class GrassSegment : LittleMissBehaviour
 	bool isTop;
 	int depth;
     Vector3 defaultScale;
+    Sprite defaultSprite;
 
     // ------------------------------------------
     void Awake()
@@ -26,6 +27,7 @@ public class GrassSegment : LittleMissBehaviour
         // container.
         containerTransform = transform.parent;
         defaultScale = transform.localScale;
+        defaultSprite = spriteRenderer.sprite;
 		
     }
 
@@ -55,8 +57,8 @@ public class GrassSegment : LittleMissBehaviour
 		depth = _depth;
 		isTop = _isTop;
 
-		if (isTop)
-			spriteRenderer.sprite = topSprite;
+		// A reused segment that was a top before gets its own sprite back.
+		spriteRenderer.sprite = isTop ? topSprite : defaultSprite;
 	}
 	
 	// ------------------------------------------

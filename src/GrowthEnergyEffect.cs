@@ -24,9 +24,10 @@ public class GrowthEnergyEffect : LittleMissBehaviour
     {
         tree = _tree;
 
-        // Stops any loop that was running first. Isn't looping yet, so the isLooping check lets it
-        // through.
+        // Stops any loop that was running first, then the stop timer that leaves behind, so it
+        // can't turn the trail off under the new loop.
         Stop();
+        StopAllCoroutines();
         isLooping = true;
         trailRenderer.enabled = true;
         transform.position = defaultPos;

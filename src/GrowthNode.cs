@@ -295,8 +295,8 @@ public class GrowthNode : Moveable {
             amt *= 2f;
         }
 
-        // Leftover is the part of amt beyond the remaining energy. For example, amt 3 with 2 left
-        // returns 1 and empties the node.
+        // Leftover is the part of amt beyond the remaining energy, given back in the caller's
+        // units. For example, amt 3 with 2 left returns 1 and empties the node.
         float leftover = (amt > energyAmount) ? amt - energyAmount : 0f;
         energyAmount = Mathf.Max(energyAmount - amt, 0f);
         
@@ -305,7 +305,7 @@ public class GrowthNode : Moveable {
             transform.localScale = startScale * energyAmount / startEnergy;
         }
 
-        return leftover;
+        return GameState.Instance.chapterIndex == 0 ? leftover / 2f : leftover;
     }
 
     // Returns amount of energy currently accessible for expending, according to energyReleaseCurve

@@ -43,14 +43,15 @@ public class LevelTransitionScale : LittleMissBehaviour {
 		// uniform on every scale-down.
 		defaultSize = transform.localScale.x;
 		scaleUpSize = LevelState.Instance.GetTransitionScaleUpSize(transform.position, transform.localScale.x / spriteRenderer.bounds.extents.x);
-		// The first level and skipped intros keep the piece at rest size, so the saved sorting
-		// layer and order stay unset here.
+		defaultSortingLayerName = spriteRenderer.sortingLayerName;
+		defaultSortingOrder = spriteRenderer.sortingOrder;
+		// The first level and skipped intros keep the piece at rest size, so it is not
+		// transitioning.
 		if(GameState.skipIntroTransition || GameState.Instance.IsFirstLevel() == true) {
+			isTransitioning = false;
 			return;
 		}
 		transform.localScale = Vector3.one * scaleUpSize;
-		defaultSortingLayerName = spriteRenderer.sortingLayerName;
-		defaultSortingOrder = spriteRenderer.sortingOrder;
 		spriteRenderer.sortingLayerName = "Effects";
 		spriteRenderer.sortingOrder = 1;
 
@@ -63,6 +64,8 @@ public class LevelTransitionScale : LittleMissBehaviour {
 		if (dontScale == true) {
 			return;
 		}
+		// A scale-down still waiting to restore sorting and collider is stopped first.
+		StopAllCoroutines();
 		StartCoroutine(ScaleUp_Internal(time));
 	}
 
@@ -97,6 +100,8 @@ public class LevelTransitionScale : LittleMissBehaviour {
 		if(collider2D != null) {
 			collider2D.enabled = false;
 		}
+		// Stops any running LeanTween scale-up so it cannot fight the iTween scale-down.
+		LeanTween.cancel(gameObject);
 		iTween.ScaleTo(gameObject, iTween.Hash("time", time, "easeType", iTween.EaseType.easeOutQuad,
 		                                      "scale", Vector3.one * defaultSize));
 		// Waits out the tween before restoring sorting and collider, so the piece stays

@@ -50,7 +50,7 @@ public class Moveable : LittleMissBehaviour
 		if (tweenWaitForIntro || tweenWaitForPlayer1)
 		{
 			// Autoplay is turned off so PlayTween can start the event once its waits are over.
-			tweenEvent.playAutomatically = false;
+			if (tweenEvent != null) tweenEvent.playAutomatically = false;
 			StartCoroutine( PlayTween() );
 		} 
 		else if ( tweenEvent != null )

@@ -303,8 +303,8 @@ public class Obstacle : LittleMissBehaviour
 	public bool IsRoundRobinTurn()
 	{
 		// Runs the checks on one frame in every roundRobinSize; with size 8 and ID 3, the frames
-		// are 3, 11, 19 and so on.
-		return Time.frameCount % roundRobinSize == roundRobinID;
+		// are 3, 11, 19 and so on. An ID taken before the size shrank wraps into the new size.
+		return Time.frameCount % roundRobinSize == roundRobinID % roundRobinSize;
 	}
 
 	// Distance to the shape, not counting buffer

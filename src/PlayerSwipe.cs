@@ -265,6 +265,8 @@ public class PlayerSwipe : LittleMissBehaviour
     public void StopDrag()
     {
         isDragging = false;
+        // The finger moved on during the drag, so the next segment starts where it is now.
+        prevPos = null;
         Toggle(true);
     }
 

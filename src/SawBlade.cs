@@ -109,9 +109,8 @@ public class SawBlade : DragNode {
 			return;
 		}
 		lastCutSoundTime = Time.time;
-		// Picks the clip after cutSoundIndex, but the index is never advanced here, so the same
-		// clip plays each time.
-		int randIndex = (cutSoundIndex + 1) % cutClips.Length;
+		// Steps to the next clip on each cut sound, so the clips take turns.
+		int randIndex = cutSoundIndex = (cutSoundIndex + 1) % cutClips.Length;
 		// Width 0 gives 0.06 and width 0.30 or more gives 0.20. Divided by defaultVolume so the
 		// clip is heard at that level once the source volume applies.
 		float vol = Mathf.Lerp(0.06f, 0.20f, branchWidth / 0.30f);

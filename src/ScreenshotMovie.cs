@@ -51,10 +51,13 @@ public class ScreenshotMovie : MonoBehaviour
         {
             toggled = !toggled;
             cnt = 0;
+            // Game time keeps to the capture rate only while capturing.
+            Time.captureFramerate = toggled ? frameRate : 0;
         }
 
         if (numFramesToCapture > 0 && cnt >= numFramesToCapture) {
             toggled = false;
+            Time.captureFramerate = 0;
             if (quitOnFinish) {
                 Application.Quit();
                 return;

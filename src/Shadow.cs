@@ -28,7 +28,7 @@ public class Shadow : Moveable {
 		}
 		base.Awake();
 		// numShadows only counts live shadows, so a new shadow can reuse a live one's slot and
-		// roundRobinSize stays set at its highest value.
+		// roundRobinSize can shrink below the slots of older shadows.
 		id = numShadows;
 		numShadows++;
 		roundRobinID = id % MAX_ROUND_ROBIN_SIZE;
@@ -59,8 +59,9 @@ public class Shadow : Moveable {
 	}
 	
 	public bool IsRoundRobinTurn() {
-		// With slots 0..4 and size 5, shadow id 7 runs on frames where frameCount % 5 == 2.
-		return Time.frameCount % roundRobinSize == roundRobinID;
+		// With slots 0..4 and size 5, shadow id 7 runs on frames where frameCount % 5 == 2. A slot
+		// past a size that shrank wraps into it.
+		return Time.frameCount % roundRobinSize == roundRobinID % roundRobinSize;
 	}
 	
 	protected virtual void Update () {
@@ -110,8 +111,8 @@ public class Shadow : Moveable {
 			lastSunPos = sun.transform.position;
 		}
 		else {
-			// With no sun the whole shadow object is turned off, which stops its Update entirely.
-			gameObject.SetActive(false);
+			// With no sun the shadow is hidden; Update goes on, so it shows again when a sun appears.
+			spriteRenderer.enabled = false;
 		}
 	}
 

@@ -72,13 +72,13 @@ public class ShakeManager : LittleMissBehaviour {
             }
             else {
                 // Per-shake sound fades in over 0.5 s, holds, then fades out over the last 1.5 s
-                // before the pause between shakes.
+                // of the shake, before the pause between shakes.
                 audio.Play();
                 audio.volume = 0f;
                 iTween.AudioTo(gameObject, iTween.Hash("volume", magnitude, "easetype", iTween.EaseType.easeInQuad, "time", 0.5f));
                 yield return new WaitForSeconds(duration - 1.5f);
                 iTween.AudioTo(gameObject, iTween.Hash("volume", 0f, "easetype", iTween.EaseType.easeInQuad, "time", 1.5f));
-                yield return new WaitForSeconds(delay);
+                yield return new WaitForSeconds(1.5f + delay);
                 audio.Stop();
             }
         }

@@ -114,6 +114,8 @@ public class Star : LittleMissBehaviour
 		iTween.ColorFrom(outlineSprite.gameObject, iTween.Hash("color", new Color(1f, 1f, 1f, 0f),
 		                                                       "time", 2f, "easeType", iTween.EaseType.easeInSine));
 
+		// iTween owns the scale until the grow-in ends.
+		yield return new WaitForSeconds(time);
 		isIntroAnim = false;
 	}
 	
@@ -124,9 +126,8 @@ public class Star : LittleMissBehaviour
 
 		#region fill
 		fillPulseRatio = 0f;
-		// fillTime is -1 when unfilled, so Time.time minus it exceeds PULSE_TIME after the first
-		// five seconds and the pulse stays off.
-		if (Time.time - fillTime < PULSE_TIME)
+		// fillTime is -1 when unfilled, and then the pulse stays off.
+		if (fillTime >= 0f && Time.time - fillTime < PULSE_TIME)
 		{
 			// Ratio falls from 1 at the moment of filling to 0 after PULSE_TIME; e.g. 1.25s after
 			// filling it is 0.75.
@@ -136,13 +137,11 @@ public class Star : LittleMissBehaviour
 		#endregion
 
 		#region pulse
-		// Seeding with the index gives each star the same time offset every frame, so its sine
-		// phase stays stable instead of jittering.
-		UnityEngine.Random.seed = index;
-
+		// The index gives each star the same time offset every frame, spread by the golden ratio, so
+		// its sine phase stays stable and the shared Random is left alone.
 		float pulseMag = 0.25f;
 
-		float timeVariance = UnityEngine.Random.Range(0f, 3f);
+		float timeVariance = Mathf.Repeat(index * 0.618034f, 1f) * 3f;
 		float pulseAmount = Mathf.Sin(2.5f* (Time.time+timeVariance));
 		pulseAmount *= pulseMag;
 

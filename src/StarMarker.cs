@@ -35,7 +35,10 @@ public class StarMarker : LittleMissBehaviour
 			{
 				outlineSprite.enabled = spriteRenderer.enabled = true;
 			}
-			outlineSprite.enabled = spriteRenderer.enabled = false;
+			else
+			{
+				outlineSprite.enabled = spriteRenderer.enabled = false;
+			}
 		}
 	}
 	
@@ -102,9 +105,9 @@ public class StarMarker : LittleMissBehaviour
 			starPos.y = topRight.y - 0.1f * sizeRatioY;
 			
 			// xPosRatio ranges from 0 to 1, with 0.5 being center of star
-			float xDiff = starPos.x - transform.position.x;
-			// Measured against the marker's own position so markers near a screen side keep a
-			// wider margin from that edge.
+			float xDiff = starPos.x - starsScore.transform.position.x;
+			// Measured against the score centre, so a star off to one side keeps a wider margin
+			// from that edge.
 			float xPosRatio = Mathf.InverseLerp(-starsScore.outerRadius, starsScore.outerRadius, xDiff);
 			float xRatioRight = xPosRatio;
 			float xRatioLeft = 1f-xRatioRight;

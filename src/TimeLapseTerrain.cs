@@ -211,7 +211,8 @@ public class TimeLapseTerrain : LittleMissBehaviour {
 			this.sourceTerrain.curvePoints[prevPtIndex] = midpoint + offset;
 		}
 
-		// Clearing the mesh first makes BuildMesh produce a fresh one.
+		// Clearing the mesh first makes BuildMesh produce a fresh one; the old one is destroyed.
+		Destroy(this.sourceTerrain.GetComponent<MeshFilter>().sharedMesh);
 		this.sourceTerrain.GetComponent<MeshFilter>().mesh = null;
 		this.sourceTerrain.BuildMesh();
 	}

@@ -397,6 +397,10 @@ public class TreeBranch : LittleMissBehaviour {
 			= recycled
 			= false;
 
+		// A reused branch shows again and draws at its start order, whatever its last tree did.
+		renderer.enabled = true;
+		renderer.sortingOrder = 0;
+
 		sisterBranch = null;
 		directChildren.Clear();
 		// These two lists are allocated again on each reuse, unlike directChildren, which is
@@ -1095,8 +1099,8 @@ public class TreeBranch : LittleMissBehaviour {
 			return;
 		}
 
-		// Shadow slows the rate to 0.8 only when the rate sits at exactly 1 and the branch is not
-		// the trunk. A slowed rate then stays at 0.8 until a boost overrides it.
+		// Shadow slows the rate to 0.8 while the branch is in it and not the trunk, once any boost
+		// has decayed to 1; out of the shadow the rate goes back to 1.
 		float shadowFactor = IsInShadow() && !isTrunk ? 0.8f : 1f;
 		if (boosted) {
 			float boostRate = GameState.Instance.perChapterGrowthNodeBoostRate[GameState.Instance.chapterIndex];
@@ -1109,8 +1113,8 @@ public class TreeBranch : LittleMissBehaviour {
 				boostFactor = (boostFactor - 1f) * 0.5f + 1f; 
 			}
 			rate = boostFactor;
-		} else if (rate == 1f) {
-			rate *= shadowFactor;
+		} else if (rate <= 1f) {
+			rate = shadowFactor;
 		}
 
 		if (rate > 1f) {
@@ -1713,19 +1717,18 @@ public class TreeBranch : LittleMissBehaviour {
 			if (directChildren[i].IsDirectMinibranch() || directChildren[i].isStump) {
 				continue;
 			}
-			hasChild = true;
 
 			float diff = Mathf.DeltaAngle(currAngle, directChildren[i].currAngle);
-			// When only index 0 is a minibranch or a stump, the first counted child is averaged in
-			// at half weight instead of seeding the values.
-			if (i == 0) {
+			// The first counted child seeds the values, even when minibranches or stumps come
+			// before it; later ones are averaged in at half weight.
+			if (!hasChild) {
 				childOffset = diff;
 				avgStartPercent = directChildren[i].ratioOfMaxLength; // adding this in for smoother trunk curve
 			} else {
 				childOffset = Mathf.LerpAngle(childOffset, diff, 0.5f);
 				avgStartPercent = (avgStartPercent + directChildren[i].ratioOfMaxLength) / 2f;
 			}
-
+			hasChild = true;
 		}
 
 		// curve states
@@ -2681,7 +2684,7 @@ public class TreeBranch : LittleMissBehaviour {
 
 		// prune off bottom mesh
 		if (!IsTiny()) {
-			Vector3 splitPointWorld = GetPos(splitPoint);
+			Vector3 splitPointWorld = GetPos(1f);
 			if (isBreak) {
 				BreakBottomMesh();
 			} else {
@@ -2804,8 +2807,8 @@ public class TreeBranch : LittleMissBehaviour {
 
 		float x_buffer = 0.0f;
 		float factor = Mathf.Clamp(pruneDirection.y / pruneDirection.x, -0.5f, 0.5f);
-		// Takes z, not y, from the local split point.
-		float y_buffer = splitPointLocal.z; 
+		// The cut sits at the split point's height along the branch.
+		float y_buffer = splitPointLocal.y;
 		
 		mesh.MarkDynamic();
 

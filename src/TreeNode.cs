@@ -207,7 +207,9 @@ public class TreeNode : DragNode {
 		// The bar fills the inner circle in proportion to energy and is clamped to 0..1. The 1.01
 		// lets a full bar just cover the inner circle's edge.
 		juiceBarSprite.transform.localScale = insideCircleSprite.transform.localScale * Mathf.Clamp01(currEnergy / maxEnergy) * 1.01f;
-		insideCircleSprite.enabled = juiceBarSprite.enabled = true;
+		// The bar stays hidden until the node is discovered.
+		insideCircleSprite.enabled = true;
+		juiceBarSprite.enabled = discovered;
 	}
 
 	private void UpdateDiscovery() {
@@ -221,8 +223,6 @@ public class TreeNode : DragNode {
 				if(branch == null) {
 					break;
 				}
-				// branchesRoundRobinIndex is never advanced in this class, so only the branches
-				// matching its initial value are tested.
 				if(branch.IsRoundRobinTurn(branchesRoundRobinIndex) == false) {
 					continue;
 				}
@@ -234,6 +234,8 @@ public class TreeNode : DragNode {
 				return;
 			}
 		}
+		// The next turn tests the next subset of branches.
+		branchesRoundRobinIndex++;
 	}
 
 	private void Discover() {

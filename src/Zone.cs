@@ -111,7 +111,7 @@ public class Zone : LittleMissBehaviour {
         if (isGround || !isDormant)
             id = 0;
         else
-            id = numZones; ;
+            id = numZones - 1;
         roundRobinID = id % MAX_ROUND_ROBIN_SIZE;
 
         roundRobinSize = Mathf.Min(numZones, MAX_ROUND_ROBIN_SIZE);
@@ -381,6 +381,9 @@ public class Zone : LittleMissBehaviour {
             yield return new WaitForSeconds(time);
 
             bottomFade.enabled = topFade.enabled = value;
+            // The hidden sprites get their alphas back, so a later fade-in has a target to reach.
+            topFade.color = topFade.color.SetAlpha(zoneStartAlpha);
+            bottomFade.color = bottomFade.color.SetAlpha(bottomFadeStartAlpha);
         }
     }
 

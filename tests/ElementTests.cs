@@ -36,6 +36,21 @@ public class ElementTests
 		Assert.True(GameState.firstTimeDragged);
 		Assert.InRange(attract.transform.position.x, -2.7f, -2.3f);
 		Assert.Equal(0, GameState.Instance.player.numActiveDragging);
+		// a second finger that touches and lifts elsewhere leaves the node to the first
+		Vector3 node = attract.transform.position;
+		EasyTouch.SetFinger(0, Camera.main.WorldToScreenPoint(node));
+		shell.Frames(2);
+		EasyTouch.SetFinger(1, Camera.main.WorldToScreenPoint(new Vector3(2f, 0f)));
+		shell.Frames(2);
+		EasyTouch.LiftFinger(1);
+		shell.Frames(2);
+		Assert.True(attract.isDragging);
+		EasyTouch.SetFinger(0, Camera.main.WorldToScreenPoint(node + Vector3.right));
+		shell.Frames(2);
+		Assert.InRange(attract.transform.position.x, node.x + 0.8f, node.x + 1.2f);
+		EasyTouch.LiftFinger(0);
+		shell.Frames(1);
+		Assert.Equal(0, GameState.Instance.player.numActiveDragging);
 		Assert.Equal(0, GameState.Instance.player.GetNumCuts());
 		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.attracted)));
 		Assert.Equal("", TestGame.Errors());
@@ -48,11 +63,16 @@ public class ElementTests
 		TreeNode dragged = GameObject.Find("TreeNode").GetComponent<TreeNode>();
 		TreeNode rooted = GameObject.Find("FixedTreeNode").GetComponent<TreeNode>();
 		Color nub = dragged.nubs[0].color;
+		// an undiscovered node hides its energy bar
+		Assert.False(rooted.discovered);
+		Assert.False(rooted.juiceBarSprite.enabled);
 		shell.Drag(-1.5f, 0f, -2.5f, 0.5f, 0.5f);
 		Assert.Equal(-2.5f, dragged.transform.position.x, 1);
 		Assert.Equal(nub, dragged.nubs[0].color);
 		shell.Drag(0f, 2.8f, 0f, 1.5f, 0.5f);
 		Assert.True(TestGame.Until(shell, 12f, () => rooted.discovered));
+		shell.Frames(1);
+		Assert.True(rooted.juiceBarSprite.enabled);
 		shell.Wait(7f);
 		shell.Drag(1.5f, 0f, 1.5f, -1.5f, 0.5f);
 		Assert.Contains(GameState.Instance.trees, t => t.GetTreeNode() == rooted && t.IsPlanted());
@@ -146,9 +166,16 @@ public class ElementTests
 		LevelState.Instance.goalFruitScore = 100;
 		TestGame.Plant(shell);
 		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.IsInShadow() && !b.IsInSmog() && b.rate < 1f)));
+		// the shadow moves on, and a branch it leaves grows at its full rate again
+		TreeBranch shaded = Branches().First(b => b.IsInShadow() && !b.IsInSmog() && b.rate < 1f);
+		Object.FindObjectsOfType<Shadow>().First(s => !(s is Smog)).pivot.position += Vector3.right * 1.5f;
+		Assert.True(TestGame.Until(shell, 5f, () => !shaded.IsInShadow() && shaded.rate == 1f));
 		Assert.True(TestGame.Until(shell, 10f, () => Branches().Any(b => b.IsInSmog())));
 		GodRay ray = Object.FindObjectOfType<GodRay>();
 		Assert.True(TestGame.Until(shell, 20f, () => ray.collider2D.enabled));
+		// a tree grown with the ray on gets bonus flowers where it reaches into it
+		TestGame.Plant(shell);
+		Assert.True(TestGame.Until(shell, 10f, () => !GameState.Instance.fruit.Any(f => f.IsBonus())));
 		Assert.True(TestGame.Until(shell, 20f, () => GameState.Instance.fruit.Any(f => f.IsBonus())));
 		Assert.Equal("", TestGame.Errors());
 	}

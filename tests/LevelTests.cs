@@ -23,7 +23,15 @@ public class LevelTests
 		Transform hill = GameObject.Find("Hill").transform;
 		Assert.True(hill.localScale.x > 5f);
 		Assert.Equal("Wind", GameGUI.Instance.levelText.text);
+		// the stars grow in under their own tween, and leave the shared random sequence alone
+		Star star = LevelState.Instance.starsScore.stars.First(s => !s.secret);
+		Assert.True(TestGame.Until(shell, 1f, () => star.outlineSprite.enabled));
+		Assert.True(star.isIntroAnim);
+		float random = Random.value;
+		shell.Frames(1);
+		Assert.NotEqual(random, Random.value);
 		shell.Wait(2.5f);
+		Assert.False(star.isIntroAnim);
 		Assert.Equal(1.5f, hill.localScale.x, 2);
 		Assert.Equal(1f, GameGUI.Instance.inGameGroup.alpha);
 		Assert.False(GameGUI.Instance.levelText.enabled);
@@ -153,10 +161,11 @@ public class LevelTests
 		LevelState.Instance.goalFruitScore = 100;
 		TestGame.Plant(shell);
 		TestGame.Until(shell, 30f, () => GameState.Instance.fruit.Count >= 3);
-		Fruit flower = GameState.Instance.fruit.First(f => f.transform.position.y > -1f);
+		// a flower that may go back to the reserve, cut off across its branch's base
+		Fruit flower = GameState.Instance.fruit.First(f => f.transform.position.y > -1f && !f.transform.parent.GetComponentInChildren<TreeBranch>().IsOnMinibranch());
 		TreeBranch branch = flower.transform.parent.GetComponentInChildren<TreeBranch>();
-		Vector3 mid = branch.GetMidPos();
-		shell.Drag(mid.x - 0.6f, mid.y - 0.05f, mid.x + 0.6f, mid.y + 0.05f, 0.2f);
+		Vector3 at = branch.GetPos(0.15f), along = (branch.GetEndPos() - at).normalized, across = new Vector3(-along.y, along.x) * 0.4f;
+		shell.Drag(at.x - across.x, at.y - across.y, at.x + across.x, at.y + across.y, 0.2f);
 		bool trail = false;
 		for (int i = 0; i < 40; i++)
 		{

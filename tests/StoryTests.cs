@@ -11,6 +11,10 @@ public class StoryTests
 		TestGame.Plant(shell);
 		shell.Wait(4f);
 		Assert.True(Camera.main.orthographicSize < 3f);
+		// the scenery piece that stays at rest size here is at rest, on its own layer
+		LevelTransitionScale hill = Object.FindObjectOfType<LevelTransitionScale>();
+		Assert.False(hill.isTransitioning);
+		Assert.Equal("Default", hill.spriteRenderer.sortingLayerName);
 		Assert.True(TestGame.Until(shell, 40f, () => LevelState.Instance.HasWonLevel()));
 		shell.Wait(2f);
 		Assert.True(GameObject.Find("Horizon").activeInHierarchy);
@@ -128,14 +132,20 @@ public class StoryTests
 		Shell shell = TestGame.StartLevel("PreEnd");
 		Transform building = GameObject.Find("Building0").transform;
 		bool cameraShook = false, buildingShook = false;
-		for (int i = 0; i < 60; i++)
+		// each shake ends in a pause before the next
+		int still = 0, longestStill = 0;
+		for (int i = 0; i < 100; i++)
 		{
 			shell.Wait(0.1f);
-			cameraShook |= Mathf.Abs(Mathf.DeltaAngle(0f, Camera.main.transform.eulerAngles.z)) > 0.01f;
+			bool rolled = Mathf.Abs(Mathf.DeltaAngle(0f, Camera.main.transform.eulerAngles.z)) > 0.01f;
+			still = rolled || !cameraShook ? 0 : still + 1;
+			longestStill = Mathf.Max(longestStill, still);
+			cameraShook |= rolled;
 			buildingShook |= Mathf.Abs(Mathf.DeltaAngle(0f, building.eulerAngles.z)) > 0.01f;
 		}
 		Assert.True(cameraShook);
 		Assert.True(buildingShook);
+		Assert.True(longestStill >= 8);
 		Assert.Equal("", TestGame.Errors());
 	}
 }

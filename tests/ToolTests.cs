@@ -86,8 +86,8 @@ public class ToolTests
 		shell.Wait(2f);
 		Directory.SetCurrentDirectory(before);
 		Assert.Equal(10, Directory.GetFiles(Path.Combine(project, "ScreenshotMovieOutput"), "shot *.png").Length);
-		Assert.Equal(10, Time.captureFramerate);
-		Time.captureFramerate = 0;
+		// game time keeps to real time again once the capture ends
+		Assert.Equal(0, Time.captureFramerate);
 
 		Assert.Equal(0f, Camera.main.transform.position.x, 1);
 		shell.Key("5");

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -51,10 +52,15 @@ public class TreeTests
 		Tree tree = TestGame.Plant(shell);
 		shell.Wait(7f);
 		int before = Live(tree);
+		Dictionary<TreeBranch, float> lengths = tree.GetTreeBranches().Where(b => b != null).ToDictionary(b => b, b => b.length);
 		float y = tree.trunkBranch.GetEndPos().y + 0.3f;
 		shell.Drag(-4f, y, 4f, y, 0.3f);
 		shell.Wait(0.2f);
 		Assert.True(Live(tree) < before);
+		// a stump keeps its height up to the slanted cut
+		TreeBranch[] stumps = lengths.Keys.Where(b => !b.recycled && !b.falling && b.length < lengths[b] - 0.05f).ToArray();
+		Assert.NotEmpty(stumps);
+		Assert.All(stumps, b => Assert.True(b.GetComponent<MeshFilter>().sharedMesh.vertices.Max(p => p.y) > 0.95f));
 		Assert.Equal(1, GameState.Instance.player.GetNumCuts());
 		Assert.True(tree.GetEnergy() > 0f);
 		TreeBranch falling = Object.FindObjectsOfType<TreeBranch>().First(b => b.falling && b.parentBranch == null);

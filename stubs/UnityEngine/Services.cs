@@ -36,9 +36,11 @@ namespace UnityEngine
             frameCount++;
         }
 
-        /// <summary>A fresh game: the clock keeps running, as the game's statics expect.</summary>
+        /// <summary>A fresh game: frames count from 0 as in a new process, while the clock keeps
+        /// running, as the game's statics expect.</summary>
         internal static void Reset()
         {
+            frameCount = 0;
             timeScale = 1f;
             captureFramerate = 0;
         }
