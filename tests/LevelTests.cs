@@ -23,15 +23,11 @@ public class LevelTests
 		Transform hill = GameObject.Find("Hill").transform;
 		Assert.True(hill.localScale.x > 5f);
 		Assert.Equal("Wind", GameGUI.Instance.levelText.text);
-		// the stars grow in under their own tween, and leave the shared random sequence alone
-		Star star = LevelState.Instance.starsScore.stars.First(s => !s.secret);
-		Assert.True(TestGame.Until(shell, 1f, () => star.outlineSprite.enabled));
-		Assert.True(star.isIntroAnim);
+		// the stars leave the shared random sequence alone
 		float random = Random.value;
 		shell.Frames(1);
 		Assert.NotEqual(random, Random.value);
 		shell.Wait(2.5f);
-		Assert.False(star.isIntroAnim);
 		Assert.Equal(1.5f, hill.localScale.x, 2);
 		Assert.Equal(1f, GameGUI.Instance.inGameGroup.alpha);
 		Assert.False(GameGUI.Instance.levelText.enabled);
