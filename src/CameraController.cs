@@ -113,13 +113,13 @@ public class CameraController : LittleMissBehaviour {
 	void Start () {
         //Work out the size of the bounding box based on whether this is a Ground level or not
         if (LevelState.Instance.isGround) {
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, LevelState.Instance.groundPosY - 4, 0), new Vector3(RESTART_SMARTCAM_MAX_DELAY_PHONE, 25f, 0));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, LevelState.Instance.groundPosY - 4, 0), new Vector3(15f, 25f, 0));
         }
         else if (Application.loadedLevelName == "CivEnding") {
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, DEFAULT_Z, 0), new Vector3(RESTART_SMARTCAM_MAX_DELAY_PHONE, 40f, 0));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, -10, 0), new Vector3(15f, 40f, 0));
         }
         else {
-            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, DEFAULT_Z, 0), new Vector3(RESTART_SMARTCAM_MAX_DELAY_PHONE, 25f, 0));
+            LEVEL_BOUNDS.SetMinMax(new Vector3(-15, -10, 0), new Vector3(15f, 25f, 0));
         }
 
         defaultPos = transform.position; defaultPos.z = DEFAULT_Z;
@@ -217,7 +217,7 @@ public class CameraController : LittleMissBehaviour {
             yield return new WaitForSeconds(cameraStart.holdTime);
         }
 
-        float time = (cameraStart.transitionTimeOverride > 0) ? cameraStart.transitionTimeOverride : Mathf.Lerp(2f, 4f, Mathf.InverseLerp(1.5f, RESTART_SMARTCAM_MAX_DELAY, Vector2.Distance(defaultPos, startPos)));
+        float time = (cameraStart.transitionTimeOverride > 0) ? cameraStart.transitionTimeOverride : Mathf.Lerp(2f, 4f, Mathf.InverseLerp(1.5f, 10f, Vector2.Distance(defaultPos, startPos)));
 
         
         float zoomTime = (cameraStart.zoomTimeOverride > 0) ? cameraStart.zoomTimeOverride : time * 1.66f;
@@ -268,7 +268,7 @@ public class CameraController : LittleMissBehaviour {
 
         LevelState.Instance.allowManualPanZoom = false;
 
-        float time = (cameraEnd.transitionTimeOverride > 0) ? cameraEnd.transitionTimeOverride : Mathf.Lerp(3f, 6f, Mathf.InverseLerp(1.5f, RESTART_SMARTCAM_MAX_DELAY, Vector2.Distance(defaultPos, endPos)));
+        float time = (cameraEnd.transitionTimeOverride > 0) ? cameraEnd.transitionTimeOverride : Mathf.Lerp(3f, 6f, Mathf.InverseLerp(1.5f, 10f, Vector2.Distance(defaultPos, endPos)));
 
         float zoomTime = (cameraEnd.zoomTimeOverride > 0) ? cameraEnd.zoomTimeOverride : time * 1.75f;
 
@@ -413,7 +413,7 @@ public class CameraController : LittleMissBehaviour {
 
         if (LevelState.Instance.lostLevel) {
             float distFromNormalToDefault = Vector2.Distance(camera.transform.position, defaultPos);
-            blendRate = Mathf.Lerp(2f, 3f, distFromNormalToDefault/RESTART_SMARTCAM_MAX_DELAY_PHONE);
+            blendRate = Mathf.Lerp(2f, 3f, distFromNormalToDefault/15f);
             camera.transform.position = Vector3.SmoothDamp(camera.transform.position, defaultPos, ref moveVelocity, blendRate);
 
             float sizeDiff = Mathf.Abs(camera.orthographicSize - defaultSize);
@@ -451,7 +451,7 @@ public class CameraController : LittleMissBehaviour {
 
         float maxDistOffScreen = Mathf.Max(Mathf.Max(-cameraTargetMin.x, -cameraTargetMin.y), Mathf.Max(cameraTargetMax.x - 1, cameraTargetMax.y - 1));
         float distOffScreenInterp = Mathf.InverseLerp(0, 0.3f, maxDistOffScreen);
-        blendRate = Mathf.Lerp(RESTART_SMARTCAM_MAX_DELAY, blendRatio, distOffScreenInterp);
+        blendRate = Mathf.Lerp(10f, blendRatio, distOffScreenInterp);
         if (LevelState.Instance.HasWonLevel()) {
             blendRate *= 1.5f;
         }
@@ -483,7 +483,7 @@ public class CameraController : LittleMissBehaviour {
         }
 
         if (IsNarrowAspectRatio()) {
-            defaultMinSize *= LevelState.Instance.allowAspectRatioResizePermanent ? NARROW_ASPECT_RATIO : 0.8f;
+            defaultMinSize *= LevelState.Instance.allowAspectRatioResizePermanent ? 0.6f : 0.8f;
         }
 
         if (camera.orthographicSize < defaultMinSize) {

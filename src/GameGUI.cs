@@ -181,8 +181,8 @@ public class GameGUI : LittleMissBehaviour {
 	{
 		if(delay > 0)
 			yield return new WaitForSeconds(delay);
-		// Without an override, the fade-out lasts 1.5s, reusing the quick-nav lerp constant.
-		float time = (timeOverride > 0) ? timeOverride : QUICKNAV_LERP_TIME;
+		// Without an override, the fade-out lasts 1.5s.
+		float time = (timeOverride > 0) ? timeOverride : 1.5f;
 		FadeGroupOut(inGameGroup, time);
 		Instance.FadeOutPlantTutorial(time);
 	}
@@ -633,9 +633,8 @@ public class GameGUI : LittleMissBehaviour {
 		iTween.MoveFrom(nextButton.gameObject, iTween.Hash("time", time, "x", -0.5f, "easetype", iTween.EaseType.easeInOutQuad));		
 	
 		while(showingSkip) {
-			// Alpha swings between 0.4 and 1.0; 0.3 is the quick-nav start time reused as the
-			// amplitude.
-			skipIconGroup.alpha = 0.7f + QUICKNAV_CYCLE_TIME_START*Mathf.Sin(2.5f*Time.time);
+			// Alpha swings between 0.4 and 1.0.
+			skipIconGroup.alpha = 0.7f + 0.3f*Mathf.Sin(2.5f*Time.time);
 			yield return null;
 		}
 	}
@@ -656,9 +655,9 @@ public class GameGUI : LittleMissBehaviour {
 
 	IEnumerator SetMenuTransitioning() {
 		isMenuTransitioning = true;
-		// Uses real time because timeScale may already be 0; the 0.5s is borrowed from the
-		// quick-nav hold constant.
-		yield return StartCoroutine(Util.WaitForRealTime(QUICKNAV_HOLD_TIME));
+		// Uses real time because timeScale may already be 0; the block lasts as long as the menu
+		// fades.
+		yield return StartCoroutine(Util.WaitForRealTime(UI_FADE_TIME));
 		isMenuTransitioning = false;
 	}
 	
@@ -713,7 +712,7 @@ public class GameGUI : LittleMissBehaviour {
 
 		// These waits use scaled time, and timeScale was set back to 1 above, so they run
 		// normally.
-		yield return new WaitForSeconds(QUICKNAV_HOLD_TIME);
+		yield return new WaitForSeconds(0.5f);
 		CameraController.FadeOutCamera(2f);
 
 		if(LevelState.Instance.IsWind()) {
@@ -787,9 +786,9 @@ public class GameGUI : LittleMissBehaviour {
 	}
 
 	IEnumerator RunPinchZoomTutorial() {
-		// The first show waits for 1 second of stalled tree growth, half the 2 second fade time;
-		// the timer resets whenever the tree grows again.
-		float timer = PINCH_ZOOM_TUT_FADE_TIME/2 ;
+		// The first show waits for 1 second of stalled tree growth; the timer resets whenever the
+		// tree grows again.
+		float timer = 1f;
 		// Read before the early exits so the pulsing below oscillates ±0.25 around the authored
 		// alpha.
 		defaultPinchZoomTextAlpha = pinchZoomText.color.a;
@@ -840,7 +839,7 @@ public class GameGUI : LittleMissBehaviour {
 						StartCoroutine(ShowPinchZoomTutorial());
 					}
 				} else {
-					timer = PINCH_ZOOM_TUT_FADE_TIME/2;
+					timer = 1f;
 				}
 			}
 
@@ -947,7 +946,7 @@ public class GameGUI : LittleMissBehaviour {
 			Util.SetRotZ(swipeIcon.transform, swipeStartZ.Value);
 			// Each cycle swings the icon 100 degrees over 1.5s; it fades out after 1s and the loop
 			// repeats every 3s.
-			iTween.RotateTo(swipeIcon.gameObject, iTween.Hash("z", swipeStartZ.Value - direction*100, "time", QUICKNAV_LERP_TIME, "easetype", iTween.EaseType.easeInOutSine));
+			iTween.RotateTo(swipeIcon.gameObject, iTween.Hash("z", swipeStartZ.Value - direction*100, "time", 1.5f, "easetype", iTween.EaseType.easeInOutSine));
 			yield return new WaitForSeconds(1f);
 			GameState.Instance.ColorTo(swipeIcon.gameObject, Util.SetAlpha(swipeIcon.color,0), 0.5f);
 			yield return new WaitForSeconds(2f);
@@ -1017,10 +1016,9 @@ public class GameGUI : LittleMissBehaviour {
 				GameState.Instance.ColorTo(tapIcon.gameObject, Util.SetAlpha(tapIcon.color,0), 0.25f);
 				break;
 			}
-			// The icon moves up 1.5 units over 1.5s, reusing the quick-nav lerp constant as both
-			// distance and time; firstTimeDragged is checked after each wait to fade the icon out
-			// early.
-			LeanTween.move(tapIcon.gameObject, tapIcon.transform.position + new Vector3(0,QUICKNAV_LERP_TIME,0), QUICKNAV_LERP_TIME);
+			// The icon moves up 1.5 units over 1.5s; firstTimeDragged is checked after each wait to
+			// fade the icon out early.
+			LeanTween.move(tapIcon.gameObject, tapIcon.transform.position + new Vector3(0,1.5f,0), 1.5f);
 			yield return new WaitForSeconds(0.75f);
 			GameState.Instance.ColorTo(tapIcon.gameObject, Util.SetAlpha(tapIcon.color,0), UI_FADE_TIME);
 			yield return new WaitForSeconds(0.5f);
@@ -1212,11 +1210,11 @@ public class GameGUI : LittleMissBehaviour {
 		while(isTutorialTreenglishActive) {
 			// show
 			LevelState.Instance.treenglishTutorialGestureIcon.color = Util.SetAlpha(LevelState.Instance.treenglishTutorialGestureIcon.color, 0);
-			GameState.Instance.ColorTo(LevelState.Instance.treenglishTutorialGestureIcon.gameObject, Util.SetAlpha(LevelState.Instance.treenglishTutorialGestureIcon.color,1), QUICKNAV_HOLD_TIME+0.25f);
+			GameState.Instance.ColorTo(LevelState.Instance.treenglishTutorialGestureIcon.gameObject, Util.SetAlpha(LevelState.Instance.treenglishTutorialGestureIcon.color,1), 0.75f);
 			yield return new WaitForSeconds(2.25f);
 			
 			// hide
-			GameState.Instance.ColorTo(LevelState.Instance.treenglishTutorialGestureIcon.gameObject, Util.SetAlpha(LevelState.Instance.treenglishTutorialGestureIcon.color,0), QUICKNAV_HOLD_TIME+0.25f);
+			GameState.Instance.ColorTo(LevelState.Instance.treenglishTutorialGestureIcon.gameObject, Util.SetAlpha(LevelState.Instance.treenglishTutorialGestureIcon.color,0), 0.75f);
 			yield return new WaitForSeconds(.75f);
 		}
 	}

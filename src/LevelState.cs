@@ -417,9 +417,9 @@ public class LevelState : LittleMissBehaviour
 		if (customLevelOutro) yield break;
 
 		float time = LEVEL_OUTRO_TIME;
-		// Chapters 0 to 2 hold for LEVEL_INTRO_TIME (1.5 s). Later chapters hold for 2 s. Any
-		// outroHoldTimeOverride of 0 or more replaces both.
-		float defaultHoldTime = GameState.Instance.chapterIndex < 3 ? LEVEL_INTRO_TIME : 2.0f;
+		// Chapters 0 to 2 hold for 1.5 s. Later chapters hold for 2 s. Any outroHoldTimeOverride
+		// of 0 or more replaces both.
+		float defaultHoldTime = GameState.Instance.chapterIndex < 3 ? 1.5f : 2.0f;
 		float holdTime = outroHoldTimeOverride >= 0.0f ? outroHoldTimeOverride : defaultHoldTime;
 		yield return new WaitForSeconds(holdTime);
 
@@ -485,9 +485,9 @@ public class LevelState : LittleMissBehaviour
 			}
 			else
 			{
-				// A win is only undone once the intro time has passed since winning. A replant
-				// right at the win moment keeps the win.
-				if (wonLevel && Time.time > winTime + LEVEL_INTRO_TIME) ResetWinLevel();
+				// A win is only undone once 1.5 s have passed since winning. A replant right at
+				// the win moment keeps the win.
+				if (wonLevel && Time.time > winTime + 1.5f) ResetWinLevel();
 				ResetWinTime();
 				GameState.Instance.UpdateRetries();
 				displayReplantTutorial = false;
@@ -507,7 +507,7 @@ public class LevelState : LittleMissBehaviour
 	{
 		// The rewind order is player, then moveables, growth nodes, triggers, gates and attract
 		// nodes. Cuts are cleared last, after the smart cam restarts.
-		if (wonLevel && Time.time > winTime + LEVEL_INTRO_TIME) ResetWinLevel();
+		if (wonLevel && Time.time > winTime + 1.5f) ResetWinLevel();
 		GameState.Instance.UpdateRetries();
 		displayReplantTutorial = false;
 		lostLevel = false;
