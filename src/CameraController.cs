@@ -422,8 +422,8 @@ public class CameraController : LittleMissBehaviour {
             return;
         }
 
-        float a = 0f;
-        smartCamStartSmoothingFactor = Mathf.SmoothDamp(smartCamStartSmoothingFactor, 1f, ref a, 0.25f);
+        float smoothingVelocity = 0f;
+        smartCamStartSmoothingFactor = Mathf.SmoothDamp(smartCamStartSmoothingFactor, 1f, ref smoothingVelocity, 0.25f);
 
         Bounds currTotalTreeBounds = GameState.Instance.GetTotalTreeBounds();    //Get the tree bounds from the GameState
 

@@ -24,12 +24,12 @@ public class ChapterPlanetBackgroundStars : LittleMissBehaviour {
         stars = new List<BackgroundStar>(numStars);
 
         // The pool is sized to numStars, so the spawns below need no new instances.
-        ObjectPoolExtensions.CreatePool<BackgroundStar>(bgStarPrefab, numStars);
+        bgStarPrefab.CreatePool(numStars);
 
         for (int i = 0; i < numStars; i++) {
             Vector3 pos = transform.position + Util.AngleToUnitVector(Random.Range(0f, 360f), true) * Random.Range(innerRadius, outerRadius);
 
-            BackgroundStar star = ObjectPoolExtensions.Spawn<BackgroundStar>(bgStarPrefab, pos);
+            BackgroundStar star = bgStarPrefab.Spawn(pos);
             // Parenting keeps the stars moving with this object.
             star.transform.parent = transform;
 

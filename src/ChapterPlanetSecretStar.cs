@@ -44,9 +44,8 @@ public class ChapterPlanetSecretStar : LittleMissBehaviour {
 
         defaultColor = spriteRenderer.color;
 
-        Color color = defaultColor;
-        outlineSprite.color = color;
-        spriteRenderer.color = color;
+        outlineSprite.color = defaultColor;
+        spriteRenderer.color = defaultColor;
 
         defaultBarColor = barSprite.color;
 
@@ -114,20 +113,20 @@ public class ChapterPlanetSecretStar : LittleMissBehaviour {
         GameState.Instance.ColorTo(gameObject, pulseColor, 1f);
 
         // While pulsing, line alpha follows pulseVal, rising to 0.33 and falling back to 0.1.
-        LeanTween.value(gameObject, updatePulseVal, 0.1f, 0.33f, 1f);
+        LeanTween.value(gameObject, UpdatePulseVal, 0.1f, 0.33f, 1f);
 
         yield return new WaitForSeconds(Random.Range(1f, 1.5f));
 
         LeanTween.scale(gameObject, Vector3.one*defaultSize, 3f).setEase(LeanTweenType.easeInOutSine);
         GameState.Instance.ColorTo(gameObject, defaultColor, 3f);
 
-        LeanTween.value(gameObject, updatePulseVal, 0.33f, 0.1f, 3f);
+        LeanTween.value(gameObject, UpdatePulseVal, 0.33f, 0.1f, 3f);
 
         yield return new WaitForSeconds(3f);
         pulsing = false;
     }
 
-    private void updatePulseVal(float val) {
+    private void UpdatePulseVal(float val) {
         pulseVal = val;
     }
 

@@ -7,21 +7,19 @@ public class ChapterPlanetSecretStars : LittleMissBehaviour {
     public List<ChapterPlanetSecretStar> stars;
 
     private void Awake() {
-        // k counts only levels that have secret nodes, so stars must be listed in level order, one
-        // per such level.
-        int k = 0;
+        // starIndex counts only levels that have secret nodes, so stars must be listed in level
+        // order, one per such level.
+        int starIndex = 0;
         for (int i = 0; i != GameState.levelIndexToSecretNodes.Length; i++)
         {
-            int levelIndex = i;
-
             if (GameState.levelIndexToSecretNodes[i] > 0)
             {
                 bool filled = GameState.Instance.HasFoundSecret(i);
                 // A secret counts as just found only when arriving from its own level.
-                bool justFound = filled && levelIndex == GameState.Instance.cameFromLevelIndex;
+                bool justFound = filled && i == GameState.Instance.cameFromLevelIndex;
 
-                stars[k].Setup(filled, justFound);
-                k++;
+                stars[starIndex].Setup(filled, justFound);
+                starIndex++;
             }
         }
     }

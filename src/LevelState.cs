@@ -193,8 +193,7 @@ public class LevelState : LittleMissBehaviour
 		activeZoneCheckpoint = null;
 
 		// Noise stuff
-		GameObject noise = null;
-		noise = Instantiate(noisePrefab, Vector3.zero, Quaternion.identity) as GameObject;
+		GameObject noise = Instantiate(noisePrefab, Vector3.zero, Quaternion.identity) as GameObject;
 		noise.name = Util.RemoveCloneSuffix(noise.name);
 		noiseSprite = noise.GetComponent<SpriteRenderer>();
 		// The overlay is centred on the camera at z=0 and parented to it, so it follows pans and
@@ -273,7 +272,6 @@ public class LevelState : LittleMissBehaviour
 	//--------------------
 	void SpawnGround(Zone zone)
 	{
-		Vector3 up = Vector3.up;
 		isGround = true;
 		groundPosY = zone.bottomEdge;
 		Vector2 pos;
@@ -283,7 +281,7 @@ public class LevelState : LittleMissBehaviour
 		GameObject mainGround = Instantiate(groundPrefab, pos, Quaternion.identity) as GameObject;
 		mainGround.name = Util.RemoveCloneSuffix(mainGround.name);
 		// Moves the ground down by half its height, so its centre sits half a tile below pos.y.
-		mainGround.transform.position -= up * mainGround.GetComponent<Renderer>().bounds.extents.y;
+		mainGround.transform.position -= Vector3.up * mainGround.GetComponent<Renderer>().bounds.extents.y;
 		// The underground piece is placed at the bottom edge of the ground, then shifted down by
 		// its own half height after scaling. That puts its top flush with the ground's bottom.
 		GameObject ground = Instantiate(undergroundPrefab, mainGround.transform.position - Vector3.up * mainGround.GetComponent<Renderer>().bounds.extents.y, Quaternion.identity) as GameObject;
@@ -294,7 +292,7 @@ public class LevelState : LittleMissBehaviour
 
 		float sizeX = mainGround.GetComponent<Renderer>().bounds.extents.x * 2.0f;
 		Vector3 leftGround = mainGround.transform.position;
-		Vector3 otherPos = mainGround.transform.localScale;
+		Vector3 groundScale = mainGround.transform.localScale;
 		pos = leftGround;
 		// Three extra tiles to each side, each one full tile width apart, give seven tiles in
 		// total. For example, with sizeX = 10 the centres are at -30 through +30.
@@ -303,7 +301,7 @@ public class LevelState : LittleMissBehaviour
 			pos = leftGround + Vector3.right * sizeX * i;
 			mainGround = Instantiate(groundPrefab, pos, Quaternion.identity) as GameObject;
 			mainGround.name = Util.RemoveCloneSuffix(mainGround.name);
-			mainGround.transform.localScale = otherPos;
+			mainGround.transform.localScale = groundScale;
 		}
 		pos = leftGround;
 		for (int i = 1; i < 4; i++)
@@ -311,7 +309,7 @@ public class LevelState : LittleMissBehaviour
 			pos = leftGround - Vector3.right * sizeX * i;
 			mainGround = Instantiate(groundPrefab, pos, Quaternion.identity) as GameObject;
 			mainGround.name = Util.RemoveCloneSuffix(mainGround.name);
-			mainGround.transform.localScale = otherPos;
+			mainGround.transform.localScale = groundScale;
 		}
 
 		Obstacle obstacle = Instantiate(groundObstaclePrefab) as Obstacle;
@@ -369,7 +367,6 @@ public class LevelState : LittleMissBehaviour
 		yield return new WaitForEndOfFrame();
 
 		float time = LEVEL_INTRO_TIME;
-		bool isBadNodes = GameState.Instance.badNodes.Count > 0;
 
 		foreach (LevelTransitionScale node in GameState.Instance.levelTransitionScaleNodes)
 		{
@@ -426,7 +423,6 @@ public class LevelState : LittleMissBehaviour
 		StartCoroutine(OutroSound());
 		GameState.Instance.ColorTo(noiseSprite.gameObject, defaultNoiseColor, time);
 		
-		bool isBadNodes = GameState.Instance.badNodes.Count > 0;
 		foreach (LevelTransitionScale node in GameState.Instance.levelTransitionScaleNodes)
 		{
 			node.ScaleUp(time);
@@ -777,9 +773,8 @@ public class LevelState : LittleMissBehaviour
 	public IEnumerator RunWind()
 	{
 		AudioSource leavesAudio = leaves.GetComponent<AudioSource>();
-		float volume;
-		float defaultVolume = volume = GetWindVolume();
-		leavesAudio.volume = volume;
+		float defaultVolume = GetWindVolume();
+		leavesAudio.volume = defaultVolume;
 		if (!IsWindVolumes())
 		{
 			leaves.gameObject.SetActive(true);
@@ -850,7 +845,7 @@ public class LevelState : LittleMissBehaviour
 		Vector3 edge = point - radialWindPoint;
 		// The cross product with forward gives a vector perpendicular to the radius, so the wind
 		// circles around radialWindPoint.
-		Vector2 radialWind = Vector3.Cross((Vector3)edge, Vector3.forward);
+		Vector2 radialWind = Vector3.Cross(edge, Vector3.forward);
 		return radialWind * Random.Range(0.1f, 1.0f);
 	}
 
@@ -932,9 +927,8 @@ public class LevelState : LittleMissBehaviour
 	{
 		// Saves the current color so FadeInNoise can restore it. Call this before FadeInNoise.
 		currNoiseColor = noiseSprite.color;
-		Color defaultColor = defaultNoiseColor;
-		if (time == 0.0f) noiseSprite.color = defaultColor;
-		else GameState.Instance.ColorTo(noiseSprite.gameObject, defaultColor, time);
+		if (time == 0.0f) noiseSprite.color = defaultNoiseColor;
+		else GameState.Instance.ColorTo(noiseSprite.gameObject, defaultNoiseColor, time);
 	}
 
 	//--------------------

@@ -67,7 +67,7 @@ public class MainGUI : LittleMissBehaviour
 	#region SETTERS/GETTERS
 	public static MainGUI Instance { get; private set; }
 	#endregion
-	#region METHODSß
+	#region METHODS
 	void Awake()
 	{
         // A second copy removes itself before touching any fields, so the first instance stays the
@@ -406,10 +406,10 @@ public class MainGUI : LittleMissBehaviour
 		else
 			GameGUI.Instance.PlayCancelSound();
 		
-		StartCoroutine(TogglSFX_Internal());
+		StartCoroutine(ToggleSFX_Internal());
 	}
 	
-	IEnumerator TogglSFX_Internal()
+	IEnumerator ToggleSFX_Internal()
 	{
 		settingsSFXButton.interactable = false;
 		yield return new WaitForSeconds(0.5f);
@@ -499,4 +499,4 @@ public class MainGUI : LittleMissBehaviour
 			loadingScreenGroup.gameObject.SetActive(value);
 	}
 	#endregion
-} // GUIManager
+} // MainGUI

@@ -136,9 +136,9 @@ public class PlayerSwipe : LittleMissBehaviour
 
     bool IsStationary()
     {
-        Vector3 _prevPos = Camera.main.WorldToScreenPoint(transform.position);
-        Vector3 _startPos = Camera.main.WorldToScreenPoint(startPos);
-        return (_prevPos - _startPos).sqrMagnitude < (STATIONARY_TOLERANCE * STATIONARY_TOLERANCE);
+        Vector3 screenPos = Camera.main.WorldToScreenPoint(transform.position);
+        Vector3 screenStartPos = Camera.main.WorldToScreenPoint(startPos);
+        return (screenPos - screenStartPos).sqrMagnitude < (STATIONARY_TOLERANCE * STATIONARY_TOLERANCE);
     }
 
     bool CanPrune()
@@ -176,8 +176,8 @@ public class PlayerSwipe : LittleMissBehaviour
 				if (branch.prunedOff) continue;
 				// Tests the whole segment from last frame's position to this one, so a fast swipe
 				// still hits branches between samples.
-				bool pruned = branch.IntersectsLine (prevPos.Value, myPos, ref closestPoint);
-				if (pruned && branch.CanPrune ())
+				bool intersects = branch.IntersectsLine (prevPos.Value, myPos, ref closestPoint);
+				if (intersects && branch.CanPrune ())
 				{
                     pruneVector = myPos - prevPos.Value;
                     pendingPrunes.Enqueue(new PendingPrune() {
@@ -200,8 +200,8 @@ public class PlayerSwipe : LittleMissBehaviour
                 TreeBranch branch = whiteTree.GetTreeBranches() [j];
                 if (branch == null) break;
                 if (branch.prunedOff) continue;
-                bool pruned = branch.IntersectsLine(prevPos.Value, myPos, ref closestPoint);
-                if (pruned && branch.CanPrune())
+                bool intersects = branch.IntersectsLine(prevPos.Value, myPos, ref closestPoint);
+                if (intersects && branch.CanPrune())
                 {
                     pruneVector = myPos - prevPos.Value;
                     pendingPrunes.Enqueue(new PendingPrune()

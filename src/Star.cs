@@ -121,7 +121,7 @@ public class Star : LittleMissBehaviour
 	
 	void Update ()
 	{
-		float tmp = 0f;
+		float velocity = 0f;
 		if (secret && !secretRevealed) return;
 
 		#region fill
@@ -157,11 +157,11 @@ public class Star : LittleMissBehaviour
 			// goes negative and Lerp clamps the multiplier to 1.
 			sq /= 2.25f;  // max of 1.5 radius
 			float desiredMult = Mathf.Lerp(1f, 2.5f, 1f-sq);
-			playerSwipeMult = Mathf.SmoothDamp(playerSwipeMult, desiredMult, ref tmp, 0.05f);
+			playerSwipeMult = Mathf.SmoothDamp(playerSwipeMult, desiredMult, ref velocity, 0.05f);
 		}
 		else if (playerSwipeMult > 1.01f)
 		{
-			playerSwipeMult = Mathf.SmoothDamp(playerSwipeMult, 1f, ref tmp, 1f);
+			playerSwipeMult = Mathf.SmoothDamp(playerSwipeMult, 1f, ref velocity, 1f);
 		}
 		else
 		{
@@ -229,15 +229,15 @@ public class Star : LittleMissBehaviour
 			// Bar height is the fed fraction of MAX_PETALS; e.g. 3 of 5 gives 60% of the default Y
 			// scale.
 			float scale = (float)numFedPetals/(float)MAX_PETALS * barDefaultYScale;
-			float scaleTmp = (Mathf.SmoothDamp(barSprite.transform.localScale.y, scale, ref tmp, 0.2f));
-			Util.SetScaleY(barSprite.transform, scaleTmp);
+			float barScale = Mathf.SmoothDamp(barSprite.transform.localScale.y, scale, ref velocity, 0.2f);
+			Util.SetScaleY(barSprite.transform, barScale);
 			
 			float alpha = 10f * numFedPetals / 255f;
-			// tmp was used as the SmoothDamp velocity for the scale, so it is zeroed before reuse
+			// velocity was used for the scale, so it is zeroed before reuse
 			// for alpha.
-			tmp = 0f;
-			float alphaTmp = Mathf.SmoothDamp (barSprite.color.a, alpha, ref tmp, 0.1f);
-			barSprite.color = Util.SetAlpha(barSprite.color, alphaTmp);
+			velocity = 0f;
+			float barAlpha = Mathf.SmoothDamp (barSprite.color.a, alpha, ref velocity, 0.1f);
+			barSprite.color = Util.SetAlpha(barSprite.color, barAlpha);
 		}
 		#endregion
 	}

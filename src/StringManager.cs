@@ -23,7 +23,6 @@ public class StringManager : MonoBehaviour
 	{
 		get { return currentLanguage; }
 	}
-	static Action sv;
 
 	// get the root resources path, to find the proper strings file
 	static public void LoadStrings( SystemLanguage language ) 
@@ -177,8 +176,6 @@ public class StringManager : MonoBehaviour
 			// Cleared first so Add does not throw on keys left from the previous pass.
 			processedStringDict.Clear();
 			
-			Dictionary<string, string> temp = new Dictionary<string, string>(stringDict.Count);
-
 			foreach(KeyValuePair<string,string> pair in stringDict) 
 			{	
 				// format the strings
@@ -191,7 +188,7 @@ public class StringManager : MonoBehaviour
 		}
 		else
 		{
-			Debug.Log ("StringManager.ProcessStringPresplacements called before loading strings!");
+			Debug.Log ("StringManager.ProcessStringReplacements called before loading strings!");
 		}
 	}
 }

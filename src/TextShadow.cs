@@ -28,8 +28,7 @@ public class TextShadow : LittleMissBehaviour {
         shadowTransform = shadow.transform;
         shadowTransform.parent = thisTransform;
 
-        TextShadow shadowThS = shadow.GetComponent<TextShadow>();
-        Destroy(shadowThS);
+        Destroy(shadow.GetComponent<TextShadow>());
     }
 
     void LateUpdate() {

@@ -82,10 +82,8 @@ public class XMLNodeList : ArrayList
 {
     public XMLNode Pop()
     {
-        XMLNode item = null;
-
         // On an empty list the index is -1, so the ArrayList indexer throws.
-        item = (XMLNode)this[Count - 1];
+        XMLNode item = (XMLNode)this[Count - 1];
         this.Remove(item);
 
         return item;
