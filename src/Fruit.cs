@@ -343,7 +343,7 @@ public class Fruit : LittleMissBehaviour
 			a.x = angle + Random.Range(-10f, 10f);
 			
 			float z = petal.transform.position.z;
-			Color c = Color.Lerp(Color.black, petal.color, MIN_SIZE); 
+			Color c = Color.Lerp(Color.black, petal.color, 0.9f); 
 			
 			// Petals with positive world z are darkened and shrunk toward 0.55 in proportion to z,
 			// reaching the full effect at z of 0.01; Lerp clamps anything beyond.
@@ -755,7 +755,7 @@ public class Fruit : LittleMissBehaviour
 		
 		float dist = Vector2.Distance(targetPos, petal.transform.position);
 		
-		float speed = Random.Range(MAX_SIZE, 2f);
+		float speed = Random.Range(1.4f, 2f);
 		
 		if (GameState.Instance.IsFirstLevel())
 			speed = Random.Range(0.5f, 1f);

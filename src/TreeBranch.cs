@@ -16,11 +16,6 @@ public class TreeBranch : LittleMissBehaviour {
 
 	// time
 	private const float BOOST_SPREAD_TIME = 0.75f; // time in seconds for boost to completely spread through a branch
-	/// <summary>
-	/// Used both as the time for a boosted rate to fall back to 1 and, elsewhere, as a plain factor
-	/// of 1.5 on energy (energy-to-rate lerps, white tree decay, last level energy return).
-	/// Changing it changes all of those.
-	/// </summary>
 	private const float RATE_DECAY_TIME = 1.5f; // time in seconds for rate to return to 1
 	/// <summary>
 	/// Infection time lerps from MAX at distance 0 down to MIN at this distance. Past it the lerp
@@ -29,11 +24,6 @@ public class TreeBranch : LittleMissBehaviour {
 	private const float DIST_TO_LERP_INFECT = 4f; // distance over which infection time lerps from max to min
 	private const float MIN_INFECT_TIME = 0.5f;		// min a branch will burn for after infection
 	private const float MAX_INFECT_TIME = 1.66f;	// max a branch will burn for after infection
-	/// <summary>
-	/// Also reused as a length threshold (branches shorter than 0.1 skip tree collisions), as the
-	/// smoothing time for shallow branch growth, and as the delay before a regrown stump may
-	/// branch.
-	/// </summary>
 	private const float LOCKIN_SPREAD_TIME = 0.1f; // time after which stuff locks in and goes to default state
 
 	// round robin frequency
@@ -55,9 +45,6 @@ public class TreeBranch : LittleMissBehaviour {
 	// angle
 	private const float AVOID_TIME = 0.5f; // time before an avoid angle is released
 	private const float ATTRACT_TIME = 0.25f; // time before an attract angle is released
-	/// <summary>
-	/// Never read in the shown code.
-	/// </summary>
 	private const float TAPER_FACTOR = 0.25f;
 
 	// misc
@@ -71,9 +58,6 @@ public class TreeBranch : LittleMissBehaviour {
 	private const float WIN_COLOR_TIME = 1.33f; // duration of the win color
 	private const float MIN_FRUIT_SPAWN_TIME = 0.125f;
 	private const float MAX_FRUIT_SPAWN_TIME = 0.2f;
-	/// <summary>
-	/// Never read in the shown code.
-	/// </summary>
 	private const float maxSlope = 0.5f;
 
 	///////////
@@ -159,7 +143,7 @@ public class TreeBranch : LittleMissBehaviour {
 	private Color defaultColor, currColor, lastSetBoostColor;
 	/// <summary>
 	/// Growth multiplier. A boost sets it above 1, and it decays back to 1 at 1/RATE_DECAY_TIME per
-	/// second. Shadow applies 0.8 only when the rate is exactly 1.
+	/// second. Shadow applies 0.8 once the rate is back to 1 or below.
 	/// </summary>
 	[HideInInspector] public float rate = 1f;
 	[HideInInspector] public float growthRate = 1f;
@@ -357,14 +341,14 @@ public class TreeBranch : LittleMissBehaviour {
 		// The branch's own transform sits inside a container. Rotation and attachment position go
 		// on the container, so scaling this transform never moves the pivot.
 		containerTransform = transform.parent;
-		myFruit = new List<Fruit>(ROUND_ROBIN_SIZE);
+		myFruit = new List<Fruit>(3);
 		startScale = transform.localScale;
 		startLocalPos = transform.localPosition;
 		// currColor is still default here, so defaultColor starts at default(Color) until
 		// SetupColor runs during Setup.
 		defaultColor = lastSetColor = GetColor();
 		lastSetBoostColor = boostColor;
-		directChildren = new List<TreeBranch>(ROUND_ROBIN_SIZE);
+		directChildren = new List<TreeBranch>(3);
 		shadows = new List<Shadow>(5);
 
 		renderer.sortingLayerName = "Tree";
@@ -405,22 +389,21 @@ public class TreeBranch : LittleMissBehaviour {
 		directChildren.Clear();
 		// These two lists are allocated again on each reuse, unlike directChildren, which is
 		// cleared.
-		allFruitBearingChildren = new List<TreeBranch>(INTRATREE_ROUND_ROBIN_SIZE);
-		branchesInGodRay = new List<TreeBranch>(INTRATREE_ROUND_ROBIN_SIZE);
+		allFruitBearingChildren = new List<TreeBranch>(50);
+		branchesInGodRay = new List<TreeBranch>(50);
 
 		cachedWidth = cachedLength = -1f;
 
 		defaultMaxWidth = defaultMaxLength = 0f;
-		float val = 0f;
-		maxWidth = val;
-		maxLength = val;
-		startWidth = startLength = val;
+		maxWidth = 0f;
+		maxLength = 0f;
+		startWidth = startLength = 0f;
 		area = 0f;
 		extraGrowthAccel
 			= extraGrowthMaxRate
 			= extraThickenAccel
 			= extraThickenMaxRate
-			= val;
+			= 0f;
 		isFinalArea = false;
 
 		rate = 1f;
@@ -881,7 +864,7 @@ public class TreeBranch : LittleMissBehaviour {
 	/// </summary>
 	private void MakePointy () {
 		// only makes top part pointy, because otherwise it will look incorrect
-		if (depth < RED_DISPLAY_DEPTH || !branchParms.makeLeafBranchesPointy) {
+		if (depth < 4 || !branchParms.makeLeafBranchesPointy) {
 			return;
 		}
 
@@ -1337,9 +1320,8 @@ public class TreeBranch : LittleMissBehaviour {
 			return false;
 		}
 
-		// LOCKIN_SPREAD_TIME is compared to a length here. Branches shorter than 0.1 never
-		// collide.
-		if (length < LOCKIN_SPREAD_TIME) {
+		// Branches shorter than 0.1 never collide.
+		if (length < 0.1f) {
 			return false;
 		}
 
@@ -1651,7 +1633,7 @@ public class TreeBranch : LittleMissBehaviour {
 			if (!isStump) {
 				// As a branch lengthens, its tip eases from pointed to blunt.
 				// ratioOfDefaultMaxLength drives the lerp.
-				if (depth >= RED_DISPLAY_DEPTH && !IsLeaf()) {
+				if (depth >= 4 && !IsLeaf()) {
 					float offset = 0.15f;
 					meshVertices[0].x = Mathf.Lerp(meshVertexOffsets[0].x + offset, meshVertexOffsets[0].x, ratioOfDefaultMaxLength);
 					meshVertices[3].x = Mathf.Lerp(meshVertexOffsets[3].x - offset, meshVertexOffsets[3].x, ratioOfDefaultMaxLength);
@@ -1935,7 +1917,7 @@ public class TreeBranch : LittleMissBehaviour {
 				if (depth <= 1) {
 					// Shallow branches ease toward the target length. The snap avoids creeping
 					// toward the end forever.
-					scale.y = Mathf.SmoothDamp(scale.y, ratioOfDefaultMaxLength * defaultMaxLength, ref x, LOCKIN_SPREAD_TIME);
+					scale.y = Mathf.SmoothDamp(scale.y, ratioOfDefaultMaxLength * defaultMaxLength, ref x, 0.1f);
 					if (Util.Approximately(scale.y, defaultMaxLength, 0.0001f)) {
 						scale.y = defaultMaxLength;
 					}
@@ -1944,7 +1926,7 @@ public class TreeBranch : LittleMissBehaviour {
 				}
 				hasScaleChanged = true;
 			} else if (length < maxLength && energyAvail > 0f) {
-				float maxLengthenGrowthRateAmount = Mathf.Lerp(0.01f, extraGrowthMaxRate, energyAvail / RATE_DECAY_TIME);
+				float maxLengthenGrowthRateAmount = Mathf.Lerp(0.01f, extraGrowthMaxRate, energyAvail / 1.5f);
 				currGrowthRate = Mathf.Min(Mathf.Min(currGrowthRate + dt * extraGrowthAccel, extraGrowthMaxRate), maxLengthenGrowthRateAmount);
 
 				float amt = dt * currGrowthRate;
@@ -1979,13 +1961,13 @@ public class TreeBranch : LittleMissBehaviour {
 			scale.x = ratioOfDefaultMaxWidth * defaultMaxWidth;
 			hasScaleChanged = true;
 		} else if (width < maxWidth && energyAvail > 0f && IsParentThicker()) {
-			float maxThickenGrowthRateAmount = Mathf.Lerp(0.01f, extraThickenMaxRate, energyAvail / RATE_DECAY_TIME);
+			float maxThickenGrowthRateAmount = Mathf.Lerp(0.01f, extraThickenMaxRate, energyAvail / 1.5f);
 			currThickenRate = Mathf.Min(Mathf.Min(currThickenRate + dt * extraThickenAccel, extraThickenMaxRate), maxThickenGrowthRateAmount);
 
 			// Thin branches thicken more slowly. Example: a default width of 0.1 gives a factor of
 			// about 0.115.
-			float relativeTo7Factor = Mathf.Lerp(0.03f, 0.2f, defaultMaxWidth / 0.2f);
-			float amt = dt * currThickenRate * relativeTo7Factor;
+			float widthFactor = Mathf.Lerp(0.03f, 0.2f, defaultMaxWidth / 0.2f);
+			float amt = dt * currThickenRate * widthFactor;
 			float energy = Mathf.Min(length * amt, energyAvail);
 			amt = energy / length;
 			scale.x = Mathf.Min(scale.x + amt, maxWidth);
@@ -2107,7 +2089,7 @@ public class TreeBranch : LittleMissBehaviour {
 		}
 
 		// At or past maxDepth a branch must reach minLengthToSplit before it may split.
-		if (depth >= tree.maxDepth && length < (float)branchParms.minLengthToSplit) {
+		if (depth >= tree.maxDepth && length < branchParms.minLengthToSplit) {
 			return false;
 		}
 
@@ -2239,7 +2221,7 @@ public class TreeBranch : LittleMissBehaviour {
 				definitelyMiniBranch = true;
 				TreeBranch bb = tree.GetTreeBranch(tree.parms.branchPrefab.Spawn(transform.position, Quaternion.Euler(0f, 0f, miniAngle)).gameObject);
 				// Sidedness flips, so a positive side counts as a left branch.
-				bb.Setup(side > 0f ? false : true, tree, nextDepth, this, minibranchOffset, definitelyMiniBranch, hasMiniBranches, delay);
+				bb.Setup(side < 0f, tree, nextDepth, this, minibranchOffset, definitelyMiniBranch, hasMiniBranches, delay);
 			}
 		}
 	}
@@ -2263,26 +2245,26 @@ public class TreeBranch : LittleMissBehaviour {
 		float ceil = Mathf.Ceil(val);
 		float remainder = val - floor;
 
-		int logic;
+		int branches;
 		if (remainder < 0.5f) {
 			// probability of floor decreases as remainder approaches 0.5f
 			if (Random.value > remainder) {
-				logic = (int)floor;
+				branches = (int)floor;
 			} else {
-				logic = (int)ceil;
+				branches = (int)ceil;
 			}
 		} else {
 			// probability of ceil increases as remainder approaches 1f
 			if (Random.value < remainder) {
-				logic = (int)ceil;
+				branches = (int)ceil;
 			} else {
-				logic = (int)floor;
+				branches = (int)floor;
 			}
 		}
 
-		maxBranchesAtDepth = logic;
+		maxBranchesAtDepth = branches;
 
-		return logic;
+		return branches;
 	}
 
 	/// <summary>
@@ -2438,7 +2420,7 @@ public class TreeBranch : LittleMissBehaviour {
 
 		if (tree.parms.isWhite) {
 			// Pruning a white tree decays the whole tree instead of cutting.
-			tree.Decay(RATE_DECAY_TIME);
+			tree.Decay(1.5f);
 			return;
 		}
 
@@ -2567,7 +2549,7 @@ public class TreeBranch : LittleMissBehaviour {
 
 		if (GameState.Instance.IsLastLevel()) {
 			// The last level returns 1.5x. Children add their own amounts, also scaled.
-			returnEnergy *= RATE_DECAY_TIME;
+			returnEnergy *= 1.5f;
 		}
 
 		// add child amounts
@@ -3004,8 +2986,7 @@ public class TreeBranch : LittleMissBehaviour {
 			if (LevelState.Instance.isTeaser || LevelState.Instance.isTrailer) {
 				bb.FallDecay(delay);
 			} else {
-				float dTime = Time.deltaTime;
-				bb.FallDecay(delay + dTime);
+				bb.FallDecay(delay + Time.deltaTime);
 			}
 		}
 	}
@@ -3159,7 +3140,7 @@ public class TreeBranch : LittleMissBehaviour {
 		while (allFruitBearingChildren.Count == 0) {
 
 			// check back soon
-			yield return new WaitForSeconds(Random.Range(LOCKIN_SPREAD_TIME, 0.25f));
+			yield return new WaitForSeconds(Random.Range(0.1f, 0.25f));
 
 			while (FruitManagerThrottle()) {
 				yield return null;
@@ -3207,7 +3188,7 @@ public class TreeBranch : LittleMissBehaviour {
 					float redistEffectTime = growthTimeRatio * Random.Range(0.6f, 1.0f);
 					Fruit reserveFruit = childBranch.SpawnFruit(reserve: true, delay: redistEffectTime + 0.6f);
 					bonusFruitToSpawn++;
-					Util.RemoveSwapLast<TreeBranch>(allFruitBearingChildren, childBranch);
+					Util.RemoveSwapLast(allFruitBearingChildren, childBranch);
 
 					// pretty effect
 					for (int i = 0; i < GameState.Instance.fruit.Count; i++) {
@@ -3340,7 +3321,7 @@ public class TreeBranch : LittleMissBehaviour {
 			return 0;
 		}
 
-		int bb = 0;
+		int potentialFruit = 0;
 
 		// if min fruit depth and there are multiple branches, we can ignore it because only the one branch will spawn it currently
 		if (!hasSpawnerBranchSpawnedFruit && depth == tree.parms.fruitParms.minFruitDepth) {
@@ -3358,11 +3339,11 @@ public class TreeBranch : LittleMissBehaviour {
 					continue;
 				}
 
-				bb += c.GetPotentialFruit();
+				potentialFruit += c.GetPotentialFruit();
 			}
 		}
 
-		return bb;
+		return potentialFruit;
 	}
 
 
@@ -4050,7 +4031,7 @@ public class TreeBranch : LittleMissBehaviour {
 					myFruit[i].Infect();
 				}
 			}
-			yield return new WaitForSeconds(PRUNE_DEBOUNCE_TIME);
+			yield return new WaitForSeconds(0.25f);
 			RecycleMe(false);
 			yield break;
 		}
@@ -4354,11 +4335,11 @@ public class TreeBranch : LittleMissBehaviour {
 	}
 
 	private float GetTotalEnergyAvail() {
-		float e = tree.GetEnergy();
+		float energy = tree.GetEnergy();
 		if (boosted && myGrowthNode != null) {
-			e += myGrowthNode.GetAvailableEnergy();
+			energy += myGrowthNode.GetAvailableEnergy();
 		}
-		return e;
+		return energy;
 	}
 
 
