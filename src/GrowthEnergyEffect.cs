@@ -44,14 +44,13 @@ public class GrowthEnergyEffect : LittleMissBehaviour
         // the path bends.
         Vector2 perp = Util.PerpindicularUnitVector(dir, true);
 
-        Vector3 midPoint = start + (Vector3)(Random.Range(0.25f, 0.4f) * dir);
-        midPoint += (Vector3)(dist * Util.RandomSign() * Random.Range(0.1f, 0.25f) * perp);
+        Vector3 control1 = start + (Vector3)(Random.Range(0.25f, 0.4f) * dir);
+        control1 += (Vector3)(dist * Util.RandomSign() * Random.Range(0.1f, 0.25f) * perp);
 
-        Vector3 endPoint = start + (Vector3)(Random.Range(0.6f, 0.75f) * dir);
-        endPoint += (Vector3)(dist * Util.RandomSign() * Random.Range(0.1f, 0.25f) * perp);
+        Vector3 control2 = start + (Vector3)(Random.Range(0.6f, 0.75f) * dir);
+        control2 += (Vector3)(dist * Util.RandomSign() * Random.Range(0.1f, 0.25f) * perp);
 
-        LTBezierPath path = new LTBezierPath(new Vector3[] { start, midPoint, endPoint, end });
-        return path;
+        return new LTBezierPath(new Vector3[] { start, control1, control2, end });
     }
 
     // -------------------------------------------------

@@ -113,7 +113,7 @@ public class TreeNode : DragNode {
 	}
 	
 	public void RemoveTree(Tree tree) {
-		Util.RemoveSwapLast<Tree>(myTrees, tree);
+		Util.RemoveSwapLast(myTrees, tree);
 	}
 	
 	public void DecayTrees(Tree exceptTree = null) {
@@ -163,7 +163,7 @@ public class TreeNode : DragNode {
 	}
 	
 	void OnDestroy() {
-		Util.RemoveSwapLast<TreeNode>(GameState.Instance.treeNodes, this);
+		Util.RemoveSwapLast(GameState.Instance.treeNodes, this);
 	}
 
 	public bool CanPlant(Vector2 pos) {
@@ -277,10 +277,9 @@ public class TreeNode : DragNode {
 		}
 		infected = true;
 		Color infectColor = new Color(0.66f, 0.0f, 0.0f);
-		float infectTime = INFECT_TIME;
 		StopColor();
-		GameState.Instance.ColorTo(circleSprite.gameObject, infectColor, infectTime);
-		yield return new WaitForSeconds(infectTime);
+		GameState.Instance.ColorTo(circleSprite.gameObject, infectColor, INFECT_TIME);
+		yield return new WaitForSeconds(INFECT_TIME);
 	}
 	
 	private void StopColor() {
