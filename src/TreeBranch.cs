@@ -1892,7 +1892,7 @@ public class TreeBranch : LittleMissBehaviour {
 
 		Vector3 scale = transform.localScale;
 		bool hasScaleChanged = false;
-		float x = 0f;
+		float lengthVelocity = 0f;
 		float energyAvail = GetTotalEnergyAvail();
 
 		// Despite the name, this is true only for non-stumps. Stumps skip lengthening and only
@@ -1917,7 +1917,7 @@ public class TreeBranch : LittleMissBehaviour {
 				if (depth <= 1) {
 					// Shallow branches ease toward the target length. The snap avoids creeping
 					// toward the end forever.
-					scale.y = Mathf.SmoothDamp(scale.y, ratioOfDefaultMaxLength * defaultMaxLength, ref x, 0.1f);
+					scale.y = Mathf.SmoothDamp(scale.y, ratioOfDefaultMaxLength * defaultMaxLength, ref lengthVelocity, 0.1f);
 					if (Util.Approximately(scale.y, defaultMaxLength, 0.0001f)) {
 						scale.y = defaultMaxLength;
 					}
