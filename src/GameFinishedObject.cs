@@ -3,9 +3,6 @@ using UnityEngine;
 public class GameFinishedObject : LittleMissBehaviour {
 	public bool unfinishedOnlyObject;
 
-	public GameFinishedObject() {
-	}
-	
 	public void Start() {
 	    // XOR: normal objects show only after finishing; unfinishedOnlyObject ones only before.
 	    this.gameObject.SetActive(this.unfinishedOnlyObject ^ GameState.Instance.HasFinishedGame());

@@ -8,8 +8,7 @@ using System.Collections;
 public class Gate : LittleMissBehaviour 
 {
 	/// <summary>
-	/// Fraction of the long piece left showing when open, so a slide covers 90% of its width. Also
-	/// reused as the polling interval in WaitToToggle.
+	/// Fraction of the long piece left showing when open, so a slide covers 90% of its width.
 	/// </summary>
 	const float LIP_RATIO = 0.1f;
 
@@ -70,10 +69,10 @@ public class Gate : LittleMissBehaviour
 	{
 		// Waits a short moment before the first check, then polls until a tree is planted or a
 		// rewind begins.
-		yield return new WaitForSeconds(LIP_RATIO);
+		yield return new WaitForSeconds(0.1f);
 
 		while (!GameState.Instance.player.plantedTree && !rewind)
-			yield return new WaitForSeconds(LIP_RATIO);
+			yield return new WaitForSeconds(0.1f);
 
 		// Toggles only once per wait. Rewind_Internal starts a new wait afterwards.
 		if (isOpen)

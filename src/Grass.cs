@@ -117,7 +117,7 @@ public class Grass : LittleMissBehaviour
     {
         this.Recycle();
         // Swap-remove, so the order of the grass list changes.
-        Util.RemoveSwapLast<Grass>(GameState.Instance.grass, this);
+        Util.RemoveSwapLast(GameState.Instance.grass, this);
 		StopAllCoroutines();
     }
 }

@@ -353,14 +353,14 @@ public class Obstacle : LittleMissBehaviour
 		else if (type == SHAPE.LINE)
 		{
 			
-			Vector2 test = GetLeftEdge();
-			Vector2 test2 = GetRightEdge();
+			Vector2 leftEdge = GetLeftEdge();
+			Vector2 rightEdge = GetRightEdge();
 			// 2D cross product sign of the point against the left to right edge picks which side
 			// normal to return.
-			float d = (test2.x - test.x) * (intersectPoint.y - test.y) - (test2.y - test.y) * (intersectPoint.x - test.x);
+			float d = (rightEdge.x - leftEdge.x) * (intersectPoint.y - leftEdge.y) - (rightEdge.y - leftEdge.y) * (intersectPoint.x - leftEdge.x);
             bool isLeft = d > 0;
 			
-			return Util.PerpindicularUnitVector(GetRightEdge() - GetLeftEdge(), isLeft);
+			return Util.PerpindicularUnitVector(rightEdge - leftEdge, isLeft);
 		}
 		// Also reached for a rectangle when any unscaled component is NaN, as none of the side
 		// tests pass.

@@ -44,14 +44,14 @@ public class PollenEffect : LittleMissBehaviour
     {
         Vector2 dir = targetPos - this.transform.position;
         float dist = dir.magnitude;
-        Vector2 inLine = Util.PerpindicularUnitVector(dir);
+        Vector2 perp = Util.PerpindicularUnitVector(dir);
 
-        Vector3 dest1 = this.transform.position + (Vector3)(UnityEngine.Random.Range(0.25f, 0.4f) * dir);
-        dest1 += (Vector3)(dist * Util.RandomSign() * UnityEngine.Random.Range(0.1f, 0.25f) * inLine);
-        Vector3 dest2 = this.transform.position + (Vector3)(UnityEngine.Random.Range(0.6f, 0.75f) * dir);
-        dest2 += (Vector3)(dist * Util.RandomSign() * UnityEngine.Random.Range(0.1f, 0.25f) * inLine);
+        Vector3 control1 = this.transform.position + (Vector3)(UnityEngine.Random.Range(0.25f, 0.4f) * dir);
+        control1 += (Vector3)(dist * Util.RandomSign() * UnityEngine.Random.Range(0.1f, 0.25f) * perp);
+        Vector3 control2 = this.transform.position + (Vector3)(UnityEngine.Random.Range(0.6f, 0.75f) * dir);
+        control2 += (Vector3)(dist * Util.RandomSign() * UnityEngine.Random.Range(0.1f, 0.25f) * perp);
 
-        LTBezierPath path = new LTBezierPath(new Vector3[] { this.transform.position, dest1, dest2, targetPos });
+        LTBezierPath path = new LTBezierPath(new Vector3[] { this.transform.position, control1, control2, targetPos });
         LeanTween.move(this.gameObject, path.pts, time).setEase(LeanTweenType.easeOutCubic);
         // Keeps the current alpha so the random transparency from Setup survives the color change.
         GameState.Instance.ColorTo(this.gameObject, Util.SetAlpha(releaseColor, spriteRenderer.color.a), time/2.0f);

@@ -16,6 +16,6 @@ public class RockNode : DragNode {
 	}
 
 	void OnDestroy() {
-		Util.RemoveSwapLast<RockNode>(GameState.Instance.rockNodes, this);
+		Util.RemoveSwapLast(GameState.Instance.rockNodes, this);
 	}
 }

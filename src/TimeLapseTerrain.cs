@@ -56,9 +56,7 @@ public class TimeLapseTerrain : LittleMissBehaviour {
 		// Snapshot of the key points at the start of this step; BuildTerrain overwrites
 		// sourceTerrain.keyPoints in place, so lerps must start from this copy.
 		this.sourceKeyPoints = new List<Vector3>(50);
-		Vector3[] keyPointsArray = new Vector3[this.sourceTerrain.keyPoints.Count];
-		this.sourceTerrain.keyPoints.CopyTo(keyPointsArray);
-		this.sourceKeyPoints.AddRange(keyPointsArray);
+		this.sourceKeyPoints.AddRange(this.sourceTerrain.keyPoints);
 
 		this.movingPoints = new List<int>(50);
 		this.staticPoints = new List<int>(50);
@@ -82,7 +80,7 @@ public class TimeLapseTerrain : LittleMissBehaviour {
 		}
 
 		this.noiseVecs = new Vector3[this.movingPoints.Count];
-		this.movingCurvePoints = this.movingCurvePoints.Distinct().ToList<int>();
+		this.movingCurvePoints = this.movingCurvePoints.Distinct().ToList();
 
 		this.SetupCurveOffsets();
 	}
@@ -160,7 +158,7 @@ public class TimeLapseTerrain : LittleMissBehaviour {
 
 		bool updateNoise = true;
 		if (this.noiseTimeStep > 0f) {
-			updateNoise = (Time.time - this.lastNoiseUpdateTime >= this.noiseTimeStep) ? true : false;
+			updateNoise = Time.time - this.lastNoiseUpdateTime >= this.noiseTimeStep;
 		}
 
 		for (int ii = 0; ii < this.movingPoints.Count; ii++) {

@@ -95,10 +95,10 @@ public class Trigger : LittleMissBehaviour {
                 else
                     isInside = PruneUtil.IsInside(collider2D, branch);
 
-                bool currentlyInBranch = branchesInTrigger.Contains(branch);
+                bool wasInside = branchesInTrigger.Contains(branch);
 
 
-                if (isInside && !currentlyInBranch)
+                if (isInside && !wasInside)
                 {
                     TriggerEnter(branch);
                     // A one-shot trigger stops scanning on the first entry, so it never records
@@ -106,7 +106,7 @@ public class Trigger : LittleMissBehaviour {
                     if (triggerOnce)
                         return;
                 }
-                else if(!isInside && currentlyInBranch)
+                else if(!isInside && wasInside)
                 {
                     TriggerExit(branch);
                 }

@@ -17,15 +17,15 @@ public class WindVolume : Trigger {
 	private void Setup() {
 		this.spawnTime = Time.time;
 
-		Vector2 level_wind = LevelState.Instance.wind;
-		if (level_wind == Vector2.zero) {
+		Vector2 wind = LevelState.Instance.wind;
+		if (wind == Vector2.zero) {
 			this.leaves.gameObject.SetActive(false);
 		}
 		else {
 			// Stores the level's wind volume as the peak for Update, then drops to 0.05 so the
 			// sound starts quiet.
 			this.defaultVolume = this.leaves.GetComponent<AudioSource>().volume = LevelState.Instance.GetWindVolume();
-			if (level_wind.x > 0f) {
+			if (wind.x > 0f) {
 				// With wind blowing right, leaves start from the left side.
 				Util.SetLocalPosX(this.leaves.transform, -10f);
 			}
@@ -68,7 +68,7 @@ public class WindVolume : Trigger {
 			return;
 		}
 
-		float fadeInVolumeMultiplier = Mathf.Lerp(0.05f, 1f, (Time.time - this.spawnTime) / WindVolume.FADE_IN_DURATION);
+		float fadeInVolumeMultiplier = Mathf.Lerp(0.05f, 1f, (Time.time - this.spawnTime) / FADE_IN_DURATION);
 		float heightVolumeMultiplier = Mathf.Abs(this.transform.position.y - Camera.main.transform.position.y);
 		// Volume ramps from 5% to full over 2 seconds and falls toward 0.05 as the camera moves
 		// away vertically, reaching it 12 units off.
