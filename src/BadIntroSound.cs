@@ -11,9 +11,8 @@ public class BadIntroSound : LittleMissBehaviour {
   /// </summary>
   private IEnumerator Start() {
     yield return new WaitForSeconds(delayBeforeStart);
-    AudioSource aud = audio;
-    aud.volume = 0.5f;
-    aud.Play();
+    audio.volume = 0.5f;
+    audio.Play();
     yield return new WaitForSeconds(delayBeforeFadeOut);
     iTween.AudioTo(this.gameObject, iTween.Hash("volume", 0f, "easetype", iTween.EaseType.easeInQuad, "time", 5f));
     yield return new WaitForSeconds(5f);

@@ -36,7 +36,7 @@ public class InfectStinger : LittleMissBehaviour {
     yield return new WaitForSeconds(.1f);
     float startTime = Time.time;
     // Polls every 0.2 s and stops once no trees are infected or ten seconds have passed.
-    while (!(GameState.Instance.TreesInfected() == false || Time.time - startTime >= 10f)) {
+    while (GameState.Instance.TreesInfected() && Time.time - startTime < 10f) {
       yield return new WaitForSeconds(0.2f);
     }
     

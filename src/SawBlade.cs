@@ -78,10 +78,9 @@ public class SawBlade : DragNode {
 				if(PruneUtil.IsInside(collider2D, branch, -1.0f) == false) {
 					continue;
 				}
-				Vector2 hitPos = Vector2.zero;
+				Vector2 hitPos = branch.containerTransform.position;
 				float distToSawBlade = 0.0f;
 				float bladeExtents = collider2D.bounds.extents.x;
-				hitPos = branch.containerTransform.position;
 				// Walks from the tip (1.0) toward the base in 0.1 steps and cuts 0.05 further in
 				// at the first point outside the blade's x extent. Float steps may stop just above
 				// 0 and never reach it exactly.
@@ -110,11 +109,11 @@ public class SawBlade : DragNode {
 		}
 		lastCutSoundTime = Time.time;
 		// Steps to the next clip on each cut sound, so the clips take turns.
-		int randIndex = cutSoundIndex = (cutSoundIndex + 1) % cutClips.Length;
+		int clipIndex = cutSoundIndex = (cutSoundIndex + 1) % cutClips.Length;
 		// Width 0 gives 0.06 and width 0.30 or more gives 0.20. Divided by defaultVolume so the
 		// clip is heard at that level once the source volume applies.
 		float vol = Mathf.Lerp(0.06f, 0.20f, branchWidth / 0.30f);
-		audio.PlayOneShot(cutClips[randIndex], vol / defaultVolume);
+		audio.PlayOneShot(cutClips[clipIndex], vol / defaultVolume);
 	}
 
 	public override void StartDrag() {
