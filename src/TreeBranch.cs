@@ -1895,11 +1895,10 @@ public class TreeBranch : LittleMissBehaviour {
 		float lengthVelocity = 0f;
 		float energyAvail = GetTotalEnergyAvail();
 
-		// Despite the name, this is true only for non-stumps. Stumps skip lengthening and only
-		// thicken.
-		bool isDecayed = !isStump;
+		// Stumps skip lengthening and only thicken.
+		bool canLengthen = !isStump;
 		// Lengthen
-		if (isDecayed) {
+		if (canLengthen) {
 			if (length < defaultMaxLength) {
 				float time = dt;
 				if (IsSisterPruned()) {
@@ -2047,8 +2046,8 @@ public class TreeBranch : LittleMissBehaviour {
 		Vector3 scale = transform.localScale;
 		float dt = lifeTime - lastLifeTime;
 		// Width shrinks at 0.2 per unit of lifeTime and length at 2, clamped at 0.
-		scale.x = Mathf.Max(width - dt * (2f / 10f), 0f);
-		scale.y = Mathf.Max(length - dt * 2f, 0f);
+		scale.x = Mathf.Max(width - dt * (SHRINK_RATE / 10f), 0f);
+		scale.y = Mathf.Max(length - dt * SHRINK_RATE, 0f);
 		transform.localScale = scale;
 		cachedWidth = scale.x;
 		cachedLength = scale.y;
@@ -2778,8 +2777,8 @@ public class TreeBranch : LittleMissBehaviour {
 		mesh.vertices = meshVertices;
 	}
 
-	private void PruneBottomMesh(Vector3 SplitPointWorld, Vector3 pruneDirection) {
-		Vector3 splitPointLocal = transform.InverseTransformPoint(SplitPointWorld);
+	private void PruneBottomMesh(Vector3 splitPointWorld, Vector3 pruneDirection) {
+		Vector3 splitPointLocal = transform.InverseTransformPoint(splitPointWorld);
 		pruneDirection = transform.InverseTransformVector(pruneDirection);
 
 		// make sure we're not dividing by zero...
@@ -3567,8 +3566,7 @@ public class TreeBranch : LittleMissBehaviour {
 		float dir = Mathf.Sign(Vector2.Dot(amount, Vector2.right));
 		angleDiff = dir * angleDiff;
 
-		float currentAngle = currAngle;
-		currentAngle = Mathf.DeltaAngle(0f, currentAngle);
+		float currentAngle = Mathf.DeltaAngle(0f, currAngle);
 
 		// windAmt: higher gives you a bigger deflection angle
 		float windAmt = amount.magnitude / 100f;
@@ -3600,12 +3598,11 @@ public class TreeBranch : LittleMissBehaviour {
 		angleDiff = dir * angleDiff;
 		angleDiff += Random.Range(-7f, 7f);
 
-		float currentAngle = currAngle;
-		currentAngle = Mathf.DeltaAngle(0f, currentAngle);
+		float currentAngle = Mathf.DeltaAngle(0f, currAngle);
 
-		// windAmt: higher gives you a bigger deflection angle
-		float windAmt = amount.magnitude * Mathf.Lerp(0.02f, 0.5f, (float)depth / tree.maxDepth);
-		angleDiff = Mathf.LerpAngle(currentAngle, angleDiff, windAmt);
+		// swipeAmt: higher gives you a bigger deflection angle
+		float swipeAmt = amount.magnitude * Mathf.Lerp(0.02f, 0.5f, (float)depth / tree.maxDepth);
+		angleDiff = Mathf.LerpAngle(currentAngle, angleDiff, swipeAmt);
 
 		LeanTween.rotateZ(containerTransform.gameObject, angleDiff, 0.75f * time).setEase(LeanTweenType.easeOutQuad);
 
@@ -4570,11 +4567,11 @@ public class TreeBranch : LittleMissBehaviour {
 
 	private void SetVertexColors(Color color, Vector3 origin, float maxDist) {
 
-		Vector2 origin2 = transform.InverseTransformPoint(origin);
+		Vector2 localOrigin = transform.InverseTransformPoint(origin);
 		maxDist = transform.InverseTransformVector(Vector3.up * maxDist).y;
 
 		for (int i = 0; i < meshVertices.Length; i++) {
-			float dist = ((Vector2)meshVertices[i] - origin2).magnitude;
+			float dist = ((Vector2)meshVertices[i] - localOrigin).magnitude;
 			// Vertices past maxDist give negative lerp values, which Color.Lerp clamps to the
 			// default color.
 			meshColors[i] = Color.Lerp(defaultColor, color, 1f - dist / maxDist);
