@@ -336,11 +336,11 @@ public class Fruit : LittleMissBehaviour
 			
 			// Each petal is first laid flat at 90 degrees on x, then tweened to the opening angle,
 			// from 10 to 30 degrees plus or minus 10 per petal.
-			var a = petal.transform.localEulerAngles;
-			a.x = 90;
-			petal.transform.localEulerAngles = a;
+			var angles = petal.transform.localEulerAngles;
+			angles.x = 90;
+			petal.transform.localEulerAngles = angles;
 			
-			a.x = angle + Random.Range(-10f, 10f);
+			angles.x = angle + Random.Range(-10f, 10f);
 			
 			float z = petal.transform.position.z;
 			Color c = Color.Lerp(Color.black, petal.color, 0.9f); 
@@ -353,7 +353,7 @@ public class Fruit : LittleMissBehaviour
 				petal.transform.localScale = Mathf.Lerp(defaultPetalScale, 0.55f, z / 0.01f) * Vector3.one;
 			}
 			
-			LeanTween.rotateLocal(petal.gameObject, a, bloomTime).setEase(LeanTweenType.easeInOutQuad);
+			LeanTween.rotateLocal(petal.gameObject, angles, bloomTime).setEase(LeanTweenType.easeInOutQuad);
 		}
 		
 		// With a 5% chance outside the first level, the whole flower is drawn behind other
@@ -747,11 +747,8 @@ public class Fruit : LittleMissBehaviour
 
 
 
-		Vector3 targetPos = default(Vector3);
-		
-	
 		// With no stars score the petals fly to where the score would sit.
-		targetPos = myStar != null ? myStar.transform.position : Vector3.up * 8.5f;
+		Vector3 targetPos = myStar != null ? myStar.transform.position : Vector3.up * 8.5f;
 		
 		float dist = Vector2.Distance(targetPos, petal.transform.position);
 		
